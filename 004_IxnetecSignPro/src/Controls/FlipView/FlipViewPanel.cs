@@ -1,0 +1,34 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Ixnetec.SignPro.Controls.FlipView
+{
+	/// <summary>
+	/// Gives every child the full panel size and places it at its Canvas.Left/Top offset; unset
+	/// (NaN) offsets count as 0.
+	/// </summary>
+	public class FlipViewPanel : Panel
+	{
+		protected override Size MeasureOverride(Size availableSize)
+		{
+			foreach(UIElement element in InternalChildren)
+			{
+				element?.Measure(availableSize);
+			}
+			return availableSize;
+		}
+
+		protected override Size ArrangeOverride(Size finalSize)
+		{
+			foreach(UIElement element in InternalChildren)
+			{
+				var top = Canvas.GetTop(element);
+				var left = Canvas.GetLeft(element);
+				left = double.IsNaN(left) ? 0 : left;
+				top = double.IsNaN(top) ? 0 : top;
+				element.Arrange(new Rect(left, top, finalSize.Width, finalSize.Height));
+			}
+			return finalSize;
+		}
+	}
+}

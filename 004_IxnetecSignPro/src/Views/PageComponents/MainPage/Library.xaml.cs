@@ -1,0 +1,22 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using Ixnetec.SignPro.Constants;
+using Ixnetec.SignPro.Helpers;
+using Ixnetec.SignPro.Services;
+using Ixnetec.SignPro.Services.AppServices;
+using Ixnetec.SignPro.ViewModels.PageComponents.MainPage;
+
+namespace Ixnetec.SignPro.Views.PageComponents.MainPage
+{
+	public partial class Library
+	{
+		/// <summary>
+		/// Only loads the XAML; this page has no code-behind logic.
+		/// </summary>
+		public Library()
+		{
+			InitializeComponent();
+		}
+	}
+}
