@@ -433,7 +433,7 @@ namespace IxnetecSignatureCaptureLibrary {
     [ClassInterface(((short)(0)))]
     [TypeLibType(((System.Int16)(2)))]
     [ComSourceInterfaces("IxnetecSignatureCaptureLibrary._ICaptureWindowEvents\0\0")]
-    public class CaptureWindowClass : ICaptureWindow, CaptureWindow, _ICaptureWindowEvents_Event {
+    public partial class CaptureWindowClass : ICaptureWindow, CaptureWindow, _ICaptureWindowEvents_Event {
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(((int)(DispId.DispId_CaptureWindow_FireClick)))]
         public virtual extern void FireClick([In()] ButtonId ButtonId);

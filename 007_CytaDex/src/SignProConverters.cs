@@ -8,6 +8,12 @@ using CytaDex.Properties;
 
 namespace CytaDex
 {
+    public static class ProductNameExtensions
+    {
+        /// <summary>Inserts the product name into a resource text (see ProductNameInserter.Convert).</summary>
+        public static string Convert(this string formatStr) => ProductNameInserter.Convert(formatStr);
+    }
+
     public class ProductNameInserter : IValueConverter
     {
         /// <summary>

@@ -22,7 +22,7 @@ namespace CytaDex.Views
         {
             // Encoding.Default must match how the RTF resource text maps to bytes, or non-ASCII
             // characters are garbled.
-            using (MemoryStream memoryStream = new(Encoding.Default.GetBytes(Resources.LicenseRTF)))
+            using (MemoryStream memoryStream = new(Encoding.Default.GetBytes(Properties.Resources.LicenseRTF)))
                 this.txtEULA.Selection.Load(memoryStream, DataFormats.Rtf);
 
             // Collapsing the selection to the start removes the highlight left by loading into the
