@@ -9,6 +9,8 @@ using Microsoft.Win32;
 using CytaDex.Models;
 using CytaDex.ViewModels;
 using CytaDex.Views;
+// Burn's managed host looks for this attribute in the assembly that BootstrapperCore.config names.
+[assembly: BootstrapperApplication(typeof(CytaDex.SignProBootstrapperApp))]
 
 
 

@@ -91,6 +91,11 @@ namespace CytaDex.ViewModels
 				{ "zh-TW", 1028 }, { "zh-SG", 2052 }, { "zh-HK", 1028 }, { "zh-MO", 1028 }
 			};
 
+			/// <summary>
+			/// One culture per supported LCID, for the welcome page's language list.
+			/// </summary>
+			public static IEnumerable<CultureInfo> Cultures => languages.Values.Distinct().Select(CultureInfo.GetCultureInfo);
+
 			public static bool IsSupported(int lcid)
 			{
 				try
@@ -584,6 +589,11 @@ namespace CytaDex.ViewModels
 				this.OnPropertyChanged("Progress");
 			}
 		}
+
+		/// <summary>
+		/// The languages the welcome page offers; its values are LCIDs for setInstallLanguage.
+		/// </summary>
+		public static IEnumerable<CultureInfo> Languages => LanguageSupport.Cultures;
 
 		public string MsgBoxCaption
 		{
