@@ -10,6 +10,7 @@ using System.Windows.Media.Animation;
 using System.ServiceModel;
 using ServiceClient.WAFService;
 using WAFramework;
+using WAFramework.Component;
 using NovaPDFComponent;
 using NovaPDFComponent.NovaProfileComponentNamespace;
 using NovaPDFComponent.BordersComponentNamespace;
@@ -331,6 +332,9 @@ namespace ProfileManager
                             }
                         }
 
+
+                        // A new database gets the system's default presets first.
+                        CreateDefaults();
 
                         MainWindow window = new MainWindow();
                         window.Closed += new EventHandler(Window_Closed);

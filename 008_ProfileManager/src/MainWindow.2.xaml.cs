@@ -91,7 +91,7 @@ namespace ProfileManager
                 // initializer. The entry is looked up in the import window by section name, and
                 // IsPrivate is the inverse of its IsPublic.
                 profile.IsPrivate = !(import.ProfilesList[import.getProfile(section.Section)].IsPublic);
-                profile.Creator = NovaUtil.Instance.AdminMode ? PresetCreator.ADMIN : PresetCreator.USER;
+                profile.Creator = NovaUtil.Instance.AdminMode ? PresetCreator.Admin : PresetCreator.User;
                 bordersPreset = new NovaPDFComponent.BordersComponentNamespace.BordersPreset() { IsDefault = false, IsTemporary = true, IsPrivate = profile.IsPrivate, Creator = profile.Creator, Id = Guid.NewGuid() };
                 bordersPreset.Default();
                 linksPreset = new NovaPDFComponent.LinksComponentNamespace.LinksPreset() { IsDefault = false, IsTemporary = true, IsPrivate = profile.IsPrivate, Creator = profile.Creator, Id = Guid.NewGuid() };
@@ -381,7 +381,7 @@ namespace ProfileManager
                     Utils.WriteLog(Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "INFO", "ReadProfiles: before reading string Save File Password");
                     // The save file password and the network credentials are read only in the ask
                     // branch. In the no-prompt case these keys are never read.
-                    this.ReadString(parser.GetSetting(SectionName, "Save File Password"), out Pass);
+                    ReadString(parser.GetSetting(SectionName, "Save File Password"), out Pass);
 					if (Pass != null)
 					{
 						savePreset.PDFPassword = NovaCryptUtil.EncryptString(Pass, EncryptionKey);
@@ -391,7 +391,7 @@ namespace ProfileManager
                     savePreset.UserName = parser.GetSetting(SectionName, "Save Net User Name");
 					
                     Utils.WriteLog(Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "INFO", "ReadProfiles: before reading string Save Net Password");
-                    this.ReadString(parser.GetSetting(SectionName, "Save Net Password"), out Pass);
+                    ReadString(parser.GetSetting(SectionName, "Save Net Password"), out Pass);
 					if (Pass != null)
 					{
 						savePreset.Password = NovaCryptUtil.EncryptString(Pass, EncryptionKey);
@@ -430,7 +430,7 @@ namespace ProfileManager
 						afterSavePreset.CommandLineParameters = parser.GetSetting(SectionName, "Action Arguments");
 						afterSavePreset.UserName = parser.GetSetting(SectionName, "Action Net User Name");
                         Utils.WriteLog(Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "INFO", "ReadProfiles: before reading string Action Net Password");
-                        this.ReadString(parser.GetSetting(SectionName, "Action Net Password"), out Pass);
+                        ReadString(parser.GetSetting(SectionName, "Action Net Password"), out Pass);
 						if (Pass != null)
 						{
 							afterSavePreset.Password = NovaCryptUtil.EncryptString(Pass, EncryptionKey);
@@ -1044,14 +1044,14 @@ namespace ProfileManager
                 // Document passwords are read regardless of the encryption level, so a profile
                 // with security off can still carry them.
                 Utils.WriteLog(Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "INFO", "ReadProfiles: before reading string User Password");
-                this.ReadString(parser.GetSetting(SectionName, "User Password"), out Pass);
+                ReadString(parser.GetSetting(SectionName, "User Password"), out Pass);
 				if (Pass != null)
 				{
 					securityPreset.UserPassword = NovaCryptUtil.EncryptString(Pass, EncryptionKey);
 				}
                 Utils.WriteLog(Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "INFO", "ReadProfiles: after reading and encrypting string User Password");
                 Utils.WriteLog(Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "INFO", "ReadProfiles: before reading string Owner Password");
-                this.ReadString(parser.GetSetting(SectionName, "Owner Password"), out Pass);
+                ReadString(parser.GetSetting(SectionName, "Owner Password"), out Pass);
 				if (Pass != null)
 				{
 					securityPreset.OwnerPassword = NovaCryptUtil.EncryptString(Pass, EncryptionKey);
@@ -1119,7 +1119,7 @@ namespace ProfileManager
 					smtpPreset.RequiresSSL = (parser.GetSetting(SectionName, "Email SMTP SSL") != "0");
 					
                     Utils.WriteLog(Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "INFO", "ReadProfiles: before reading string Email SMTP Password");
-                    this.ReadString(parser.GetSetting(SectionName, "Email SMTP Password"), out Pass);
+                    ReadString(parser.GetSetting(SectionName, "Email SMTP Password"), out Pass);
 					if (Pass != null)
 					{
 						smtpPreset.Password = NovaCryptUtil.EncryptString(Pass, EncryptionKey);
@@ -1150,7 +1150,7 @@ namespace ProfileManager
 				overlayPreset.OverlayFile = parser.GetSetting(SectionName, "Overlay File Name");
 				overlayPreset.Location = location;
                 Utils.WriteLog(Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "INFO", "ReadProfiles: before reading string Overlay Password");
-                this.ReadString(parser.GetSetting(SectionName, "Overlay Password"), out Pass);
+                ReadString(parser.GetSetting(SectionName, "Overlay Password"), out Pass);
 				if (Pass != null)
 				{
 					overlayPreset.OverlayPassword = NovaCryptUtil.EncryptString(Pass, EncryptionKey);
@@ -1160,7 +1160,7 @@ namespace ProfileManager
                 overlayPreset.UserName = parser.GetSetting(SectionName, "Overlay Net User Name");
 
                 Utils.WriteLog(Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "INFO", "ReadProfiles: before reading string Overlay Net Password");
-                this.ReadString(parser.GetSetting(SectionName, "Overlay Net Password"), out Pass);
+                ReadString(parser.GetSetting(SectionName, "Overlay Net Password"), out Pass);
 				if (Pass != null)
 				{
 					overlayPreset.Password = NovaCryptUtil.EncryptString(Pass, EncryptionKey);
@@ -1242,7 +1242,7 @@ namespace ProfileManager
 				}
 				
                 Utils.WriteLog(Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "INFO", "ReadProfiles: before reading string Signature Cert Password");
-                this.ReadString(parser.GetSetting(SectionName, "Signature Cert Password"), out Pass);
+                ReadString(parser.GetSetting(SectionName, "Signature Cert Password"), out Pass);
 				if (Pass != null)
 				{
 					signaturePreset.FileCertificateData.CertificatePassword = NovaCryptUtil.EncryptString(Pass, EncryptionKey);
@@ -1250,7 +1250,7 @@ namespace ProfileManager
                 Utils.WriteLog(Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "INFO", "ReadProfiles: after reading and encrypting Signature Cert Password");
                 signaturePreset.FileCertificateData.FolderUserName = parser.GetSetting(SectionName, "Signature Cert Net User");
                 Utils.WriteLog(Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "INFO", "ReadProfiles: before reading string Signature Cert Net Password");
-                this.ReadString(parser.GetSetting(SectionName, "Signature Cert Net Password"), out Pass);
+                ReadString(parser.GetSetting(SectionName, "Signature Cert Net Password"), out Pass);
 				if (Pass != null)
 				{
 					signaturePreset.FileCertificateData.FolderPassword = NovaCryptUtil.EncryptString(Pass, EncryptionKey);
@@ -1281,7 +1281,7 @@ namespace ProfileManager
 				signaturePreset.ImageLocation = location;
 				signaturePreset.ImageUserName = parser.GetSetting(SectionName, "Signature Image Net User");
                 Utils.WriteLog(Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "INFO", "ReadProfiles: before reading string Signature Image Net Password");
-                this.ReadString(parser.GetSetting(SectionName, "Signature Image Net Password"), out Pass);
+                ReadString(parser.GetSetting(SectionName, "Signature Image Net Password"), out Pass);
 				if (Pass != null)
 				{
 					signaturePreset.ImagePassword = NovaCryptUtil.EncryptString(Pass, EncryptionKey);
@@ -1475,7 +1475,7 @@ namespace ProfileManager
 					preset.Location = location;
 					preset.UserName = parser.GetSetting(SectionName, "ImageWM" + imageWMIndex + "_Net User Name");
                     Utils.WriteLog(Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "INFO", "ReadProfiles: before reading string ImageWM" + imageWMIndex + "_Password");
-                    this.ReadString(parser.GetSetting(SectionName, "ImageWM" + imageWMIndex + "_Password"), out Pass);
+                    ReadString(parser.GetSetting(SectionName, "ImageWM" + imageWMIndex + "_Password"), out Pass);
 					if (Pass != null)
 					{
 						preset.Password = NovaCryptUtil.EncryptString(Pass, EncryptionKey);

@@ -79,7 +79,7 @@ namespace ProfileManager
                     Path.GetFileName((new StackFrame(true)).GetFileName()), 
                     (new StackFrame(true)).GetFileLineNumber(), "ERROR", "MainWindow: Exception caught - " + ex.Message);
 
-				MessageBoxWindow box = new MessageBoxWindow(MessageBoxWindow.MessageType.Info, MessageBoxWindow.BoxType.OK)
+				MessageBoxWindow box = new MessageBoxWindow(MessageBoxWindow.MessageType.Information, MessageBoxWindow.BoxType.OK)
 				{
 					MessageCaption = App._resources["MainWindowTitle"].ToString(),
 					MessageText = "There was en error initializing Profile Manager's UI components"
@@ -404,7 +404,7 @@ namespace ProfileManager
                 // In vendor mode, a default profile created by the user cannot be deleted.
                 if (App.VendorMode && selectedPreset.Creator == PresetCreator.User && selectedPreset.IsDefault)
                 {
-                    MessageBoxWindow msg = new MessageBoxWindow(MessageBoxWindow.MessageType.Info, MessageBoxWindow.BoxType.OK)
+                    MessageBoxWindow msg = new MessageBoxWindow(MessageBoxWindow.MessageType.Information, MessageBoxWindow.BoxType.OK)
                     {
                         MessageCaption = App._resources["MainWindowTitle"].ToString(),
                         MessageText = App._resources["DeleteVendorDefault"] as string
@@ -418,7 +418,7 @@ namespace ProfileManager
                 // An admin outside vendor mode cannot delete user-created profiles.
                 if (NovaUtil.Instance.AdminMode && selectedPreset.Creator == PresetCreator.User && !App.VendorMode)
                 {
-                    MessageBoxWindow msg = new MessageBoxWindow(MessageBoxWindow.MessageType.Info, MessageBoxWindow.BoxType.OK)
+                    MessageBoxWindow msg = new MessageBoxWindow(MessageBoxWindow.MessageType.Information, MessageBoxWindow.BoxType.OK)
                     {
                         MessageCaption = App._resources["MainWindowTitle"].ToString(),
                         MessageText = App._resources["DeleteMessageOnDefault"] as string
@@ -433,7 +433,7 @@ namespace ProfileManager
                 {
                     if (selectedPreset.IsDefault || !selectedPreset.IsPrivate)
                     {
-                        MessageBoxWindow msg = new MessageBoxWindow(MessageBoxWindow.MessageType.Info, MessageBoxWindow.BoxType.OK)
+                        MessageBoxWindow msg = new MessageBoxWindow(MessageBoxWindow.MessageType.Information, MessageBoxWindow.BoxType.OK)
                         {
                             MessageCaption = App._resources["MainWindowTitle"].ToString(),
                             MessageText = App._resources["DeleteMessageOnDefault"] as string

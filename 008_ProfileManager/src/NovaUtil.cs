@@ -31,19 +31,17 @@ using NovaPDFComponent.ViewerOptionsComponentNamespace;
 using NovaPDFComponent.LayoutComponentNamespace;
 using NovaPDFComponent.ContentComponentNamespace;
 using WAFramework;
+using WAFramework.Component;
 using System.Xml.Serialization;
 using System.Windows.Input;
 using System.Windows.Documents;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Linq;
-using NovaPdfComponent;
 using System.Security.Cryptography;
 using ServiceClient.WAFService;
 using System.ServiceModel;
 using ServiceClient;
-using DeactivationClientLibrary;
-using FirstFloor.ModernUI.Windows.Controls;
 using CTLUtil;
 using System.Web;
 using Preset = WAFramework.Preset;
@@ -236,7 +234,7 @@ namespace ProfileManager
                     {
                         lic = new string[0];
                         ServiceClient.Utils.WriteLog(ServiceClient.Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "ERROR", "ApplyLicense: Invalid License file signature");
-                        MessageBoxWindow messageBox = new MessageBoxWindow(MessageBoxWindow.MessageType.Error, MessageBoxWindow.BoxType.Ok);
+                        MessageBoxWindow messageBox = new MessageBoxWindow(MessageBoxWindow.MessageType.Error, MessageBoxWindow.BoxType.OK);
                         messageBox.MessageText = App._resources["InvalidOEMID"].ToString();
                         messageBox.MessageCaption = App._resources["MainWindowTitle"].ToString();
                         messageBox.Top = App.UserPrefs.WindowTop;
@@ -278,7 +276,7 @@ namespace ProfileManager
                 else
                 {
                     ServiceClient.Utils.WriteLog(ServiceClient.Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "ERROR", "ApplyLicense: Invalid License file version (content does not starts with SLIC#01)");
-                    MessageBoxWindow messageBox = new MessageBoxWindow(MessageBoxWindow.MessageType.Error, MessageBoxWindow.BoxType.Ok);
+                    MessageBoxWindow messageBox = new MessageBoxWindow(MessageBoxWindow.MessageType.Error, MessageBoxWindow.BoxType.OK);
                     messageBox.MessageText = App._resources["InvalidOEMID"].ToString();
                     messageBox.MessageCaption = App._resources["MainWindowTitle"].ToString();
                     messageBox.Top = App.UserPrefs.WindowTop;
@@ -289,7 +287,7 @@ namespace ProfileManager
             else
             {
                 ServiceClient.Utils.WriteLog(ServiceClient.Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "ERROR", "ApplyLicense: Invalid License file version (content does not starts with SLIC#)");
-                MessageBoxWindow messageBox = new MessageBoxWindow(MessageBoxWindow.MessageType.Error, MessageBoxWindow.BoxType.Ok);
+                MessageBoxWindow messageBox = new MessageBoxWindow(MessageBoxWindow.MessageType.Error, MessageBoxWindow.BoxType.OK);
                 messageBox.MessageText = App._resources["InvalidOEMID"].ToString();
                 messageBox.MessageCaption = App._resources["MainWindowTitle"].ToString();
                 messageBox.Top = App.UserPrefs.WindowTop;
@@ -1023,7 +1021,7 @@ namespace ProfileManager
             };
         }
 
-        public void SavePreset(Preset preset, bool saveTree)
+        public void SavePreset(Preset preset, bool saveTree = false)
         {
             WAFServiceContract wafService;
             if (App.Port != null && App.Port != string.Empty)

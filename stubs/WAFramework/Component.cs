@@ -1,0 +1,46 @@
+// Stand-in for WAFramework's component model (WAFramework can't be had): a component holds the
+// presets of one kind, the one being edited, and raises the modify events its atoms report.
+using System;
+using System.Collections.ObjectModel;
+
+namespace WAFramework.Component
+{
+    public abstract class Component
+    {
+        public delegate void PreModifyEventHandler(object sender, EventArgs e);
+
+        public event PreModifyEventHandler PreModifyEvent;
+        public event EventHandler PostModifyEvent;
+
+        protected Component()
+        {
+            Presets = new ObservableCollection<Preset>();
+        }
+
+        public abstract Guid GUID { get; }
+
+        public abstract Type GetPresetType();
+
+        /// <summary>The presets offered by the component's selection atom.</summary>
+        public ObservableCollection<Preset> Presets { get; private set; }
+
+        /// <summary>The preset shown in the component's view.</summary>
+        public Preset CurrentPreset { get; set; }
+
+        public virtual void InitView()
+        {
+        }
+
+        public virtual void GlobalInformationUpdated(object sender, EventArgs e)
+        {
+        }
+
+        /// <summary>Called by an atom when the user changes a value of the current preset.</summary>
+        public void Modify(Action change)
+        {
+            PreModifyEvent?.Invoke(this, EventArgs.Empty);
+            change?.Invoke();
+            PostModifyEvent?.Invoke(this, EventArgs.Empty);
+        }
+    }
+}
