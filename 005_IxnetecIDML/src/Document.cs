@@ -166,7 +166,7 @@ namespace Ixnetec.IDML {
 				m_xmp.DeleteProperty(WGSS_NAMESPACE_URI, Resources.PAGE_COMPLETION_ORDER);
 
 				foreach (int i in value) {
-					m_xmp.AppendArrayItem(WGSS_NAMESPACE_URI, Resources.PAGE_COMPLETION_ORDER, options, i.ToString());
+					m_xmp.AppendArrayItem(WGSS_NAMESPACE_URI, Resources.PAGE_COMPLETION_ORDER, options, i.ToString(), null);
 				}
 			}
 

@@ -134,7 +134,7 @@ namespace Ixnetec.IDML {
 				PropertyOptions options = new PropertyOptions{ IsArray = true };
 
 				foreach (string name in value) {
-					m_xmp.AppendArrayItem(WGSS_NAMESPACE_URI, Resources.FIELD_ID_LIST, options, name);
+					m_xmp.AppendArrayItem(WGSS_NAMESPACE_URI, Resources.FIELD_ID_LIST, options, name, null);
 				}
 			}
 
