@@ -143,7 +143,7 @@ namespace Ixnetec.IDML {
             doc.Save(memoryStream, isSigned(doc) ? SaveFlags.Incremental : SaveFlags.NoIncremental);
             doc.Dispose();
 
-            using (FileStream fileStream = File.Create(documentFilePath)) {
+            using (FileStream fileStream = new FileStream(documentFilePath, FileMode.Create, FileAccess.Write, FileShare.ReadWrite)) {
                 memoryStream.Seek(0, SeekOrigin.Begin);
                 memoryStream.CopyTo(fileStream);
             }
