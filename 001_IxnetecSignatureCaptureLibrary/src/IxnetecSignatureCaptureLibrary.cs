@@ -49,6 +49,28 @@ namespace IxnetecSignatureCaptureLibrary
 	[ComImport]
 	public interface ISignatureCapture
 	{
+		/// <summary>
+		/// The capture settings object; it is reached late-bound through IDispatch (its SetValue is
+		/// DispId_Configuration_SetValue).
+		/// </summary>
+		[DispId(1025)]
+		dynamic Configuration
+		{
+			[DispId(1025)]
+			[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+			[return: MarshalAs(UnmanagedType.IDispatch)]
+			get;
+		}
+
+		[DispId(1026)]
+		ILicense License
+		{
+			[DispId(1026)]
+			[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+			[return: MarshalAs(UnmanagedType.Interface)]
+			get;
+		}
+
 		[DispId(1027)]
 		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		[return: MarshalAs(UnmanagedType.Interface)]
@@ -238,6 +260,24 @@ namespace IxnetecSignatureCaptureLibrary
 	[Guid("20003F57-77EC-4602-9BB8-5851072D706E")]
 	public class SignatureCaptureClass : SignatureCapture, ISignatureCapture
 	{
+		[DispId(1025)]
+		public virtual extern dynamic Configuration
+		{
+			[DispId(1025)]
+			[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+			[return: MarshalAs(UnmanagedType.IDispatch)]
+			get;
+		}
+
+		[DispId(1026)]
+		public virtual extern ILicense License
+		{
+			[DispId(1026)]
+			[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+			[return: MarshalAs(UnmanagedType.Interface)]
+			get;
+		}
+
 		[DispId(1027)]
 		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		[return: MarshalAs(UnmanagedType.Interface)]

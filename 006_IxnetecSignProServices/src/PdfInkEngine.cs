@@ -5,7 +5,7 @@ using System.Text;
 using Patagames.Pdf;
 using Patagames.Pdf.Net;
 using Patagames.Pdf.Net.BasicTypes;
-using CytaDex.Interop.InkEnginePDF;
+using static CytaDex.Interop.InkEnginePDF;
 using Ixnetec.SignPro.Services.Exceptions;
 
 namespace Ixnetec.SignPro.Services

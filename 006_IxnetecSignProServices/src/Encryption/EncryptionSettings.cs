@@ -1,5 +1,28 @@
+using System.Security;
+using Ixnetec.SignPro.Models;
+using Patagames.Pdf.Enums;
+
 namespace Ixnetec.SignPro.Services.Encryption
 {
+    /// <summary>
+    /// What signing encrypts: the signature data (with the public key of SignatureEncryptionCertificate)
+    /// and the document (with the owner and user passwords, granting DocumentPermissions).
+    /// </summary>
+    public class EncryptionSettings
+    {
+        public bool EncryptSignature { get; set; }
+
+        public CertificateModel SignatureEncryptionCertificate { get; set; }
+
+        public bool EncryptDocument { get; set; }
+
+        public SecureString DocumentOwnerPassword { get; set; }
+
+        public SecureString DocumentUserPassword { get; set; }
+
+        public PdfUserAccessPermission DocumentPermissions { get; set; }
+    }
+
     /// <summary>
     /// The possible encryption algorithms (RC4 or AES for now).
     /// </summary>

@@ -19,7 +19,13 @@ namespace Ixnetec.SignPro.Services.Helpers
         {
             OK,
             Obsolete,
-            Invalid
+            Invalid,
+            // The names the program's licence pages use: a token that does not check out,
+            // including one made on another machine, is Invalid.
+            Valid = OK,
+            NotValid = Invalid,
+            MachineIdMismatch = Invalid,
+            InvalidMachine
         }
 
         public static bool CheckConnection()
@@ -32,7 +38,7 @@ namespace Ixnetec.SignPro.Services.Helpers
                 {
                     // Set a reasonable timeout for the request
                     client.Timeout = TimeSpan.FromSeconds(10);
-                    var response = client.GetAsync("https://licensing.example/").Result;
+                    var response = client.GetAsync(Properties.Settings.Default.LicensingServerUrl).Result;
                 }
             }
             catch

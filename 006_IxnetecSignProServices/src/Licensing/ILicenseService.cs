@@ -42,7 +42,31 @@ namespace Ixnetec.SignPro.Services.Licensing
         /// <summary>
         /// A regular subscription licence.
         /// </summary>
-        RegularLicence = 6
+        RegularLicence = 6,
+
+        // The names the program's licence dialogs use for the codes above.
+        SeatError = Error,
+        SeatFull = Full,
+        SeatBlacklist = Blacklisted,
+        SeatInBlacklist = Blacklisted,
+        SeatNotFound = MachineNotFound,
+        LicenceCodeError = LicenceNotFound,
+        FreeLicence = RegularLicence,
+
+        /// <summary>
+        /// The machine id is not one the activations accept.
+        /// </summary>
+        InvalidMachine = 7,
+
+        /// <summary>
+        /// The machine has not been activated.
+        /// </summary>
+        NotActivated = 8,
+
+        /// <summary>
+        /// The licence could not be decrypted with the key held.
+        /// </summary>
+        DecryptKeyMismatch = 9
     }
 
     /// <summary>
@@ -131,6 +155,23 @@ namespace Ixnetec.SignPro.Services.Licensing
         /// <summary>
         /// Alternative licence type used to unlock 'advanced API' where appropriate.
         /// </summary>
-        LiteAPI = 5
+        LiteAPI = 5,
+
+        /// <summary>
+        /// No licence: the name the program's licence pages use for Invalid.
+        /// </summary>
+        Unlicensed = Invalid,
+
+        // The states the program's licence pages name beside those above.
+        Standard = 6,
+        Counting = 7,
+        NonCounting = 8,
+        Enterprise = 9,
+        Enterprise_Trial = 10,
+        Enterprise_Trial_Expired = 11,
+        Error = 12,
+        Inactive = 13,
+        Deactivated = 14,
+        Expired = 15
     }
 }

@@ -14,8 +14,8 @@ namespace Ixnetec.SignPro.Services.Licensing
 {
     internal static class CountedLicenceHelper
     {
-        private static string ActivateMachineURL = "https://seats.example/api/seats/v1/activate";
-        private static string DeactivateMachineURL = "https://seats.example/api/seats/v1/deactivate";
+        private static string ActivateMachineURL => Properties.Settings.Default.SeatsServerUrl + "api/seats/v1/activate";
+        private static string DeactivateMachineURL => Properties.Settings.Default.SeatsServerUrl + "api/seats/v1/deactivate";
 
         private class CountedLicenceResponse
         {
@@ -35,7 +35,7 @@ namespace Ixnetec.SignPro.Services.Licensing
                 using(var httpClient = new HttpClient())
                 {
                     httpClient.Timeout = TimeSpan.FromSeconds(10);
-                    var x = httpClient.GetAsync("https://seats.example/").Result;
+                    var x = httpClient.GetAsync(Properties.Settings.Default.SeatsServerUrl).Result;
                 }
             }
             catch(Exception)

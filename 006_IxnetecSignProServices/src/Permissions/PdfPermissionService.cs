@@ -12,6 +12,7 @@ using Ixnetec.SignPro.Services.Extensions;
 using Ixnetec.SignPro.Services.Helpers;
 
 using IxnetecPDFSDK;
+using PdfUserAccessPermission = Patagames.Pdf.Enums.PdfUserAccessPermission;
 
 
 namespace Ixnetec.SignPro.Services.Permissions

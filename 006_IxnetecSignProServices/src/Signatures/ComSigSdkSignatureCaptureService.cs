@@ -43,8 +43,8 @@ namespace Ixnetec.SignPro.Services.Signatures
 		private static void SetLicense(ILicenseService licenseService)
         {
             // The licence is added only once. After any Add, whatever its result, the status is no
-            // longer NotCalled, so later calls with a different licence string are ignored.
-            if (SignatureCapture.License.Status == LicenseStatus.NotCalled)
+            // longer NoLicense, so later calls with a different licence string are ignored.
+            if (SignatureCapture.License.Status == LicenseStatus.LicenseStatus_NoLicense)
             {
                 SignatureCapture.License.Add(licenseService.LicenceString);
             }
@@ -102,15 +102,15 @@ namespace Ixnetec.SignPro.Services.Signatures
 
             Hash iHash = new HashClass();
             // This throws FormatException if the hash is not valid base-64.
-            iHash.SetHash(HashType.Sha512, Convert.FromBase64String(sha512DocumentHash));
+            iHash.SetHash(HashType.HashType_SHA512, Convert.FromBase64String(sha512DocumentHash));
             
             // Call the Sign/Capture UI.
-            var res = CaptureResult.Failed;
+            var res = CaptureResult.CaptureResult_OtherError;
             string detailedResult = string.Empty;
 
             CaptureWindow signCap = SignatureCapture.CreateCaptureWindow(
                 signatureDevice, signingName, signingReason, iHash,
-                ref res, ref detailedResult);
+                out res, out detailedResult);
 
             // A null window leaves res as whatever CreateCaptureWindow reported, and sigText stays
             // empty.
@@ -119,7 +119,7 @@ namespace Ixnetec.SignPro.Services.Signatures
                 // wait for the window to close. 
                 res = WaitForCaptureWindowClose(signCap).Result;
 
-                if (res == CaptureResult.Success)
+                if (res == CaptureResult.CaptureResult_Success)
                 {
                     // A Format value not listed here returns Success with an empty sigText.
                     switch (Format)
@@ -127,26 +127,26 @@ namespace Ixnetec.SignPro.Services.Signatures
                         case SignatureFormat.FssB64:
                             var extraData = string.Format("Algorithm:SHA512;Size:{0}", documentSize);
                             const string hashIp = "HashConnection";
-                            var sigObj = signCap.GetSignature(SignatureStorageType.Topaz, EncryptionType.None) as ISigObj3;
+                            var sigObj = signCap.GetSignature(SignatureStorageType.SignatureStorageType_ISigObj, EncryptionType.EncryptionType_None) as ISigObj3;
                             sigObj.set_ExtraData(hashIp, extraData);
                             // Line breaks are removed so that the text can be stored as a single
                             // line.
                             sigText = sigObj.SigText.Replace("\r", "").Replace("\n", "");
                             break;
                         case SignatureFormat.IsoXml:
-                            sigText = (signCap.GetSignature(SignatureStorageType.IsoXml, EncryptionType.None) as string).Replace("\r", "").Replace("\n", "");
+                            sigText = (signCap.GetSignature(SignatureStorageType.SignatureStorageType_ISO_19785_3_2015_XML_FULL, EncryptionType.EncryptionType_None) as string).Replace("\r", "").Replace("\n", "");
                             break;
                         case SignatureFormat.Iso2014:
-                            sigText = Convert.ToBase64String(signCap.GetSignature(SignatureStorageType.Iso2014, EncryptionType.None) as byte[]);
+                            sigText = Convert.ToBase64String(signCap.GetSignature(SignatureStorageType.SignatureStorageType_ISO_19794_7_2014, EncryptionType.EncryptionType_None) as byte[]);
                             break;
                         case SignatureFormat.Iso2021:
-                            sigText = Convert.ToBase64String(signCap.GetSignature(SignatureStorageType.Iso2021, EncryptionType.None) as byte[]);
+                            sigText = Convert.ToBase64String(signCap.GetSignature(SignatureStorageType.SignatureStorageType_ISO_19794_7_2021, EncryptionType.EncryptionType_None) as byte[]);
                             break;
                     }
                 }
             }
 
-            return res;
+            return (SignatureCaptureResult)res;
         }
 
         /// <summary>
@@ -176,11 +176,9 @@ namespace Ixnetec.SignPro.Services.Signatures
             // Only add devices that have valid license status.
             foreach (ISignatureDevice device in list)
             {
-                // Devices whose licence status is not one of these three are omitted, which can
+                // Devices whose licence status is a failure (negative) are omitted, which can
                 // leave the list empty.
-                if (device.LicenseStatus == LicenseStatus.ValidForAllDevices ||
-                    device.LicenseStatus == LicenseStatus.ValidForDevices ||
-                    device.LicenseStatus == LicenseStatus.ValidForDriver)
+                if (device.LicenseStatus >= LicenseStatus.LicenseStatus_Valid)
                 {
                     devices.Add(new SignatureDevice(device));
                 }

@@ -15,7 +15,7 @@ using Ixnetec.SignPro.Services.Extensions;
 using Annotation = IxnetecPDFSDK.Annotation;
 using AnnotationType = IxnetecPDFSDK.AnnotationType;
 using Signature = IxnetecPDFSDK.Signature;
-using Ixnetec.IDML;
+using Field = Ixnetec.IDML.Field;
 
 namespace Ixnetec.SignPro.Services.Signatures
 {
@@ -211,7 +211,7 @@ namespace Ixnetec.SignPro.Services.Signatures
 												IsInitials = formDict.ContainsKey(CustomInitialsKey) && formDict.GetBooleanBy(CustomInitialsKey),
 												Required = isSignatureFieldRequired(field),
 												Format = formDict.ContainsKey(CustomTypeKey) 
-													? (SignatureFormat?)Enum.Parse(typeof(SignatureFormat), formDict.GetUnicodeBy(CustomTypeKey)) 
+													? (Models.Enums.SignatureFormat?)Enum.Parse(typeof(Models.Enums.SignatureFormat), formDict.GetUnicodeBy(CustomTypeKey)) 
 													: null,
 												Biometric = formDict.ContainsKey(CustomBiometricKey) ? formDict.GetBooleanBy(CustomBiometricKey) : true,
 												DeviceSelectionMode = formDict.ContainsKey(CustomDeviceSelectionModeKey) 

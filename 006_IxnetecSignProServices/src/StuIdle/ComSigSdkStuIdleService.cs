@@ -52,11 +52,11 @@ namespace Ixnetec.SignPro.Services.StuIdle
         /// <returns>A value indicating the result.</returns>
         public Status ShowImage(ILicenseService licenseService)
         {
-            // When the image is disabled, the status stays NotEnabled and the pad is never
+            // When the image is disabled, the status stays Disabled and the pad is never
             // touched. With no folders, the status stays ImageNotFound.
-            Status idleImageStatus = this._stuShowIdleImage ? Status.ImageNotFound : Status.NotEnabled;
+            Status idleImageStatus = this._stuShowIdleImage ? Status.ImageNotFound : Status.Disabled;
 
-            if (idleImageStatus != Status.NotEnabled && this._stuImageFolders.Count > 0)
+            if (idleImageStatus != Status.Disabled && this._stuImageFolders.Count > 0)
             {
                 // Create an instance of FlWizMgrCtl, and perform configuration.
                 var flWizObj = new WizCtlClass();

@@ -15,7 +15,7 @@ namespace Ixnetec.SignPro.Interop
         /// A fixed order of <see cref="DeviceType"/>s.
         /// </summary>
         private static readonly System.Collections.Generic.IDictionary<DeviceType, int> DeviceTypeOrder =
-            new Dictionary<DeviceType, int> { { DeviceType.Stu, 0 }, { DeviceType.Serial, 1 }, { DeviceType.Slate, 2 } };
+            new Dictionary<DeviceType, int> { { DeviceType.DeviceType_Discrete, 0 }, { DeviceType.DeviceType_Opaque, 1 }, { DeviceType.DeviceType_Integrated, 2 } };
 
         /// <summary>
         /// A fixed order for driver names.
@@ -42,7 +42,7 @@ namespace Ixnetec.SignPro.Interop
         /// <summary>
         /// Gets the <see cref="DeviceType"/> of the <see cref="ISignatureDevice"/> instance.
         /// </summary>
-        public DeviceType Type => _device?.Type ?? DeviceType.None;
+        public DeviceType Type => _device?.Type ?? DeviceType.DeviceType_None;
 
         /// <summary>
         /// Gets the underlying <see cref="ISignatureDevice"/> instance.
@@ -67,7 +67,7 @@ namespace Ixnetec.SignPro.Interop
         /// <summary>
         /// Gets this device's <see cref="IxnetecSignatureCaptureLibrary.LicenseStatus"/> value.
         /// </summary>
-        public LicenseStatus LicenseStatus => _device?.LicenseStatus ?? LicenseStatus.NotCalled;
+        public LicenseStatus LicenseStatus => _device?.LicenseStatus ?? LicenseStatus.LicenseStatus_NoLicense;
 
         /// <summary>
         /// Creates a new <see cref="SignatureDevice"/> with the speciifed <see cref="SignatureDevice"/>
@@ -133,7 +133,7 @@ namespace Ixnetec.SignPro.Interop
         /// This class has an implicit ordering:
         /// <list type="table">
         ///     <item>Take <see cref="Driver"/> - "STU" is ordered before "grpc" is ordered before "Microsoft Pointer API"</item>
-        ///     <item>Take <see cref="Type"/> - <see cref="DeviceType.Stu"/> is ordered before <see cref="DeviceType.Serial"/> is ordered before <see cref="DeviceType.Slate"/></item>
+        ///     <item>Take <see cref="Type"/> - <see cref="DeviceType.DeviceType_Discrete"/> (STU pads) is ordered before <see cref="DeviceType.DeviceType_Opaque"/> is ordered before <see cref="DeviceType.DeviceType_Integrated"/> (slates)</item>
         ///     <item>Take <see cref="Transport"/> for STU devices - "USB" is ordered before "Serial"</item>
         ///     <item>Take <see cref="Name"/> - ordered alpha-numerically</item>
         /// </list>
@@ -162,13 +162,13 @@ namespace Ixnetec.SignPro.Interop
             if (Driver != other.Driver)
                 return DriverOrder[Driver] - DriverOrder[other.Driver];
 
-            // A device type other than Stu, Serial or Slate, such as None, also throws here.
+            // A device type other than these three, such as None, also throws here.
             if (Type != other.Type)
                 return DeviceTypeOrder[Type] - DeviceTypeOrder[other.Type];
 
             // Transport only breaks ties when both sides have a known transport; otherwise
             // ordering falls through to the name. For example USB (0) against Serial (1) gives -1.
-            if (Type == DeviceType.Stu)
+            if (Type == DeviceType.DeviceType_Discrete)
                 if (StuTransportOrder.ContainsKey(Transport) && StuTransportOrder.ContainsKey(other.Transport))
                     return StuTransportOrder[Transport] - StuTransportOrder[other.Transport];
 

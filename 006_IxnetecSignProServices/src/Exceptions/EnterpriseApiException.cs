@@ -1,0 +1,28 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace Ixnetec.SignPro.Services.Exceptions
+{
+    /// <summary>
+    /// An enterprise API session failed; the message says why, the inner exception what caused it.
+    /// </summary>
+    [Serializable]
+    public class EnterpriseApiException : Exception
+    {
+        public EnterpriseApiException()
+        {
+        }
+
+        public EnterpriseApiException(string message) : base(message)
+        {
+        }
+
+        public EnterpriseApiException(string message, Exception innerException) : base(message, innerException)
+        {
+        }
+
+        protected EnterpriseApiException(SerializationInfo info, StreamingContext context) : base(info, context)
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Ixnetec.SignPro.Common
+{
+    /// <summary>The library's sections: recent documents, templates and signed documents.</summary>
+    public enum LibraryCategory
+    {
+        Recent,
+        Templates,
+        SignedDocuments
+    }
+}
