@@ -51,3 +51,52 @@ namespace Ixnetec.SignPro.Framework
 		}
 	}
 }
+
+namespace Ixnetec.SignPro.Framework
+{
+	/// <summary>
+	/// ICommand over a parameterless async delegate. IsExecuting is true while a run is awaiting,
+	/// and Execute ignores calls until it ends.
+	/// </summary>
+	public class TaskRelayCommand : ICommand
+	{
+		private readonly Func<Task> _task;
+
+		private readonly Func<bool> _canExecute;
+
+		public TaskRelayCommand(Func<Task> task) : this(task, null)
+		{
+
+		}
+
+		public TaskRelayCommand(Func<Task> task, Func<bool> canExecute)
+		{
+			_task = task ?? throw new ArgumentNullException(nameof(task));
+			_canExecute = canExecute;
+		}
+
+		public bool IsExecuting { get; private set; }
+
+		public bool CanExecute(object parameter)
+		{
+			return _canExecute == null || _canExecute();
+		}
+
+		public event EventHandler CanExecuteChanged;
+
+		public async void Execute(object parameter)
+		{
+			if (!IsExecuting)
+			{
+				IsExecuting = true;
+				await _task();
+				IsExecuting = false;
+			}
+		}
+
+		public void RaiseCanExecuteChanged()
+		{
+			CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+		}
+	}
+}

@@ -1,4 +1,4 @@
-namespace Ixnetec.SignPro.Services
+namespace Ixnetec.SignPro
 {
     /// <summary>
     /// This class is solely used to maintain source code compatibility.

@@ -1,7 +1,7 @@
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
-using Unity.Attributes;
+using Unity;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -10,7 +10,6 @@ using System.Printing;
 using System.Security;
 using System.Threading.Tasks;
 using System.Windows;
-using Ixnetec.SignPro.Controls.Commands;
 using Ixnetec.SignPro.Controls.SignProPdfViewer;
 using Ixnetec.SignPro.Framework.PubSubEvents;
 using Ixnetec.SignPro.Helpers;

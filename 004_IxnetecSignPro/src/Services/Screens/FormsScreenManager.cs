@@ -47,7 +47,7 @@ namespace Ixnetec.SignPro.Services.Screens
                 if (item.IsIxnetecDevice())
                     return item;
             }
-            if (Screen.AllScreens.Count() > 1) { return SelectScreen(Properties.Settings.Default.TabletScreenSelection); }
+            if (Screen.AllScreens.Count() > 1) { return SelectScreen(Ixnetec.SignPro.Properties.Settings.Default.TabletScreenSelection); }
             return null;
         }
     }

@@ -291,7 +291,7 @@ namespace Ixnetec.SignPro.ViewModels.Pages
                         SecondButtonText = Resources.Cancel
                     }) == true)
                 {
-                    var saved = await CurrentPdfDocument.Save();
+                    var saved = await CurrentPdfDocument.Save(false);
                     if (!saved)
                     {
                         return false;

@@ -14,6 +14,8 @@ using Ixnetec.SignPro.Properties;
 
 namespace Ixnetec.SignPro.ViewModels.PageComponents.Fte
 {
+    using Settings = Ixnetec.SignPro.Properties.Settings;
+
     /// <summary>
     /// First-run page offering three ways to get a signing certificate: create one, import a
     /// PKCS#12 file, or pick one from the Windows store. Each command returns at once while another

@@ -5,6 +5,8 @@ using System.IO;
 
 namespace Ixnetec.SignPro.ViewModels.PageComponents.Fte
 {
+    using Settings = Ixnetec.SignPro.Properties.Settings;
+
     /// <summary>
     /// Each change is written to settings and saved at once, so leaving the page needs no separate
     /// save step.

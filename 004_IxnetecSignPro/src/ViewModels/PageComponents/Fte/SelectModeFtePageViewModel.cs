@@ -8,6 +8,8 @@ using System;
 
 namespace Ixnetec.SignPro.ViewModels.PageComponents.Fte
 {
+    using Settings = Ixnetec.SignPro.Properties.Settings;
+
     public class SelectModeFtePageViewModel : BindableBase
     {
         private readonly ILicenseService _licenseService;

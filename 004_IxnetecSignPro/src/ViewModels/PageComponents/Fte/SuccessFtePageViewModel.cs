@@ -8,6 +8,8 @@ using System.Windows.Input;
 
 namespace Ixnetec.SignPro.ViewModels.PageComponents.Fte
 {
+    using Settings = Ixnetec.SignPro.Properties.Settings;
+
     public class SuccessFtePageViewModel
     {
         private IRegionManager _regionManger;

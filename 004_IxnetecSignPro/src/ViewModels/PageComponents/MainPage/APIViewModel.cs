@@ -717,8 +717,8 @@ namespace Ixnetec.SignPro.ViewModels.PageComponents.MainPage
                                                                                       signatureServiceFormat,
                                                                                       captureParams.Device.Interface,
                                                                                       out var outputModel,
-                                                                                      extentX: _captureExtentX,
-                                                                                      extentY: _captureExtentY);
+                                                                                      captureExtentX: _captureExtentX,
+                                                                                      captureExtentY: _captureExtentY);
 
                     HandleSigningOperationResult(signingResult);
 
@@ -873,7 +873,7 @@ namespace Ixnetec.SignPro.ViewModels.PageComponents.MainPage
             signatureAppearanceSettings = null;
             captureParams = null;
             encryptionSettings = null;
-            signatureServiceFormat = SignatureFormat.Unspecified;
+            signatureServiceFormat = SignatureFormat.FssB64;
 
             certificate = PrepareSigningCertificate();
             if (certificate == null)
@@ -908,18 +908,19 @@ namespace Ixnetec.SignPro.ViewModels.PageComponents.MainPage
                 SignatureEncryptionCertificate = encryptionCertificate
             };
 
-            // A field's own format overrides the global setting. P7M and CAdES both map to CAdES.
-            // Any other value leaves Unspecified.
+            // A field's own format overrides the global setting. The signing service knows no
+            // container formats: P7M, CAdES and the legacy format all give the FSS signature data,
+            // as any other value does.
             switch (unsignedFieldInfo?.SignatureFormat ?? _signatureSettingsService.SignatureFormat)
             {
                 case Ixnetec.SignPro.Models.Enums.SignatureFormat.P7M:
-                    signatureServiceFormat = SignatureFormat.CAdES;
+                    signatureServiceFormat = SignatureFormat.FssB64;
                     break;
                 case Ixnetec.SignPro.Models.Enums.SignatureFormat.CAdES:
-                    signatureServiceFormat = SignatureFormat.CAdES;
+                    signatureServiceFormat = SignatureFormat.FssB64;
                     break;
                 case Ixnetec.SignPro.Models.Enums.SignatureFormat.IxnetecLegacy:
-                    signatureServiceFormat = SignatureFormat.IxnetecLegacy;
+                    signatureServiceFormat = SignatureFormat.FssB64;
                     break;
             }
 

@@ -13,6 +13,8 @@ using Ixnetec.SignPro.Services;
 
 namespace Ixnetec.SignPro.ViewModels.PageComponents.MainPage
 {
+    using Settings = Ixnetec.SignPro.Properties.Settings;
+
     /// <summary>
     /// Holds one library category's documents, its search state and its saved sort order.
     /// </summary>

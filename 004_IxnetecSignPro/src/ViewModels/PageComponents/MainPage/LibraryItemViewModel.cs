@@ -7,7 +7,7 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Input;
-using Unity.Attributes;
+using Unity;
 using Ixnetec.SignPro.Common;
 using Ixnetec.SignPro.Framework.PubSubEvents;
 using Ixnetec.SignPro.Models;
@@ -33,7 +33,7 @@ namespace Ixnetec.SignPro.ViewModels.PageComponents.MainPage
         public LibraryItemModel Model => _model;
         public string SearchValue { get; }
 
-        [Unity.Attributes.Dependency]
+        [Unity.Dependency]
         public IEventAggregator EventAggregator { get; set; }
 
         public ICommand DeleteCommand

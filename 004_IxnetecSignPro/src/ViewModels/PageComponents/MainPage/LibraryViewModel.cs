@@ -15,7 +15,7 @@ using Ixnetec.SignPro.Services.Licensing;
 using Ixnetec.SignPro.Services.Signatures;
 using Ixnetec.SignPro.Services.Watermark;
 using Ixnetec.SignPro.ViewModels.Dialogs;
-using Ixnetec.SignPro.ViewModels.MessageDialogs;
+using Ixnetec.SignPro.Views.Dialogs;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,10 +33,9 @@ namespace Ixnetec.SignPro.ViewModels.PageComponents.MainPage
     public class LibraryViewModel : BindableBase, INavigationAware
     {
         /// <summary>
-        /// nameof yields the literal "OpenFilePath", which is the key navigation callers must use
-        /// to pass a file to open.
+        /// The key navigation callers must use to pass a file to open.
         /// </summary>
-        public const string OpenFileParameterKeyName = nameof(OpenFilePath);
+        public const string OpenFileParameterKeyName = "OpenFilePath";
 
         private readonly IEventAggregator _eventAggregator;
         /// <summary>
@@ -365,9 +364,9 @@ namespace Ixnetec.SignPro.ViewModels.PageComponents.MainPage
                 // removed, so no selection event published during the removal reaches it. It is
                 // re-attached afterwards.
                 _eventAggregator.GetEvent<LibraryItemSelectedEvent>().Unsubscribe(OnLibraryItemSelected);
-                foreach (LibraryCategoryViewModel category in Categories)
+                foreach (LibraryCategoryViewModel libraryCategory in Categories)
                 {
-                    category.Documents.Remove(category.Documents.FirstOrDefault(d => d.Path == path));
+                    libraryCategory.Documents.Remove(libraryCategory.Documents.FirstOrDefault(d => d.Path == path));
                 }
                 _eventAggregator.GetEvent<LibraryItemSelectedEvent>().Subscribe(OnLibraryItemSelected);
             }

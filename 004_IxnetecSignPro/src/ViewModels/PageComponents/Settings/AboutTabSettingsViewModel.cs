@@ -18,6 +18,8 @@ using Ixnetec.Licensing;
 
 namespace Ixnetec.SignPro.ViewModels.PageComponents.Settings
 {
+	using Settings = Ixnetec.SignPro.Properties.Settings;
+
 	/// <summary>
 	/// Represents the ViewModel for the About Tab in Settings view.
 	/// </summary>

@@ -11,6 +11,8 @@ using System;
 
 namespace Ixnetec.SignPro.ViewModels.PageComponents.Settings
 {
+    using Settings = Ixnetec.SignPro.Properties.Settings;
+
     public class DeviceManagerSettingsViewModel : BindableBase
     {
         #region Fields
@@ -69,7 +71,7 @@ namespace Ixnetec.SignPro.ViewModels.PageComponents.Settings
                 {
                     // The NONE entry clears the stored default device; any other device is stored
                     // as "Name" or, when it has a serial number, "Name;Serial".
-                    if (_preferredDevice.Type == IxnetecSignatureCaptureLibrary.DeviceType.NONE)
+                    if (_preferredDevice.Type == IxnetecSignatureCaptureLibrary.DeviceType.DeviceType_None)
                     {
                         Settings.Default.DefaultDevice = null;
                     }

@@ -15,6 +15,8 @@ using Ixnetec.SignPro.ViewModels.Dialogs;
 
 namespace Ixnetec.SignPro.ViewModels.PageComponents.Settings
 {
+	using Settings = Ixnetec.SignPro.Properties.Settings;
+
 	public class GeneralTabViewModel : BindableBase
 	{
 

@@ -9,7 +9,6 @@ using Prism.Commands;
 using Prism.Events;
 using Ixnetec.SignPro.Enums;
 using Ixnetec.SignPro.Framework;
-using Ixnetec.SignPro.Framework.Interfaces;
 using Ixnetec.SignPro.Framework.PubSubEvents;
 using Ixnetec.SignPro.Helpers;
 using Ixnetec.SignPro.Models;

@@ -1,7 +1,5 @@
 using System.Windows;
 using Ixnetec.SignPro.Framework;
-using Ixnetec.SignPro.Framework.BaseTypes;
-using Ixnetec.SignPro.Framework.Interfaces;
 using Ixnetec.SignPro.Framework.PubSubEvents;
 using Ixnetec.SignPro.Helpers;
 using Ixnetec.SignPro.Models;

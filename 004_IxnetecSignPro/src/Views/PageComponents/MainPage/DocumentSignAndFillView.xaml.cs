@@ -1,9 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
-using Ixnetec.SignPro.Constants;
 using Ixnetec.SignPro.Controls.SignProPdfViewer;
 using Ixnetec.SignPro.Helpers;
-using Ixnetec.SignPro.Services.AppServices;
 using Ixnetec.SignPro.ViewModels.PageComponents.MainPage;
 
 namespace Ixnetec.SignPro.Views.PageComponents.MainPage

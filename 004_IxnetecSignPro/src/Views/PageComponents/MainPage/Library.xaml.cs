@@ -1,10 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using Ixnetec.SignPro.Constants;
 using Ixnetec.SignPro.Helpers;
 using Ixnetec.SignPro.Services;
-using Ixnetec.SignPro.Services.AppServices;
 using Ixnetec.SignPro.ViewModels.PageComponents.MainPage;
 
 namespace Ixnetec.SignPro.Views.PageComponents.MainPage
