@@ -2,6 +2,7 @@
 // fields and signatures, read from the widget and signature dictionaries.
 using System;
 using System.Linq;
+using System.Text;
 using Org.BouncyCastle.Cms;
 using Org.BouncyCastle.X509;
 using PS = PdfSharp.Pdf;
@@ -115,15 +116,21 @@ namespace IxnetecPDFSDK
             return array.Elements.Select(e => (int)(PDFEngine.NumberOf(e) ?? 0)).ToArray();
         }
 
-        /// <summary>The CMS signer over the signed bytes, and its certificate.</summary>
+        /// <summary>
+        /// The CMS signer over the signed bytes, and its certificate. The signature is read from the
+        /// file's bytes between the two ranges (it is not encrypted, even in an encrypted document).
+        /// </summary>
         private X509Certificate SignerCertificate(out SignerInformation signer)
         {
             int[] range = ByteRange();
             byte[] file = _engine.Bytes;
+            if (range.Length != 4 || range[0] != 0 || range[1] < 1 || range[2] <= range[1] + 1 || range[3] < 0 ||
+                (long)range[2] + range[3] > file.Length || file[range[1]] != '<' || file[range[2] - 1] != '>')
+                throw new FormatException("The signature's byte range doesn't frame its Contents.");
             var signed = new byte[range[1] + range[3]];
             Buffer.BlockCopy(file, range[0], signed, 0, range[1]);
             Buffer.BlockCopy(file, range[2], signed, range[1], range[3]);
-            byte[] contents = ((PS.PdfString)PDFEngine.Resolve(Value.Elements["/Contents"])).Value.Select(c => (byte)c).ToArray();
+            byte[] contents = CmsSignature.FromHex(Encoding.ASCII.GetString(file, range[1] + 1, range[2] - range[1] - 2));
             var cms = new CmsSignedData(new CmsProcessableByteArray(signed), contents);
             signer = cms.GetSignerInfos().GetSigners().Cast<SignerInformation>().First();
             var sid = signer.SignerID;

@@ -1,12 +1,13 @@
-// Stands in for the maker's signing engine (IxnetecPDFSDK.PDFEngine): loads a document through
-// PDFsharp and reads its pages, widgets, permissions and signatures.
+// Stands in for the maker's signing engine (IxnetecPDFSDK.PDFEngine): loads (and repairs) a document
+// through the PDF stand-in's documents over PDFsharp, reads its pages, widgets, permissions and
+// signatures, and signs it, appending each signature as an incremental update.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Security.Cryptography;
-using PdfSharp.Pdf.IO;
+using Patagames.Pdf.Net.Exceptions;
+using PatagamesDocument = Patagames.Pdf.Net.PdfDocument;
 using PS = PdfSharp.Pdf;
 using PSA = PdfSharp.Pdf.Advanced;
 
@@ -14,11 +15,10 @@ namespace IxnetecPDFSDK
 {
     public class PDFEngine : IDisposable
     {
-        private static readonly PropertyInfo TrailerProperty =
-            typeof(PS.PdfDocument).GetProperty("Trailer", BindingFlags.Instance | BindingFlags.NonPublic);
-
         private byte[] _bytes;
-        private PS.PdfDocument _document;
+        private byte[] _repaired;
+        private string _password;
+        private PatagamesDocument _document;
         private int _pageIndex = -1;
 
         /// <summary>Loads the document from the whole stream, read from its start.</summary>
@@ -30,19 +30,33 @@ namespace IxnetecPDFSDK
                 stream.Position = 0;
             var buffer = new MemoryStream();
             stream.CopyTo(buffer);
-            _bytes = buffer.ToArray();
-            _document = PdfReader.Open(new MemoryStream(_bytes, false), string.IsNullOrEmpty(password) ? null : password, PdfDocumentOpenMode.Import);
+            byte[] data = buffer.ToArray();
+            _password = string.IsNullOrEmpty(password) ? null : password;
+            _repaired = null;
             _pageIndex = -1;
+            try
+            {
+                Open(data);
+            }
+            catch (BadFormatException)
+            {
+                // A file whose cross-reference can't be read is opened through one rebuilt from
+                // its objects; when that fails too, the first error stands.
+                byte[] rebuilt = CrossReference.Rebuild(data);
+                if (rebuilt == null || !TryOpen(rebuilt))
+                    throw;
+                _repaired = rebuilt;
+            }
         }
 
         /// <summary>
-        /// Returns the bytes of a rebuilt file when the loaded one needed repair; a file PDFsharp
-        /// reads needs none, so this returns an empty array and the caller keeps its own bytes.
+        /// The bytes of the repaired file when the loaded one could only be read through a rebuilt
+        /// cross-reference; else an empty array, and the caller keeps its own bytes.
         /// </summary>
         public byte[] repairDocument()
         {
             Loaded();
-            return new byte[0];
+            return _repaired == null ? new byte[0] : (byte[])_repaired.Clone();
         }
 
         /// <summary>True when a signature field holds a signature value.</summary>
@@ -52,12 +66,14 @@ namespace IxnetecPDFSDK
 
         public void closeDocument()
         {
+            _document?.Dispose();
             _document = null;
             _bytes = null;
+            _repaired = null;
             _pageIndex = -1;
         }
 
-        public int getPageCount() => Document.PageCount;
+        public int getPageCount() => Document.Pages.Count;
 
         /// <summary>Opens a page by its 1-based number.</summary>
         public void openPage(int pageNumber)
@@ -75,7 +91,7 @@ namespace IxnetecPDFSDK
             if (_pageIndex < 0)
                 throw new InvalidOperationException("No page is open.");
             var annotations = new List<Annotation>();
-            if (Resolve(Document.Pages[_pageIndex].Elements["/Annots"]) is PS.PdfArray annots)
+            if (Resolve(Document.Pages.GetPageDictionary(_pageIndex).Elements["/Annots"]) is PS.PdfArray annots)
             {
                 foreach (PS.PdfItem item in annots.Elements)
                 {
@@ -122,32 +138,81 @@ namespace IxnetecPDFSDK
         /// <summary>The P entry of the encryption dictionary; an unencrypted document permits all (-1).</summary>
         public DocumentInfo getDocumentInfo()
         {
-            var trailer = (PS.PdfDictionary)TrailerProperty.GetValue(Document);
             int permissions = -1;
-            if (Resolve(trailer.Elements["/Encrypt"]) is PS.PdfDictionary encrypt && NumberOf(encrypt.Elements["/P"]) is double p)
+            if (Resolve(Document.Trailer.Elements["/Encrypt"]) is PS.PdfDictionary encrypt && NumberOf(encrypt.Elements["/P"]) is double p)
                 permissions = unchecked((int)(long)p);
             return new DocumentInfo { permissions = new Permissions(permissions) };
         }
 
-        /// <summary>Signing with a certificate is not part of this stand-in yet.</summary>
+        /// <summary>
+        /// Signs the field signatureData.fieldName (made on the open page at left, bottom, right,
+        /// top when the document has no such field) with the key of the PFX certificate, or through
+        /// signatureData.signExternal when no certificate is given, and appends the signature as an
+        /// incremental update; with signatureData.encrypt the document is encrypted first.
+        /// </summary>
         public void signDocument(SignatureData signatureData, byte[] pfxCertificate, string certificatePassword, float left, float bottom, float right, float top)
         {
-            throw new NotSupportedException("This stand-in of the signing engine does not sign documents.");
+            if (signatureData == null)
+                throw new ArgumentNullException(nameof(signatureData));
+            Loaded();
+            if (_pageIndex < 0)
+                throw new InvalidOperationException("No page is open.");
+            CmsSignature signer = signatureData.signExternal != null && pfxCertificate == null
+                ? CmsSignature.External(signatureData.signExternal)
+                : CmsSignature.FromPfx(pfxCertificate, certificatePassword);
+
+            if (signatureData.encrypt && !(Resolve(Document.Trailer.Elements["/Encrypt"]) is PS.PdfDictionary))
+            {
+                if (isSigned())
+                    throw new InvalidOperationException("A signed document can't be encrypted: encrypting writes it anew, which breaks its signatures.");
+                string password = string.IsNullOrEmpty(signatureData.ownerPassword) ? signatureData.userPassword : signatureData.ownerPassword;
+                byte[] encrypted = SignatureWriter.Encrypt(_bytes, _password, signatureData);
+                _password = string.IsNullOrEmpty(password) ? null : password;
+                Open(encrypted);
+            }
+
+            byte[] signed = new SignatureWriter(Document, _pageIndex, isSigned()).Sign(signatureData, signer, left, bottom, right, top);
+            Open(signed);
         }
 
         public void Dispose() => closeDocument();
 
         internal byte[] Bytes => Loaded();
 
-        private PS.PdfDocument Document => _document ?? throw new InvalidOperationException("No document is loaded.");
+        private PatagamesDocument Document => _document ?? throw new InvalidOperationException("No document is loaded.");
 
         private byte[] Loaded() => _bytes ?? throw new InvalidOperationException("No document is loaded.");
+
+        private void Open(byte[] data)
+        {
+            PatagamesDocument document = PatagamesDocument.Load(data, null, _password);
+            _document?.Dispose();
+            _document = document;
+            _bytes = data;
+        }
+
+        private bool TryOpen(byte[] data)
+        {
+            try
+            {
+                Open(data);
+                return true;
+            }
+            catch (BadFormatException)
+            {
+                return false;
+            }
+        }
 
         /// <summary>Every terminal field of the AcroForm.</summary>
         private IEnumerable<PS.PdfDictionary> Fields()
         {
-            var catalog = Resolve(((PS.PdfDictionary)TrailerProperty.GetValue(Document)).Elements["/Root"]) as PS.PdfDictionary;
-            var acroForm = catalog == null ? null : Resolve(catalog.Elements["/AcroForm"]) as PS.PdfDictionary;
+            return Fields(Document);
+        }
+
+        internal static List<PS.PdfDictionary> Fields(PatagamesDocument document)
+        {
+            var acroForm = Resolve(document.RootDictionary.Elements["/AcroForm"]) as PS.PdfDictionary;
             var fields = new List<PS.PdfDictionary>();
             if (acroForm != null)
                 Collect(Resolve(acroForm.Elements["/Fields"]) as PS.PdfArray, fields, new HashSet<PS.PdfDictionary>());

@@ -137,5 +137,7 @@ namespace IxnetecPDFSDK
         public bool encrypt;
         public string ownerPassword;
         public string userPassword;
+        /// <summary>What the encrypted document permits to a user who opens it with the user password.</summary>
+        public Permissions permissions;
     }
 }

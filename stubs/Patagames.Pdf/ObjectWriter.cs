@@ -86,6 +86,15 @@ namespace Patagames.Pdf
             var removed = document.Baseline.Keys.Where(number => !current.ContainsKey(number)).OrderBy(n => n).ToList();
             if (changed.Count == 0 && removed.Count == 0)
                 return (byte[])document.Original.Clone();
+            // Each update of an encrypted document lists its encryption dictionary again: PDFsharp
+            // resolves a trailer's Encrypt entry only through the section that trailer closes, and
+            // can't read a file with two updates otherwise.
+            if (PdfTypeBase.Resolve(document.Trailer.Elements["/Encrypt"]) is PS.PdfObject encryption && encryption.Reference != null &&
+                changed.All(pair => pair.Key != encryption.Reference.ObjectNumber))
+            {
+                changed.Add(new KeyValuePair<int, PS.PdfObject>(encryption.Reference.ObjectNumber, encryption));
+                changed.Sort((a, b) => a.Key.CompareTo(b.Key));
+            }
 
             var output = new MemoryStream();
             output.Write(document.Original, 0, document.Original.Length);
