@@ -25,6 +25,7 @@ using Ixnetec.SignPro.Services.FormFields;
 using Ixnetec.SignPro.Services.Licensing;
 using Ixnetec.SignPro.Services.Permissions;
 using Ixnetec.SignPro.Services.Screens;
+using Ixnetec.SignPro.Services.Search;
 using Ixnetec.SignPro.Services.Signatures;
 using Ixnetec.SignPro.Services.StuIdle;
 using Ixnetec.SignPro.Services.UndoRedoService;
@@ -59,11 +60,20 @@ namespace Ixnetec.SignPro
             containerRegistry.Register<IEnterpriseAPI<PdfDocumentModel>, PdfiumEnterpriseAPI>();
             containerRegistry.Register<IFormFieldService<PdfDocumentModel>, PdfiumFormFieldService>();
             containerRegistry.Register<IPdfPermissionService<PdfDocumentModel>, PdfPermissionService>();
+            containerRegistry.Register<IPdfSearchService<PdfDocument>, PdfSearchService>();
             containerRegistry.Register<IUniqueNameTemplateProvider<FormFieldType>, LocalizedUniqueNameTemplateProvider>();
             containerRegistry.Register<IFieldUniqueNameGenerator<FormFieldType, INameConflictAware>, UniqueNameGenerator<FormFieldType, INameConflictAware>>();
             containerRegistry.Register<IScreenManager<System.Windows.Forms.Screen>, FormsScreenManager>();
             containerRegistry.Register<IAdminConfigurationService, AdminConfigurationXmlService>();
             containerRegistry.Register<IUndoRedoService, UndoRedoService>();
+            // One log file, held open; one library service, kept in step with LibraryItemUpdatedEvent.
+            containerRegistry.RegisterSingleton<ILogger, FileLogger>();
+            containerRegistry.RegisterSingleton<ILibraryItemService, LibraryItemService>();
+            containerRegistry.Register<IPdfDocumentService, PdfDocumentService>();
+            containerRegistry.Register<ICertificateService, CertificateService>();
+            containerRegistry.Register<IFileSystemStoreService, CertificateService>();
+            containerRegistry.Register<ISignatureSettingsService, SignatureSettingsService>();
+            containerRegistry.Register<IMailClientService, MailClientService>();
 
             containerRegistry.RegisterForNavigation<FtePage>();
             containerRegistry.RegisterForNavigation<MainPage>();

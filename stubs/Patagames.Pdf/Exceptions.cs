@@ -11,6 +11,14 @@ namespace Patagames.Pdf.Net.Exceptions
         }
     }
 
+    /// <summary>The document is encrypted and the password given (or none) does not open it.</summary>
+    public class InvalidPasswordException : Exception
+    {
+        public InvalidPasswordException(string message) : base(message)
+        {
+        }
+    }
+
     public class FontNotFoundException : Exception
     {
         public FontNotFoundException(string message) : base(message)

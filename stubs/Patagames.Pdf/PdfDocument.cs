@@ -69,12 +69,16 @@ namespace Patagames.Pdf.Net
             PS.PdfDocument doc;
             try
             {
-                doc = PdfReader.Open(new MemoryStream(data, false), string.IsNullOrEmpty(password) ? null : password, PdfDocumentOpenMode.Import);
+                // PDFsharp asks the provider only when the password does not open the document.
+                doc = PdfReader.Open(new MemoryStream(data, false), string.IsNullOrEmpty(password) ? null : password, PdfDocumentOpenMode.Import,
+                    args => args.Abort = true);
             }
             catch (Exception e)
             {
                 throw new BadFormatException("The data is not a PDF document that can be read: " + e.Message, e);
             }
+            if (doc == null)
+                throw new InvalidPasswordException("The password does not open the document.");
             return new PdfDocument(doc, (byte[])data.Clone(), password, forms);
         }
 

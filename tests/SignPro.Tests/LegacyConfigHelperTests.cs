@@ -20,6 +20,9 @@ namespace SignPro.Tests
         {
             WriteLegacyConfig("1.0.0.0", "C:\\Old");
             WriteLegacyConfig("2.1.0.0", "C:\\Newest");
+            // The data folder is taken over only while it doesn't exist; other tests' services make it.
+            if (Directory.Exists(Constants.DataFolder))
+                Directory.Delete(Constants.DataFolder, true);
             Directory.CreateDirectory(Constants.LegacyDataFolder);
             File.WriteAllText(Path.Combine(Constants.LegacyDataFolder, "lite.db"), "library");
 
@@ -31,6 +34,8 @@ namespace SignPro.Tests
             Assert.Equal("library", File.ReadAllText(Path.Combine(Constants.DataFolder, "lite.db")));
             Assert.False(Directory.Exists(Path.Combine(_local, "Sign_Pro_PDF.exe_Url_legacy")));
             Assert.Contains(log, line => line.StartsWith("Migrating Settings from"));
+            // The taken-over lite.db is no database for the other tests.
+            Directory.Delete(Constants.DataFolder, true);
         }
 
         [Fact]

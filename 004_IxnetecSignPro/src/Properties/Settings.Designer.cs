@@ -155,6 +155,19 @@ namespace Ixnetec.SignPro.Properties {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.SettingsManageabilityAttribute(global::System.Configuration.SettingsManageability.Roaming)]
+        [global::System.Configuration.DefaultSettingValueAttribute("SignAndFill")]
+        public global::Ixnetec.SignPro.Models.Enums.PdfDocumentMode DefaultPdfDocumentMode {
+            get {
+                return ((global::Ixnetec.SignPro.Models.Enums.PdfDocumentMode)(this["DefaultPdfDocumentMode"]));
+            }
+            set {
+                this["DefaultPdfDocumentMode"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.SettingsManageabilityAttribute(global::System.Configuration.SettingsManageability.Roaming)]
         [global::System.Configuration.DefaultSettingValueAttribute("Auto")]
         public global::Ixnetec.SignPro.Models.Enums.SignatureDeviceSelectionMode DeviceSelectionMode {
             get {

@@ -39,16 +39,29 @@ namespace Ixnetec.SignPro.Services.Sharing
 				stream.Dispose();
 			}
 
+			SendEmail(tempFilePath, documentName, "", null);
+		}
+
+		/// <summary>
+		/// Opens a draft with the file attached in the user's default mail client.
+		/// </summary>
+		/// <param name="filePath">The PDF file to attach.</param>
+		/// <param name="documentName">The attachment's name.</param>
+		/// <param name="subject">The subject of the email.</param>
+		/// <param name="body">The body of the email.</param>
+		internal void SendEmail(string filePath, string documentName, string subject, string body)
+		{
 			// MailMessage.Save needs a From address, so a placeholder is set and then removed from
 			// the saved .eml text.
 			var mailMessage = new MailMessage
 			{
 				From = new MailAddress(FakeEmailSender),
-				Subject = "",
+				Subject = subject,
+				Body = body,
 				IsBodyHtml = true
 			};
 
-			var attachment = new Attachment(tempFilePath)
+			var attachment = new Attachment(filePath)
 			{
 				ContentType =
 					new System.Net.Mime.ContentType(System.Net.Mime.MediaTypeNames.Application.Pdf),

@@ -26,6 +26,7 @@ using Ixnetec.SignPro.Services.Extensions;
 using Ixnetec.SignPro.Services.FormFields;
 using Ixnetec.SignPro.Services.Helpers;
 using TextMarkupAnnotationInfo = Ixnetec.SignPro.Models.TextMarkupAnnotationInfo;
+using PdfDateTimeHelper = Ixnetec.SignPro.Helpers.PdfDateTimeHelper;
 
 namespace Ixnetec.SignPro.Controls.SignProPdfViewer
 {

@@ -59,7 +59,7 @@ namespace Ixnetec.SignPro.ViewModels.Pages
             {
                 SetProperty(ref _currentPdfDocument, value);
 
-                _saveCommand.RaiseCanExecuteChanged();
+                SaveCommand.RaiseCanExecuteChanged();
                 RotateCommand.RaiseCanExecuteChanged();
 
                 if (value != null)
@@ -133,6 +133,15 @@ namespace Ixnetec.SignPro.ViewModels.Pages
 
         public DelegateCommand OpenFileCommand =>
             _openFileCommand ?? (_openFileCommand = new DelegateCommand(OpenFile));
+
+        /// <summary>
+        /// Undo and redo are asked of the document shown; its view model keeps the history.
+        /// </summary>
+        public DelegateCommand UndoCommand =>
+            _undoCommand ?? (_undoCommand = new DelegateCommand(() => _eventAggregator.GetEvent<UndoRequestedEvent>().Publish()));
+
+        public DelegateCommand RedoCommand =>
+            _redoComand ?? (_redoComand = new DelegateCommand(() => _eventAggregator.GetEvent<RedoRequestedEvent>().Publish()));
 
         public MainPageViewModel(
             IEventAggregator eventAggregator,

@@ -39,6 +39,18 @@ namespace Ixnetec.SignPro.Views.Dialogs
             // members moves the default.
             Validity.SelectedIndex = 4;
         }
+
+        /// <summary>
+        /// A password box can't be bound, so each change is handed to the view model.
+        /// </summary>
+        private void OnPasswordChanged(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is CreateCertificateViewModel viewModel)
+            {
+                viewModel.Password = PasswordBox.SecurePassword;
+                viewModel.ConfirmPassword = ConfirmPasswordBox.SecurePassword;
+            }
+        }
     }
 }
 
@@ -66,6 +78,10 @@ namespace Ixnetec.SignPro.Views.Dialogs
             // selected.
             EulaRichTextBox.Selection.Select(EulaRichTextBox.Document.ContentStart, EulaRichTextBox.Document.ContentStart);
             EulaRichTextBox.ScrollToHome();
+
+            // The privacy notice and third-party licences, on the first tab, are loaded the same way.
+            TplaRichTextBox.Selection.Load(new MemoryStream(Encoding.Default.GetBytes(Properties.Resources.TplaRTF)), DataFormats.Rtf);
+            TplaRichTextBox.Selection.Select(TplaRichTextBox.Document.ContentStart, TplaRichTextBox.Document.ContentStart);
         }
     }
 }
@@ -122,6 +138,17 @@ namespace Ixnetec.SignPro.Views.Dialogs
         public PasswordPromptView()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// A password box can't be bound, so each change is handed to the view model.
+        /// </summary>
+        private void OnPasswordChanged(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is PasswordPromptViewModel viewModel)
+            {
+                viewModel.Password = PasswordBox.SecurePassword;
+            }
         }
     }
 }

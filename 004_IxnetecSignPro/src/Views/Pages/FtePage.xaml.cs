@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Controls;
 
 namespace Ixnetec.SignPro.Views.Pages
@@ -13,6 +14,14 @@ namespace Ixnetec.SignPro.Views.Pages
         public FtePage()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Each step asks for the next one when it is done.
+        /// </summary>
+        private void OnNavigationRequest(object sender, EventArgs e)
+        {
+            FlipView.NextPage();
         }
     }
 }

@@ -1,5 +1,7 @@
 using System;
+using System.Windows;
 using Ixnetec.SignPro.Controls;
+using Ixnetec.SignPro.ViewModels.PageComponents.Fte;
 
 namespace Ixnetec.SignPro.Views.PageComponents.Fte
 {
@@ -11,6 +13,13 @@ namespace Ixnetec.SignPro.Views.PageComponents.Fte
         public CreateCertificateFtePage()
         {
             InitializeComponent();
+            // While the certificate is made the page waits; once it is done, the fade to the done
+            // mark leads on to the next page.
+            if (DataContext is CreateCertificateFtePageViewModel viewModel)
+            {
+                viewModel.CreateCertificateStarted += (sender, e) => VisualStateManager.GoToElementState(MainGrid, "WaitingVisualState", true);
+                viewModel.CreateCertificateFinish += (sender, e) => VisualStateManager.GoToElementState(MainGrid, "DoneVisualState", true);
+            }
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using Prism.Mvvm;
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using Ixnetec.SignPro.ViewModels.PageComponents.Fte;
 
 namespace Ixnetec.SignPro.Views.PageComponents.Fte
 {
@@ -34,6 +35,11 @@ namespace Ixnetec.SignPro.Views.PageComponents.Fte
         public SelectModeFtePage()
         {
             InitializeComponent();
+            // The view model is wired inside InitializeComponent; a chosen mode moves the wizard on.
+            if (DataContext is SelectModeFtePageViewModel viewModel)
+            {
+                viewModel.ModeSelectionFinished += (sender, e) => NavigateToNextPage();
+            }
         }
 
         /// <summary>

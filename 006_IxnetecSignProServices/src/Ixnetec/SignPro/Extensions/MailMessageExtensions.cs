@@ -34,7 +34,7 @@ namespace Ixnetec.SignPro.Extensions
                 var assembly = typeof(SmtpClient).Assembly;
                 var mailWriterType = assembly.GetType("System.Net.Mail.MailWriter");
 
-                var mailWriterContructor = mailWriterType.GetConstructor(
+                var mailWriterContructor = mailWriterType?.GetConstructor(
                     BindingFlags.Instance | BindingFlags.NonPublic,
                     null,
                     new[] { typeof(Stream) },
