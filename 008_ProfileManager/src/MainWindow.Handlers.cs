@@ -200,7 +200,8 @@ namespace ProfileManager
             }
         }
 
-        /// <summary>Goes to the crumb's component under the crumb's semantic path.</summary>
+        /// <summary>Goes to the crumb's component under the crumb's semantic path; a crumb without a
+        /// page (content, layout: no tab) only opens its children.</summary>
         private void Breadcrumb_CrumbSelected(NovaCrumb crumb)
         {
             List<NovaCrumb> chain = CrumbChain(NovaUtil.Instance.Crumbs, crumb);
@@ -208,7 +209,10 @@ namespace ProfileManager
             {
                 return;
             }
-            NovaStateMachine.Instance.Jump(crumb.Component, string.Concat(chain.Select(c => c.SemanticName + "/")));
+            if (NovaUtil.Instance.Views[crumb.Component].GuiHandler != null)
+            {
+                NovaStateMachine.Instance.Jump(crumb.Component, string.Concat(chain.Select(c => c.SemanticName + "/")));
+            }
             SelectCrumb(string.Concat(chain.Select(c => c.Name + "\\")));
         }
 
