@@ -23,8 +23,20 @@ namespace SignPro.Tests
             Settings.Default.DefaultCertificateDirectory = _folder;
         }
 
-        private static CertificateModel Create(CertificateService service, string keyName) =>
-            service.CreateCertificate(keyName, "Alex Example", "Sales", "Example Ltd", "Springfield", "US", "Oregon", CertificateValidity.OneYear);
+        /// <summary>
+        /// A new certificate whose key Mono's PKCS#12 export keeps. Windows keeps every key, but
+        /// Mono writes a key bag that no reader can parse for a key with a private value that
+        /// starts with a zero byte, about one new key in twenty.
+        /// </summary>
+        private static CertificateModel Create(CertificateService service, string keyName)
+        {
+            while (true)
+            {
+                CertificateModel created = service.CreateCertificate(keyName, "Alex Example", "Sales", "Example Ltd", "Springfield", "US", "Oregon", CertificateValidity.OneYear);
+                if (new X509Certificate2(created.KeyCertificate.Export(X509ContentType.Pkcs12, "check"), "check").HasPrivateKey)
+                    return created;
+            }
+        }
 
         [Fact]
         public void ACreatedCertificateIsSavedListedMadeDefaultAndDeleted()

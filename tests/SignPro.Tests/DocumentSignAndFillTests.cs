@@ -46,8 +46,12 @@ namespace SignPro.Tests
         public DocumentSignAndFillTests()
         {
             TestEnvironment.Isolate();
-            // Not under the temp folder, where a quick save would ask for a destination.
-            _folder = Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "documents-" + Guid.NewGuid().ToString("N"))).FullName;
+            // Not under the temp folder, where a quick save would ask for a destination: beside the
+            // tests, or in the user's folder when the tests are under the temp folder themselves.
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            if (root.Contains(Path.GetDirectoryName(Path.GetTempPath())))
+                root = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+            _folder = Directory.CreateDirectory(Path.Combine(root, "documents-" + Guid.NewGuid().ToString("N"))).FullName;
         }
 
         public void Dispose()
@@ -135,6 +139,70 @@ namespace SignPro.Tests
             var group = Assert.IsType<RadioButtonFormFieldModel>(Assert.Single(new PdfiumFormFieldService().LoadFormFields(reopened.DocumentModel)));
             Assert.Equal(((GeneralFormFieldViewModel)viewModel.FormFields.First()).RadioButtonGroup, group.Name);
             Assert.Equal(new[] { "yes", "no" }, group.RadioButtons.Select(button => button.ChoiceValue));
+            reopened.Dispose();
+            document.Dispose();
+        }
+
+        [Fact]
+        public void SavingWritesTheDeletedMovedAndRetypedFieldsOfTheDocument()
+        {
+            string path = WritePdf("template.pdf", new[] { "A form" });
+            PdfDocumentModel formModel = _documentService.Load(path, 0).Result;
+            var formFieldService = new PdfiumFormFieldService();
+            formFieldService.AddFormField(new TextFormFieldModel { Name = "Surname", Value = "Smith", Rect = new System.Windows.Rect(72, 600, 150, 20) }, ref formModel);
+            formFieldService.AddFormField(new TextFormFieldModel { Name = "Comments", Rect = new System.Windows.Rect(72, 500, 150, 60) }, ref formModel);
+            formFieldService.AddFormField(new CheckBoxFormFieldModel { Name = "Agree", Rect = new System.Windows.Rect(72, 450, 20, 20) }, ref formModel);
+            Assert.True(_documentService.TrySave(formModel, path));
+            formModel.Dispose();
+            PdfDocumentViewModel document = Open(path);
+            PdfDocumentViewModel reopened = null;
+            _eventAggregator.GetEvent<DocumentOpenedEvent>().Subscribe(saved => reopened = saved);
+            var viewModel = NewViewModel();
+            Navigate(viewModel, document);
+            GeneralFormFieldViewModel Field(string name) => viewModel.FormFields.OfType<GeneralFormFieldViewModel>().Single(f => f.Model.Name == name);
+
+            Field("Agree").DeleteCommand.Execute(null);
+            viewModel.FormFieldPositionChangedCommand.Execute(new FormFieldPositionChangedEventArgs(Field("Surname"), new System.Windows.Rect(300, 650, 150, 20)));
+            Field("Comments").Type = FormFieldType.CheckBox;
+            var save = document.Save(true);
+            PumpUntil(() => save.IsCompleted);
+
+            Assert.True(save.Result);
+            Dictionary<string, GeneralFormFieldModel> saved = new PdfiumFormFieldService().LoadFormFields(reopened.DocumentModel).ToDictionary(f => f.Name);
+            Assert.Equal(new[] { "Comments", "Surname" }, saved.Keys.OrderBy(name => name));
+            Assert.Equal((new System.Windows.Rect(300, 650, 150, 20), "Smith"), (saved["Surname"].Rect, saved["Surname"].Value));
+            Assert.Equal(FormFieldType.CheckBox, saved["Comments"].Type);
+            reopened.Dispose();
+            document.Dispose();
+        }
+
+        [Fact]
+        public void ARadioButtonOfTheDocumentMovedStaysInItsGroup()
+        {
+            string path = WritePdf("sizes.pdf", new[] { "Size" });
+            PdfDocumentModel formModel = _documentService.Load(path, 0).Result;
+            var group = new RadioButtonFormFieldModel { Name = "Size", Value = "Medium" };
+            foreach (var (choice, x) in new[] { ("Small", 72), ("Medium", 120) })
+                group.RadioButtons.Add(new RadioButtonFormFieldModel.RadioButton(-1) { ChoiceValue = choice, ButtonRect = new System.Windows.Rect(x, 400, 16, 16) });
+            new PdfiumFormFieldService().AddFormField(group, ref formModel);
+            Assert.True(_documentService.TrySave(formModel, path));
+            formModel.Dispose();
+            PdfDocumentViewModel document = Open(path);
+            PdfDocumentViewModel reopened = null;
+            _eventAggregator.GetEvent<DocumentOpenedEvent>().Subscribe(saved => reopened = saved);
+            var viewModel = NewViewModel();
+            Navigate(viewModel, document);
+
+            var medium = viewModel.FormFields.OfType<GeneralFormFieldViewModel>().Single(f => f.RadioButtonChoiceValue == "Medium");
+            viewModel.FormFieldPositionChangedCommand.Execute(new FormFieldPositionChangedEventArgs(medium, new System.Windows.Rect(200, 300, 16, 16)));
+            var save = document.Save(true);
+            PumpUntil(() => save.IsCompleted);
+
+            Assert.True(save.Result);
+            var saved = Assert.IsType<RadioButtonFormFieldModel>(Assert.Single(new PdfiumFormFieldService().LoadFormFields(reopened.DocumentModel)));
+            Assert.Equal(("Size", "Medium"), (saved.Name, saved.Value));
+            Assert.Equal(new[] { "Small", "Medium" }, saved.RadioButtons.Select(button => button.ChoiceValue));
+            Assert.Equal(new System.Windows.Rect(200, 300, 16, 16), saved.RadioButtons[1].ButtonRect);
             reopened.Dispose();
             document.Dispose();
         }
@@ -251,8 +319,16 @@ namespace SignPro.Tests
             new MainPageViewModel(_eventAggregator, new RegionManager(null), new LibraryItemService(_eventAggregator),
                 new MailClientService(), new PdfiumPageRotationService());
 
-        private PdfDocumentViewModel Open(string path) =>
-            new PdfDocumentViewModel(_documentService.Load(path, 0).Result, path, _documentService) { EventAggregator = _eventAggregator };
+        /// <summary>
+        /// Opens the document on this thread as on the program's UI thread, where what a command
+        /// awaits goes on through the dispatcher (that PumpUntil runs), not beside the test on
+        /// another thread.
+        /// </summary>
+        private PdfDocumentViewModel Open(string path)
+        {
+            SynchronizationContext.SetSynchronizationContext(new DispatcherContext());
+            return new PdfDocumentViewModel(_documentService.Load(path, 0).Result, path, _documentService) { EventAggregator = _eventAggregator };
+        }
 
         private static void Navigate(DocumentSignAndFillViewModel viewModel, PdfDocumentViewModel document)
         {
@@ -277,6 +353,18 @@ namespace SignPro.Tests
                 Dispatcher.PushFrame(frame);
                 Thread.Sleep(10);
             }
+        }
+
+        /// <summary>
+        /// What WPF's DispatcherSynchronizationContext does, which Mono's WindowsBase lacks: posts
+        /// to the dispatcher of the thread that made it.
+        /// </summary>
+        private sealed class DispatcherContext : SynchronizationContext
+        {
+            private readonly Dispatcher _dispatcher = Dispatcher.CurrentDispatcher;
+
+            public override void Post(SendOrPostCallback d, object state) =>
+                _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => d(state)));
         }
 
         /// <summary>

@@ -16,7 +16,8 @@ namespace SignPro.Tests
         }
 
         /// <summary>
-        /// This machine has no program for .eml files.
+        /// No program opens .eml files: Mono looks for one (xdg-open and the like) on a search path
+        /// that here holds only an empty folder, whatever the machine has installed.
         /// </summary>
         [Fact]
         public void SharingWithoutAMailClientIsReported()
@@ -24,10 +25,19 @@ namespace SignPro.Tests
             string path = Path.Combine(_folder, "contract.pdf");
             File.WriteAllText(path, "%PDF-1.4");
             var service = new MailClientService();
+            string searchPath = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", Directory.CreateDirectory(Path.Combine(_folder, "no-programs")).FullName);
 
-            service.Attach(path);
+            try
+            {
+                service.Attach(path);
 
-            Assert.Throws<NoMailClientException>(() => service.CreateMail(null, null));
+                Assert.Throws<NoMailClientException>(() => service.CreateMail(null, null));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", searchPath);
+            }
         }
 
         [Fact]

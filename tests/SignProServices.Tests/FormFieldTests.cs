@@ -5,6 +5,7 @@ using Ixnetec.SignPro.Models;
 using Ixnetec.SignPro.Models.Enums;
 using Ixnetec.SignPro.Services.FormFields;
 using Ixnetec.SignPro.Services.Signatures;
+using Patagames.Pdf.Net.BasicTypes;
 using Xunit;
 using Rect = System.Windows.Rect;
 
@@ -85,6 +86,38 @@ namespace SignProServices.Tests
             var group = Assert.IsType<RadioButtonFormFieldModel>(service.LoadFormFields(model).Single());
             Assert.Equal(new[] { "Small", "Medium", "Large" }, group.RadioButtons.Select(b => b.ChoiceValue).ToArray());
             Assert.Equal("", group.Value);
+        }
+
+        [Fact]
+        public void AFieldUnderAParentFieldIsRemovedFromItsKidsAndItsPage()
+        {
+            PdfDocumentModel model = TestPdf.Open(TestPdf.Blank(1));
+            var service = new PdfiumFormFieldService();
+            var street = new TextFormFieldModel { Name = "street", Rect = new Rect(72, 600, 200, 20) };
+            var city = new TextFormFieldModel { Name = "city", Rect = new Rect(72, 550, 200, 20) };
+            service.AddFormField(street, ref model);
+            service.AddFormField(city, ref model);
+            // Both under one parent field, as other programs write "address.street".
+            var list = PdfIndirectList.FromPdfDocument(model.Document);
+            var address = PdfTypeDictionary.Create();
+            address.SetAt("T", PdfTypeString.Create("address"));
+            address.SetAt("Kids", PdfTypeArray.Create());
+            list.Add(address);
+            foreach (GeneralFormFieldModel field in new[] { street, city })
+            {
+                var dictionary = list[field.ObjectNumber].As<PdfTypeDictionary>();
+                dictionary.SetIndirectAt("Parent", list, address);
+                address["Kids"].As<PdfTypeArray>().AddIndirect(list, dictionary);
+            }
+            PdfTypeArray fields = model.Document.Root["AcroForm"].As<PdfTypeDictionary>()["Fields"].As<PdfTypeArray>();
+            fields.Clear();
+            fields.AddIndirect(list, address);
+
+            service.RemoveFormField(service.LoadFormFields(model).Single(f => f.Name == "address.street"), ref model);
+
+            model = TestPdf.SaveAndReopen(model);
+            Assert.Equal("address.city", service.LoadFormFields(model).Single().Name);
+            Assert.Single(model.Document.Pages[0].Dictionary["Annots"].As<PdfTypeArray>());
         }
     }
 }

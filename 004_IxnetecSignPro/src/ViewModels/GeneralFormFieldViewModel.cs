@@ -118,7 +118,8 @@ namespace Ixnetec.SignPro.ViewModels
 				{
 					_radioButtonGroupManager.GroupRegistrationChanged += OnGroupRegistrationChanged;
 					RadioButtonChoiceValue = activeRadioButton.ChoiceValue;
-					RadioButtonGroup = activeRadioButton.Metadata.booleanGroup;
+					// A button without the document metadata is in the group that the PDF names.
+					RadioButtonGroup = activeRadioButton.Metadata?.booleanGroup ?? Model.Name;
 				}
 				else
 				{

@@ -18,9 +18,10 @@ using Ixnetec.SignPro.Services.Helpers;
 namespace Ixnetec.SignPro.Services.FormFields
 {
     /// <summary>
-    /// Reads a document's form fields into models and adds new fields to it, through the PDF
-    /// engine's object model. A date field is a text field whose format and keystroke actions are
-    /// Acrobat's AFDate_FormatEx/AFDate_KeystrokeEx with its date format.
+    /// Reads a document's form fields into models, adds new fields to it and changes or removes
+    /// the fields it has, through the PDF engine's object model. A date field is a text field whose
+    /// format and keystroke actions are Acrobat's AFDate_FormatEx/AFDate_KeystrokeEx with its date
+    /// format.
     /// </summary>
     public class PdfiumFormFieldService : IFormFieldService<PdfDocumentModel>
     {
@@ -180,6 +181,67 @@ namespace Ixnetec.SignPro.Services.FormFields
                 widget.SetIntegerAt("Ff", flags);
             fields.AddIndirect(indirectList, widget);
             formField.ObjectNumber = widget.ObjectNumber;
+        }
+
+        /// <summary>
+        /// Removes the field whose object number formField.ObjectNumber is: its widgets leave their
+        /// pages' Annots, and the field its parent's Kids or the AcroForm's Fields. Of a radio group
+        /// whose model lists buttons, only those buttons go, and the group with its last one.
+        /// </summary>
+        public void RemoveFormField(GeneralFormFieldModel formField, ref PdfDocumentModel pdfDocument)
+        {
+            PdfDocument document = pdfDocument.Document;
+            PdfField field = document.FormFill?.InterForm.Fields.FirstOrDefault(f => f.Dictionary.ObjectNumber == formField.ObjectNumber);
+            if (field == null)
+                return;
+            var widgets = new HashSet<int>(field.Controls.Select(control => control.Dictionary.ObjectNumber));
+            if (formField is RadioButtonFormFieldModel radioGroup && radioGroup.RadioButtons?.Count > 0)
+                widgets.IntersectWith(radioGroup.RadioButtons.Select(button => button.ObjectNumber));
+            foreach (PdfPage page in document.Pages)
+                RemoveReferences(page.Dictionary, "Annots", widgets);
+            RemoveReferences(field.Dictionary, "Kids", widgets);
+            if (field.Controls.Any(control => !widgets.Contains(control.Dictionary.ObjectNumber)))
+                return;
+            bool hasParent = field.Dictionary.ContainsKey("Parent");
+            RemoveReferences(hasParent ? field.Dictionary["Parent"].TryAs<PdfTypeDictionary>() : document.Root["AcroForm"].As<PdfTypeDictionary>(),
+                hasParent ? "Kids" : "Fields", new[] { field.Dictionary.ObjectNumber });
+        }
+
+        /// <summary>
+        /// Changes the listed fields that the document has (found by ObjectNumber) in place, so they
+        /// keep their value, appearance and options: the first widget takes the model's rectangle,
+        /// and the required flag, a text field's multiline flag and a date field's format follow
+        /// the model. A field's type and name stay; a radio button is changed by removing and
+        /// adding it.
+        /// </summary>
+        public void SetFormFields(List<GeneralFormFieldModel> formFields, ref PdfDocumentModel pdfDocument)
+        {
+            PdfIndirectList indirectList = PdfIndirectList.FromPdfDocument(pdfDocument.Document);
+            List<PdfField> fields = pdfDocument.Document.FormFill?.InterForm.Fields.ToList() ?? new List<PdfField>();
+            foreach (GeneralFormFieldModel formField in formFields)
+            {
+                PdfField field = fields.FirstOrDefault(f => f.Dictionary.ObjectNumber == formField.ObjectNumber);
+                if (field == null)
+                    continue;
+                field.Controls.First().Dictionary.SetRectAt("Rect", formField.Rect.ToPdfiumRect());
+                int flags = field.Dictionary.GetIntegerBy("Ff") & ~RequiredFlag | (formField.IsRequired ? RequiredFlag : 0);
+                if (formField is TextFormFieldModel text)
+                    flags = text.IsMultiline ? flags | MultilineFlag : flags & ~MultilineFlag;
+                field.Dictionary.SetIntegerAt("Ff", flags);
+                if (formField is DateTimeFormFieldModel date)
+                    field.Dictionary.SetAt("AA", CreateDateActions(indirectList, date.DateTimeFormat ?? ""));
+            }
+        }
+
+        /// <summary>Takes the references to the objects out of the array under key.</summary>
+        private static void RemoveReferences(PdfTypeDictionary dictionary, string key, ICollection<int> objectNumbers)
+        {
+            PdfTypeArray array = dictionary != null && dictionary.ContainsKey(key) ? dictionary[key].TryAs<PdfTypeArray>() : null;
+            for (int i = (array?.Count ?? 0) - 1; i >= 0; i--)
+            {
+                if (objectNumbers.Contains((array[i] as PdfTypeIndirect)?.Number ?? 0))
+                    array.RemoveAt(i);
+            }
         }
 
         private static void AddRadioButtons(PdfDocument document, PdfIndirectList indirectList, PdfTypeArray fields, RadioButtonFormFieldModel radioGroup, PdfField existing)
@@ -378,13 +440,7 @@ namespace Ixnetec.SignPro.Services.FormFields
         public Task<PdfDocumentModel> RemoveFormFields(PdfDocumentModel pdfDocument, IEnumerable<GeneralFormFieldModel> formFields) =>
             throw new NotSupportedException();
 
-        public void RemoveFormField(GeneralFormFieldModel formField, ref PdfDocumentModel pdfDocument) =>
-            throw new NotSupportedException();
-
         public void ActivateFormField(GeneralFormFieldModel formField, ref PdfDocumentModel pdfDocument) =>
-            throw new NotSupportedException();
-
-        public void SetFormFields(List<GeneralFormFieldModel> formFields, ref PdfDocumentModel pdfDocument) =>
             throw new NotSupportedException();
 
         public void SetFormFieldValues(IDictionary<string, string> fieldValues, ref PdfDocumentModel pdfDocument) =>

@@ -46,8 +46,7 @@ namespace Ixnetec.SignPro.Controls.TabNavigation
 
         /// <summary>
         /// Each part's handlers are detached from the old instance before the lookup, so a
-        /// reapplied template leaves no handlers on discarded parts. The opened tabs button has no
-        /// handler, so it is only looked up again.
+        /// reapplied template leaves no handlers on discarded parts.
         /// </summary>
         public override void OnApplyTemplate()
         {
@@ -75,7 +74,17 @@ namespace Ixnetec.SignPro.Controls.TabNavigation
                 _scrollRightButton.Click += OnScrollRightButtonClick;
             }
 
+            if (_openedTabsListButton != null)
+            {
+                _openedTabsListButton.Click -= OnOpenedTabsListButtonClick;
+            }
+
             _openedTabsListButton = GetTemplateChild("OpenedTabsListButton") as Button;
+
+            if (_openedTabsListButton != null)
+            {
+                _openedTabsListButton.Click += OnOpenedTabsListButtonClick;
+            }
 
             if (_openedTabsPopup != null)
             {
@@ -178,6 +187,14 @@ namespace Ixnetec.SignPro.Controls.TabNavigation
 
             _openedTabsPopup.PlacementRectangle = new Rect(
                 horizontalOrigin, verticalOrigin, 0, 0);
+        }
+
+        private void OnOpenedTabsListButtonClick(object sender, RoutedEventArgs e)
+        {
+            if (_openedTabsPopup != null)
+            {
+                _openedTabsPopup.IsOpen = true;
+            }
         }
 
         private void OnScrollViewerSizeChanged(object sender, SizeChangedEventArgs e)

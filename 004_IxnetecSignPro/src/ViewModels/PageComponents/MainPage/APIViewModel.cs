@@ -350,10 +350,10 @@ namespace Ixnetec.SignPro.ViewModels.PageComponents.MainPage
             {
                 OpenedDocument.Document.FormFill?.ForceToKillFocus();
             }));
-            // A document that already carries a signature is saved with the normal flag, otherwise
-            // incremental flags are used together with the opened-document flag.
-            var saveFlag = OpenedDocument.DocumentModel.IsSigned ? SaveFlags.FPDFSAVE_NORMAL :
-                           SaveFlags.FPDFSAVE_INCREMENTAL | SaveFlags.PDFSAVE_DOC_OPENED;
+            // A document that already carries a signature is saved incrementally, together with
+            // the opened-document flag, so that its signatures stay valid; any other is written anew.
+            var saveFlag = OpenedDocument.DocumentModel.IsSigned ? SaveFlags.FPDFSAVE_INCREMENTAL | SaveFlags.PDFSAVE_DOC_OPENED :
+                           SaveFlags.FPDFSAVE_NORMAL;
             // The log file is opened read-only with FileShare.Write so the logger can keep writing
             // to it while the stream is passed along with the result.
             var fileStream = new System.IO.FileStream(_logger.LogFileAbsolutePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Write);

@@ -246,8 +246,8 @@ namespace Ixnetec.SignPro.ViewModels.PageComponents.MainPage
 
         /// <summary>
         /// Lets the bindings that still hold an edit hand it to the form fields first (data binding
-        /// runs at a higher priority), then writes the open field edit and the new form fields into
-        /// the document and lets the save go on.
+        /// runs at a higher priority), then writes the open field edit and the authored form fields
+        /// into the document and lets the save go on.
         /// </summary>
         private void OnSaving(object sender, CancelEventArgs e)
         {
@@ -258,7 +258,7 @@ namespace Ixnetec.SignPro.ViewModels.PageComponents.MainPage
                 {
                     document.Document.FormFill?.ForceToKillFocus();
                     document.ManipulationMode = ManipulationMode;
-                    AddNewFormFields(document);
+                    SaveFormFields(document);
                     document.DocumentSavingCompleted.TrySetResult(true);
                 }
                 catch (Exception ex)
@@ -275,19 +275,33 @@ namespace Ixnetec.SignPro.ViewModels.PageComponents.MainPage
         }
 
         /// <summary>
-        /// The fields drawn in authoring mode that have a type and a name (a group for a radio
-        /// button) are added to the document; a radio button joins the group of its name.
+        /// Writes authoring mode's changes: the fields of the document that were deleted or
+        /// retyped, and its radio buttons that were changed, are removed; its other changed fields
+        /// are changed in place. Then the fields drawn that have a type and a name (a group for a
+        /// radio button), the retyped ones and the changed radio buttons are added; a radio button
+        /// joins the group of its name.
         /// </summary>
-        private void AddNewFormFields(PdfDocumentViewModel document)
+        private void SaveFormFields(PdfDocumentViewModel document)
         {
             PdfDocumentModel model = document.DocumentModel;
-            foreach (var field in FormFields.OfType<GeneralFormFieldViewModel>()
-                         .Where(f => f.Model.ObjectNumber < 0 && f.IsActivated && !f.IsDeleted).ToList())
+            List<GeneralFormFieldViewModel> fields = FormFields.OfType<GeneralFormFieldViewModel>().ToList();
+            bool IsReplaced(GeneralFormFieldViewModel f) => f.HasChanges && (f.IsTypeChanged || f.Type == FormFieldType.RadioButton);
+            foreach (var field in fields.Where(f => f.Model.ObjectNumber > 0 && (f.IsDeleted || IsReplaced(f))))
+            {
+                _formFieldService.RemoveFormField(field.Model is RadioButtonFormFieldModel
+                    ? new RadioButtonFormFieldModel(field.Model.ObjectNumber) { RadioButtons = { new RadioButtonFormFieldModel.RadioButton(field.RadioButtonFieldObjectNumber) } }
+                    : field.Model, ref model);
+            }
+
+            _formFieldService.SetFormFields(fields.Where(f => f.Model.ObjectNumber > 0 && f.HasChanges && !f.IsDeleted && !IsReplaced(f))
+                .Select(f => f.GetModelForSaving()).ToList(), ref model);
+            foreach (var field in fields.Where(f => (f.Model.ObjectNumber < 0 || IsReplaced(f)) && f.IsActivated && !f.IsDeleted))
             {
                 GeneralFormFieldModel formField = field.GetModelForSaving();
                 if (formField is RadioButtonFormFieldModel radioButtons)
                 {
                     radioButtons.Name = field.RadioButtonGroup;
+                    radioButtons.Value = field.IsTypeChanged ? null : field.Model.Value;
                     radioButtons.RadioButtons.Add(new RadioButtonFormFieldModel.RadioButton(-1)
                     {
                         PageIndex = field.PageIndex,
