@@ -64,14 +64,8 @@ namespace CytaDex.Interop
         /// <summary>Receives what the renderer draws.</summary>
         public interface ICallback
         {
-            /// <summary>Adds a shading pattern and returns its resource name.</summary>
-            string addNamedPatternObj(List<int> decodeArray, List<byte> shadingData, List<float> transformMatrix);
-
             /// <summary>Adds the content-stream operators of one stroke.</summary>
             void addStroke(string stroke);
-
-            /// <summary>Whether strokes may be shaded through patterns.</summary>
-            bool includeShading();
         }
 
         /// <summary>How pen units on one axis map to points: resolution units per inch.</summary>

@@ -73,8 +73,5 @@ namespace Ixnetec.Licensing
     [Serializable]
     public class LicenseExpiredException : Exception
     {
-        public LicenseExpiredException() { }
-
-        public LicenseExpiredException(string message) : base(message) { }
     }
 }

@@ -1,12 +1,13 @@
 // Stands in for the maker's signing engine (IxnetecPDFSDK): repairs a file whose cross-reference
 // can't be read, by finding its objects in the bytes and appending a cross-reference section and
-// trailer that name them.
+// trailer that name them (the section written by the PDF stand-in's writer).
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using Patagames.Pdf;
 
 namespace IxnetecPDFSDK
 {
@@ -24,7 +25,7 @@ namespace IxnetecPDFSDK
         public static byte[] Rebuild(byte[] data)
         {
             string text = Latin1.GetString(data);
-            var objects = new SortedDictionary<int, (int Offset, int Generation)>();
+            var objects = new Dictionary<int, (long Offset, int Generation)>();
             string root = null;
             foreach (Match match in ObjectStart.Matches(text))
             {
@@ -39,14 +40,7 @@ namespace IxnetecPDFSDK
                 return null;
 
             int size = objects.Keys.Max() + 1;
-            var section = new StringBuilder("\nxref\n0 " + size + "\n");
-            for (int number = 0; number < size; number++)
-            {
-                if (objects.TryGetValue(number, out var entry))
-                    section.Append(entry.Offset.ToString("D10")).Append(' ').Append(entry.Generation.ToString("D5")).Append(" n\r\n");
-                else
-                    section.Append("0000000000 65535 f\r\n");
-            }
+            var section = new StringBuilder("\n" + ObjectWriter.CrossReferenceTable(objects, size));
             section.Append("trailer\n<< /Size ").Append(size).Append(" /Root ").Append(root);
             foreach (string pattern in new[] { @"/Info\s+\d+\s+\d+\s+R", @"/Encrypt\s+\d+\s+\d+\s+R", @"/ID\s*\[[^\]]*\]" })
             {

@@ -6,10 +6,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
+using Patagames.Pdf.Net;
+using Patagames.Pdf.Net.BasicTypes;
 using Patagames.Pdf.Net.Exceptions;
 using PatagamesDocument = Patagames.Pdf.Net.PdfDocument;
 using PS = PdfSharp.Pdf;
-using PSA = PdfSharp.Pdf.Advanced;
 
 namespace IxnetecPDFSDK
 {
@@ -128,8 +129,7 @@ namespace IxnetecPDFSDK
         public DocumentHash getDocumentHash(HashType hashType)
         {
             byte[] bytes = Loaded();
-            using (HashAlgorithm algorithm = hashType == HashType.SHA1 ? (HashAlgorithm)SHA1.Create()
-                : hashType == HashType.SHA256 ? SHA256.Create() : SHA512.Create())
+            using (HashAlgorithm algorithm = SHA512.Create())
             {
                 return new DocumentHash(algorithm.ComputeHash(bytes), bytes.LongLength);
             }
@@ -204,35 +204,11 @@ namespace IxnetecPDFSDK
             }
         }
 
-        /// <summary>Every terminal field of the AcroForm.</summary>
-        private IEnumerable<PS.PdfDictionary> Fields()
-        {
-            return Fields(Document);
-        }
+        /// <summary>Every terminal field of the AcroForm, as the PDF stand-in's forms read them.</summary>
+        private IEnumerable<PS.PdfDictionary> Fields() => Fields(Document);
 
-        internal static List<PS.PdfDictionary> Fields(PatagamesDocument document)
-        {
-            var acroForm = Resolve(document.RootDictionary.Elements["/AcroForm"]) as PS.PdfDictionary;
-            var fields = new List<PS.PdfDictionary>();
-            if (acroForm != null)
-                Collect(Resolve(acroForm.Elements["/Fields"]) as PS.PdfArray, fields, new HashSet<PS.PdfDictionary>());
-            return fields;
-        }
-
-        private static void Collect(PS.PdfArray array, List<PS.PdfDictionary> fields, HashSet<PS.PdfDictionary> seen)
-        {
-            if (array == null)
-                return;
-            foreach (PS.PdfItem item in array.Elements)
-            {
-                if (!(Resolve(item) is PS.PdfDictionary field) || !seen.Add(field))
-                    continue;
-                if (Resolve(field.Elements["/Kids"]) is PS.PdfArray kids && kids.Elements.Any(k => (Resolve(k) as PS.PdfDictionary)?.Elements.ContainsKey("/T") == true))
-                    Collect(kids, fields, seen);
-                else
-                    fields.Add(field);
-            }
-        }
+        internal static List<PS.PdfDictionary> Fields(PatagamesDocument document) =>
+            new PdfInteractiveForms(document, null).Fields.Select(f => f.Dictionary.Dictionary).ToList();
 
         internal static string FullName(PS.PdfDictionary field)
         {
@@ -252,47 +228,14 @@ namespace IxnetecPDFSDK
         internal static PS.PdfDictionary SignatureValue(PS.PdfDictionary field) =>
             Inherited(field, "/V") is PS.PdfDictionary v && v.Elements.ContainsKey("/Contents") ? v : null;
 
-        internal static PS.PdfItem Inherited(PS.PdfDictionary dictionary, string key)
-        {
-            for (int depth = 0; dictionary != null && depth < 64; depth++)
-            {
-                if (dictionary.Elements[key] != null)
-                    return Resolve(dictionary.Elements[key]);
-                dictionary = Resolve(dictionary.Elements["/Parent"]) as PS.PdfDictionary;
-            }
-            return null;
-        }
+        internal static PS.PdfItem Inherited(PS.PdfDictionary dictionary, string key) => PdfPage.Inherited(dictionary, key);
 
-        internal static PS.PdfItem Resolve(PS.PdfItem item) => item is PSA.PdfReference reference ? reference.Value : item;
+        internal static PS.PdfItem Resolve(PS.PdfItem item) => PdfTypeBase.Resolve(item);
 
         internal static string NameOf(PS.PdfItem item) => (Resolve(item) as PS.PdfName)?.Value.TrimStart('/');
 
-        internal static string TextOf(PS.PdfItem item)
-        {
-            switch (Resolve(item))
-            {
-                case PS.PdfString text:
-                    return text.Value;
-                case PS.PdfName name:
-                    return name.Value.TrimStart('/');
-                default:
-                    return null;
-            }
-        }
+        internal static string TextOf(PS.PdfItem item) => PdfTypeBase.TextOf(item);
 
-        internal static double? NumberOf(PS.PdfItem item)
-        {
-            switch (Resolve(item))
-            {
-                case PS.PdfInteger integer:
-                    return integer.Value;
-                case PS.PdfLongInteger longInteger:
-                    return longInteger.Value;
-                case PS.PdfReal real:
-                    return real.Value;
-                default:
-                    return null;
-            }
-        }
+        internal static double? NumberOf(PS.PdfItem item) => PdfTypeBase.NumberOf(item);
     }
 }

@@ -6,8 +6,6 @@ namespace IxnetecPDFSDK
 {
     public enum HashType
     {
-        SHA1,
-        SHA256,
         SHA512
     }
 

@@ -47,39 +47,29 @@ namespace Microsoft.Graph
 
     public class DriveItem
     {
-        public string Id { get; set; }
-        public string Name { get; set; }
     }
 
     public class UploadSession
     {
         public string UploadUrl { get; set; }
-        public DateTimeOffset? ExpirationDateTime { get; set; }
     }
 
     public class UploadResult<T>
     {
         public T ItemResponse { get; set; }
-        public bool UploadSucceeded => ItemResponse != null;
     }
 
     public class GraphServiceClient
     {
+        private const string BaseUrl = "https://graph.microsoft.com/v1.0";
+        private readonly IAuthenticationProvider _authenticationProvider;
+        private readonly IHttpProvider _httpProvider;
+
         public GraphServiceClient(IAuthenticationProvider authenticationProvider, IHttpProvider httpProvider = null)
-            : this("https://graph.microsoft.com/v1.0", authenticationProvider, httpProvider)
         {
+            _authenticationProvider = authenticationProvider;
+            _httpProvider = httpProvider ?? new HttpProvider();
         }
-
-        public GraphServiceClient(string baseUrl, IAuthenticationProvider authenticationProvider, IHttpProvider httpProvider = null)
-        {
-            BaseUrl = baseUrl.TrimEnd('/');
-            AuthenticationProvider = authenticationProvider;
-            HttpProvider = httpProvider ?? new HttpProvider();
-        }
-
-        public string BaseUrl { get; set; }
-        public IAuthenticationProvider AuthenticationProvider { get; }
-        public IHttpProvider HttpProvider { get; }
 
         public UsersRequestBuilder Users => new UsersRequestBuilder(this);
         public DrivesRequestBuilder Drives => new DrivesRequestBuilder(this);
@@ -88,12 +78,12 @@ namespace Microsoft.Graph
         internal async Task<HttpResponseMessage> SendAsync(HttpMethod method, string relativeUrl)
         {
             var request = new HttpRequestMessage(method, BaseUrl + relativeUrl);
-            if (AuthenticationProvider != null)
-                await AuthenticationProvider.AuthenticateRequestAsync(request).ConfigureAwait(false);
+            if (_authenticationProvider != null)
+                await _authenticationProvider.AuthenticateRequestAsync(request).ConfigureAwait(false);
             HttpResponseMessage response;
             try
             {
-                response = await HttpProvider.SendAsync(request).ConfigureAwait(false);
+                response = await _httpProvider.SendAsync(request).ConfigureAwait(false);
             }
             catch (HttpRequestException e)
             {
@@ -218,8 +208,7 @@ namespace Microsoft.Graph
             JObject json = JObject.Parse(await response.Content.ReadAsStringAsync().ConfigureAwait(false));
             return new UploadSession
             {
-                UploadUrl = (string)json["uploadUrl"],
-                ExpirationDateTime = (DateTimeOffset?)json["expirationDateTime"]
+                UploadUrl = (string)json["uploadUrl"]
             };
         }
     }

@@ -8,8 +8,7 @@ namespace Ops
 {
     public enum FileType
     {
-        License,
-        Activation
+        License
     }
 
     public static class UtilOps

@@ -39,8 +39,6 @@ namespace Patagames.Pdf.Net.Annotations
             Annots?.Elements.Select(PdfTypeBase.Resolve).OfType<PS.PdfDictionary>().Select(d => new PdfAnnotation(d)).ToList()
             ?? new List<PdfAnnotation>();
 
-        public int Count => Items.Count;
-
         public PdfAnnotation this[int index] => Items[index];
 
         /// <summary>Makes the annotation an indirect object, points it at the page (P) and appends it to Annots.</summary>

@@ -24,8 +24,6 @@ namespace Patagames.Pdf.Net.BasicTypes
             Item = item;
         }
 
-        public abstract IndirectObjectTypes ObjectType { get; }
-
         /// <summary>The object number of an indirect object, 0 for a direct one.</summary>
         public int ObjectNumber => (Item as PS.PdfObject)?.Reference?.ObjectNumber ?? 0;
 
@@ -42,36 +40,11 @@ namespace Patagames.Pdf.Net.BasicTypes
             if (this is PdfTypeIndirect indirect && indirect.Direct is T direct)
                 return direct;
             if (throwException)
-                throw new InvalidCastException($"A PDF object of type {ObjectType} is not a {typeof(T).Name}.");
+                throw new InvalidCastException($"A {GetType().Name} is not a {typeof(T).Name}.");
             return null;
         }
 
         public bool Is<T>() where T : PdfTypeBase => As<T>(false) != null;
-
-        /// <summary>
-        /// A copy that belongs to no document. A deep copy copies direct values all the way down; a
-        /// shallow one shares the values held by a dictionary or array. References stay references.
-        /// </summary>
-        public PdfTypeBase Clone(bool deep = true)
-        {
-            switch (Item)
-            {
-                case PS.PdfObject pdfObject when deep:
-                    return Wrap((PS.PdfItem)pdfObject.Clone());
-                case PS.PdfDictionary dictionary:
-                    var dictionaryCopy = new PS.PdfDictionary();
-                    foreach (string key in dictionary.Elements.Keys)
-                        dictionaryCopy.Elements[key] = dictionary.Elements[key];
-                    if (dictionary.Stream != null)
-                        dictionaryCopy.CreateStream((byte[])dictionary.Stream.Value.Clone());
-                    return Wrap(dictionaryCopy);
-                case PS.PdfArray array:
-                    return Wrap(new PS.PdfArray(null, array.Elements.ToArray()));
-                default:
-                    // Simple values are immutable.
-                    return Wrap(Item);
-            }
-        }
 
         internal static PdfTypeBase Wrap(PS.PdfItem item)
         {
@@ -154,8 +127,6 @@ namespace Patagames.Pdf.Net.BasicTypes
 
         private PS.PdfDictionary.DictionaryElements Elements => Dictionary.Elements;
 
-        public override IndirectObjectTypes ObjectType => IndirectObjectTypes.Dictionary;
-
         public static PdfTypeDictionary Create() => new PdfTypeDictionary(new PS.PdfDictionary());
 
         /// <summary>The value as stored (an indirect value is a PdfTypeIndirect), or null when absent.</summary>
@@ -165,18 +136,9 @@ namespace Patagames.Pdf.Net.BasicTypes
             set => SetAt(key, value);
         }
 
-        public int Count => Elements.Count;
-
         public bool ContainsKey(string key) => Elements.ContainsKey(PdfName(key));
 
         public bool Remove(string key) => Elements.Remove(PdfName(key));
-
-        public void Add(string key, PdfTypeBase value)
-        {
-            if (ContainsKey(key))
-                throw new ArgumentException($"The key {key} is already in the dictionary.", nameof(key));
-            SetAt(key, value);
-        }
 
         public void SetAt(string key, PdfTypeBase value)
         {
@@ -270,8 +232,6 @@ namespace Patagames.Pdf.Net.BasicTypes
 
         private PS.PdfArray.ArrayElements Elements => ((PS.PdfArray)Item).Elements;
 
-        public override IndirectObjectTypes ObjectType => IndirectObjectTypes.Array;
-
         public static PdfTypeArray Create() => new PdfTypeArray(new PS.PdfArray());
 
         public int Count => Elements.Count;
@@ -328,8 +288,6 @@ namespace Patagames.Pdf.Net.BasicTypes
 
         internal PS.PdfDictionary Owner => (PS.PdfDictionary)Item;
 
-        public override IndirectObjectTypes ObjectType => IndirectObjectTypes.Stream;
-
         public static PdfTypeStream Create()
         {
             var dictionary = new PS.PdfDictionary();
@@ -356,19 +314,6 @@ namespace Patagames.Pdf.Net.BasicTypes
 
         public PdfTypeDictionary Dictionary => new PdfTypeDictionary(Owner);
 
-        /// <summary>The length of the stored (encoded) data.</summary>
-        public int Length => Owner.Stream.Length;
-
-        /// <summary>Copies stored (encoded) data from offset into buffer.</summary>
-        public bool Read(int offset, int count, byte[] buffer)
-        {
-            byte[] value = Owner.Stream.Value;
-            if (offset < 0 || count < 0 || offset + count > value.Length || count > buffer.Length)
-                return false;
-            Array.Copy(value, offset, buffer, 0, count);
-            return true;
-        }
-
         /// <summary>The data with the stream's filters undone.</summary>
         public byte[] DecodedData
         {
@@ -389,8 +334,6 @@ namespace Patagames.Pdf.Net.BasicTypes
         }
 
         internal PSA.PdfReference Reference => (PSA.PdfReference)Item;
-
-        public override IndirectObjectTypes ObjectType => IndirectObjectTypes.Reference;
 
         public int Number => Reference.ObjectNumber;
 
@@ -414,8 +357,6 @@ namespace Patagames.Pdf.Net.BasicTypes
         {
         }
 
-        public override IndirectObjectTypes ObjectType => IndirectObjectTypes.Name;
-
         /// <summary>The name without its leading slash.</summary>
         public string Value => TextOf(Item);
     }
@@ -431,8 +372,6 @@ namespace Patagames.Pdf.Net.BasicTypes
         internal PdfTypeString(PS.PdfItem item) : base(item)
         {
         }
-
-        public override IndirectObjectTypes ObjectType => IndirectObjectTypes.String;
 
         /// <summary>
         /// A text string: kept in PDFDocEncoding when every character fits, else UTF-16 with a byte
@@ -472,15 +411,11 @@ namespace Patagames.Pdf.Net.BasicTypes
         {
         }
 
-        public override IndirectObjectTypes ObjectType => IndirectObjectTypes.Number;
-
         public static PdfTypeNumber Create(int value) => new PdfTypeNumber(new PS.PdfInteger(value));
 
         public static PdfTypeNumber Create(float value) => new PdfTypeNumber(new PS.PdfReal(value));
 
         public float FloatValue => (float)(NumberOf(Item) ?? 0);
-
-        public int IntValue => (int)(NumberOf(Item) ?? 0);
     }
 
     public class PdfTypeBoolean : PdfTypeBase
@@ -488,8 +423,6 @@ namespace Patagames.Pdf.Net.BasicTypes
         internal PdfTypeBoolean(PS.PdfItem item) : base(item)
         {
         }
-
-        public override IndirectObjectTypes ObjectType => IndirectObjectTypes.Boolean;
 
         public bool Value => Item is PS.PdfBoolean b ? b.Value : ((PS.PdfBooleanObject)Item).Value;
     }
@@ -499,8 +432,6 @@ namespace Patagames.Pdf.Net.BasicTypes
         internal PdfTypeNull(PS.PdfItem item) : base(item)
         {
         }
-
-        public override IndirectObjectTypes ObjectType => IndirectObjectTypes.Null;
     }
 
     /// <summary>The indirect objects of a document, by object number.</summary>

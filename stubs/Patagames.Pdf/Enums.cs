@@ -80,21 +80,6 @@ namespace Patagames.Pdf.Enums
         NoRotate = 16
     }
 
-    /// <summary>Kinds of PDF objects.</summary>
-    public enum IndirectObjectTypes
-    {
-        Invalid = 0,
-        Boolean = 1,
-        Number = 2,
-        String = 3,
-        Name = 4,
-        Array = 5,
-        Dictionary = 6,
-        Stream = 7,
-        Null = 8,
-        Reference = 9
-    }
-
     /// <summary>User access permissions with the bit values of the P entry; both naming sets are kept.</summary>
     [Flags]
     public enum PdfUserAccessPermission

@@ -187,9 +187,6 @@ namespace Patagames.Pdf.Net
         internal PdfFont Font { get; }
         internal float FontSize { get; }
 
-        /// <summary>An estimate of the drawn width: the font's widths are not read.</summary>
-        internal float Width => Text.Length * (FontSize * 0.5f + CharSpacing);
-
         /// <summary>Text operators drawing the object through the given matrix, with the font named fontName.</summary>
         internal string Content(string fontName, FS_MATRIX matrix)
         {

@@ -192,6 +192,16 @@ namespace Patagames.Pdf
             }
 
             long position = output.Position;
+            Write(output, CrossReferenceTable(offsets, size));
+            Write(output, "trailer\n");
+            Write(output, TrailerText(trailer, size, -1, encryptor != null));
+            Write(output, "\nstartxref\n" + position + "\n%%EOF\n");
+            return output.ToArray();
+        }
+
+        /// <summary>A cross-reference section of the numbers 0 to size - 1; a number without an offset is free.</summary>
+        internal static string CrossReferenceTable(IDictionary<int, (long Offset, int Generation)> offsets, int size)
+        {
             var xref = new StringBuilder("xref\n0 " + size + "\n");
             for (int number = 0; number < size; number++)
             {
@@ -200,11 +210,7 @@ namespace Patagames.Pdf
                 else
                     xref.Append("0000000000 65535 f\r\n");
             }
-            Write(output, xref.ToString());
-            Write(output, "trailer\n");
-            Write(output, TrailerText(trailer, size, -1, encryptor != null));
-            Write(output, "\nstartxref\n" + position + "\n%%EOF\n");
-            return output.ToArray();
+            return xref.ToString();
         }
 
         private static string TrailerText(PS.PdfDictionary trailer, int size, long previous, bool keepEncryption)

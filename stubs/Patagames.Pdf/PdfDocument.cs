@@ -279,8 +279,6 @@ namespace Patagames.Pdf.Net
 
         public int PageIndex { get; }
 
-        public IntPtr Handle => HandleTable.Get(_page);
-
         public PdfTypeDictionary Dictionary => new PdfTypeDictionary(_page);
 
         /// <summary>Width in points as the page is shown, after its rotation.</summary>

@@ -29,7 +29,6 @@ namespace Patagames.Pdf.Net.Wrappers
         {
             public char Char;
             public FS_RECTF Box;
-            public bool Generated;
         }
 
         private List<TextChar> Chars => _chars ?? (_chars = Read());
@@ -109,14 +108,14 @@ namespace Patagames.Pdf.Net.Wrappers
                     if (newLine)
                     {
                         var end = new FS_RECTF(previous.EndBaseLine.X, previous.EndBaseLine.Y, previous.EndBaseLine.X, previous.EndBaseLine.Y);
-                        chars.Add(new TextChar { Char = '\r', Box = end, Generated = true });
-                        chars.Add(new TextChar { Char = '\n', Box = end, Generated = true });
+                        chars.Add(new TextChar { Char = '\r', Box = end });
+                        chars.Add(new TextChar { Char = '\n', Box = end });
                     }
                     else if (letter.StartBaseLine.X - previous.EndBaseLine.X > 0.15 * size &&
                              !char.IsWhiteSpace(previous.Value[previous.Value.Length - 1]) && !char.IsWhiteSpace(letter.Value[0]))
                     {
                         var gap = new FS_RECTF(previous.EndBaseLine.X, box.top, letter.StartBaseLine.X, box.bottom);
-                        chars.Add(new TextChar { Char = ' ', Box = gap, Generated = true });
+                        chars.Add(new TextChar { Char = ' ', Box = gap });
                     }
                 }
                 foreach (char ch in letter.Value)
@@ -142,16 +141,13 @@ namespace Patagames.Pdf.Net.Wrappers
         }
     }
 
-    /// <summary>Text and the rectangles it covers on the page, one for each line.</summary>
+    /// <summary>The rectangles found text covers on the page, one for each line.</summary>
     public class PdfTextInfo
     {
-        internal PdfTextInfo(string text, IList<FS_RECTF> rects)
+        internal PdfTextInfo(IList<FS_RECTF> rects)
         {
-            Text = text;
             Rects = rects;
         }
-
-        public string Text { get; }
 
         public IList<FS_RECTF> Rects { get; }
     }
@@ -179,7 +175,7 @@ namespace Patagames.Pdf.Net
 
         public int CharsCount { get; }
 
-        public PdfTextInfo FoundText => new PdfTextInfo(_text.GetText(CharIndex, CharsCount), _text.Rects(CharIndex, CharsCount));
+        public PdfTextInfo FoundText => new PdfTextInfo(_text.Rects(CharIndex, CharsCount));
 
         /// <summary>Moves to the next match; false (staying put) when there is none.</summary>
         public bool FindNext()

@@ -1,5 +1,5 @@
 // Stand-in for WAFramework's component model (WAFramework can't be had): a component holds the
-// presets of one kind, the one being edited, and raises the modify events its atoms report.
+// presets of one kind and raises the modify events its atoms report.
 using System;
 using System.Collections.ObjectModel;
 
@@ -24,9 +24,6 @@ namespace WAFramework.Component
         /// <summary>The presets offered by the component's selection atom.</summary>
         public ObservableCollection<Preset> Presets { get; private set; }
 
-        /// <summary>The preset shown in the component's view.</summary>
-        public Preset CurrentPreset { get; set; }
-
         public virtual void InitView()
         {
         }
@@ -35,11 +32,10 @@ namespace WAFramework.Component
         {
         }
 
-        /// <summary>Called by an atom when the user changes a value of the current preset.</summary>
-        public void Modify(Action change)
+        /// <summary>Raises the modify events when an atom of the view reports a user change.</summary>
+        internal void Modify()
         {
             PreModifyEvent?.Invoke(this, EventArgs.Empty);
-            change?.Invoke();
             PostModifyEvent?.Invoke(this, EventArgs.Empty);
         }
     }

@@ -67,10 +67,6 @@ namespace WAFramework
         public void SetPreset(Preset preset, bool resetChanges)
         {
             IsAppChanging = true;
-            if (RootComponent != null)
-            {
-                RootComponent.CurrentPreset = preset;
-            }
             DataContext = preset;
             IsAppChanging = false;
         }
@@ -84,7 +80,7 @@ namespace WAFramework
             }
             if (RootComponent != null)
             {
-                RootComponent.Modify(null);
+                RootComponent.Modify();
             }
             else
             {

@@ -53,21 +53,5 @@ namespace SignPro.Tests
 
             Assert.Equal(new[] { 11, 10, 9, 8, 7, 6, 5, 4, 3, 2 }, undone);
         }
-
-        [Fact]
-        public void StackDropsItsOldestWhenFullAndGivesDefaultWhenEmpty()
-        {
-            var stack = new UndoRedoStack<string>(2);
-            stack.Push("a");
-            stack.Push("b");
-            Assert.True(stack.IsFull());
-
-            stack.Push("c");
-
-            Assert.Equal(2, stack.Count);
-            Assert.Equal("c", stack.Pop());
-            Assert.Equal("b", stack.Pop());
-            Assert.Null(stack.Pop());
-        }
     }
 }

@@ -9,10 +9,6 @@ namespace Ixnetec.SignPro.Services.Exceptions
     [Serializable]
     public class EnterpriseApiException : Exception
     {
-        public EnterpriseApiException()
-        {
-        }
-
         public EnterpriseApiException(string message) : base(message)
         {
         }

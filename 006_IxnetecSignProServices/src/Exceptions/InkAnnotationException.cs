@@ -9,14 +9,6 @@ namespace Ixnetec.SignPro.Services.Exceptions
     [Serializable]
     public class InkAnnotationException : Exception
     {
-        public InkAnnotationException()
-        {
-        }
-
-        public InkAnnotationException(string message) : base(message)
-        {
-        }
-
         public InkAnnotationException(string message, Exception innerException) : base(message, innerException)
         {
         }

@@ -9,10 +9,6 @@ namespace Ixnetec.SignPro.Services.Exceptions
     [Serializable]
     public class SignatureException : Exception
     {
-        public SignatureException()
-        {
-        }
-
         public SignatureException(string message) : base(message)
         {
         }

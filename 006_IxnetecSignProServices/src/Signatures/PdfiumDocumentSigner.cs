@@ -144,7 +144,7 @@ namespace Ixnetec.SignPro.Services.Signatures
           signatureData.fontName = IxnetecPDFSDK.FontName.CODE_2000;
           // The font file is read from a path relative to the current working directory, so
           // starting the process from another directory makes this throw.
-          signatureData.fontData = File.ReadAllBytes(@"Resources\Fonts\CODE2000.TTF");
+          signatureData.fontData = File.ReadAllBytes(@"Resources\Fonts\Code2000.TTF");
         }
         // Pages in this method are zero-based while the engine's openPage is one-based, so page 0
         // opens the first page.

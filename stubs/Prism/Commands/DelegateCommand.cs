@@ -8,7 +8,7 @@ namespace Prism.Commands
     /// <summary>
     /// A command whose CanExecute is asked again only when RaiseCanExecuteChanged is called.
     /// </summary>
-    public abstract class DelegateCommandBase : ICommand, IActiveAware
+    public abstract class DelegateCommandBase : ICommand
     {
         // The context the command was made on: a change raised on another thread is posted to it.
         private readonly SynchronizationContext _synchronizationContext = SynchronizationContext.Current;

@@ -115,8 +115,6 @@ namespace Prism.Events
     {
         public void Subscribe(Action action) => AddSubscriber(action);
 
-        public void Unsubscribe(Action subscriber) => RemoveSubscriber(subscriber);
-
         public void Publish()
         {
             foreach (Action action in GetLiveSubscribers())

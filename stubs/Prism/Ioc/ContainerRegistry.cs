@@ -34,11 +34,6 @@ namespace Prism.Ioc
             registry.RegisterInstance(typeof(TInterface), instance);
         }
 
-        public static void RegisterSingleton<T>(this IContainerRegistry registry)
-        {
-            registry.RegisterSingleton(typeof(T), typeof(T));
-        }
-
         public static void RegisterSingleton<TFrom, TTo>(this IContainerRegistry registry) where TTo : TFrom
         {
             registry.RegisterSingleton(typeof(TFrom), typeof(TTo));

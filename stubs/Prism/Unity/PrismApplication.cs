@@ -35,7 +35,7 @@ namespace Prism.Unity
             if (shell != null)
             {
                 RegionManager.SetRegionManager(shell, Container.Resolve<IRegionManager>());
-                InitializeShell(shell);
+                MainWindow = shell;
             }
 
             OnInitialized();
@@ -44,11 +44,6 @@ namespace Prism.Unity
         protected abstract void RegisterTypes(IContainerRegistry containerRegistry);
 
         protected abstract Window CreateShell();
-
-        protected virtual void InitializeShell(Window shell)
-        {
-            MainWindow = shell;
-        }
 
         protected virtual void OnInitialized()
         {

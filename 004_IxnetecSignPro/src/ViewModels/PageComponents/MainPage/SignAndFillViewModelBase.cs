@@ -593,6 +593,8 @@ namespace Ixnetec.SignPro.ViewModels.PageComponents.MainPage
             signatureAppearanceSettings = null;
             captureParams = null;
             encryptionSettings = null;
+            // The signing service knows no container formats: whatever format the field or the
+            // settings name (P7M, CAdES, the legacy one or another), the FSS signature data is captured.
             signatureServiceFormat = SignatureFormat.FssB64;
 
             certificate = PrepareSigningCertificate();
@@ -627,22 +629,6 @@ namespace Ixnetec.SignPro.ViewModels.PageComponents.MainPage
                 EncryptSignature = encryptSignature,
                 SignatureEncryptionCertificate = encryptionCertificate
             };
-
-            // A field's own format overrides the global setting. The signing service knows no
-            // container formats: P7M, CAdES and the legacy format all give the FSS signature data,
-            // as any other value does.
-            switch (unsignedFieldInfo?.SignatureFormat ?? _signatureSettingsService.SignatureFormat)
-            {
-                case Ixnetec.SignPro.Models.Enums.SignatureFormat.P7M:
-                    signatureServiceFormat = SignatureFormat.FssB64;
-                    break;
-                case Ixnetec.SignPro.Models.Enums.SignatureFormat.CAdES:
-                    signatureServiceFormat = SignatureFormat.FssB64;
-                    break;
-                case Ixnetec.SignPro.Models.Enums.SignatureFormat.IxnetecLegacy:
-                    signatureServiceFormat = SignatureFormat.FssB64;
-                    break;
-            }
 
             return true;
         }
