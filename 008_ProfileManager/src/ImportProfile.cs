@@ -44,7 +44,18 @@ namespace ProfileManager
         }
 
         public string ProfileName { get; set; }
-        public bool IsPublic { get; set; }
+        private bool isPublic;
+
+        /// <summary>Notifies, because the Public and Private buttons change it while the row is shown.</summary>
+        public bool IsPublic
+        {
+            get { return isPublic; }
+            set
+            {
+                isPublic = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsPublic"));
+            }
+        }
         public bool IsProfile { get; set; }
         public Guid ID { get; set; }
         public Guid UserId { get; set; }
