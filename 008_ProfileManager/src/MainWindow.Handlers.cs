@@ -300,11 +300,6 @@ namespace ProfileManager
             about.ShowDialog();
         }
 
-        private void ExitOption_Click(object sender, RoutedEventArgs e)
-        {
-            Close();
-        }
-
         private void ImportProfilesButton_Click(object sender, RoutedEventArgs e)
         {
             if (CheckForSaving(PresetListBox.SelectedItem as Preset, PresetListBox) && !ImportProfilesWindow.IsOpened)

@@ -686,8 +686,8 @@ namespace CytaDex.ViewModels
 				}
 
 				// Without full UI nobody can press Install, so the action from the command line is
-				// planned as soon as detection succeeds.
-				if (Model.Command.Display != Display.Full) // start install process in unattended mode
+				// planned as soon as detection succeeds and no newer version is installed.
+				else if (Model.Command.Display != Display.Full) // start install process in unattended mode
 				{
 					Model.LogMessage("Invoking automatic plan for non-interactive mode.");
 					Model.PlanAction(Model.Command.Action);

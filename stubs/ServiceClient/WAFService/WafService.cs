@@ -276,12 +276,12 @@ namespace ServiceClient.WAFService
             ResetFactoryCustomPath(StorePath(oemId));
         }
 
-        /// <summary>Keeps only the presets the system created (Creator SYSTEM in their data).</summary>
+        /// <summary>Keeps only the default presets and those the system created (Creator SYSTEM in their data).</summary>
         public void ResetFactoryCustomPath(string path)
         {
             Change(path, s =>
             {
-                foreach (Preset preset in s.Presets.Where(p => (string)XElement.Parse(p.Data).Element("Creator") != "SYSTEM").ToList())
+                foreach (Preset preset in s.Presets.Where(p => !p.IsDefault && (string)XElement.Parse(p.Data).Element("Creator") != "SYSTEM").ToList())
                 {
                     Remove(s, preset.Id, preset.Id);
                 }
@@ -338,10 +338,10 @@ namespace ServiceClient.WAFService
             return Read(StorePath(oemId), s => s.Licences);
         }
 
-        /// <summary>Licence data with no machine, where the database has none.</summary>
+        /// <summary>Changes nothing: a replacement makes no licence data, so only the licence data stored
+        /// with the database is answered.</summary>
         public void AddDefaultLicenseData(string oemId)
         {
-            Change(StorePath(oemId), s => s.Licences = s.Licences ?? new Licences { Machines = new Collection<string>() });
         }
 
         #endregion
@@ -411,9 +411,18 @@ namespace ServiceClient.WAFService
             return known.Id;
         }
 
+        /// <summary>Where a default preset is replaced, the replacement becomes the default.</summary>
         private static void Remove(WafStore s, Guid removedId, Guid replacementId)
         {
-            bool replace = replacementId != removedId && s.Presets.Any(p => p.Id == replacementId);
+            Preset replacement = s.Presets.FirstOrDefault(p => p.Id == replacementId && replacementId != removedId);
+            bool replace = replacement != null;
+            if (replace && s.Presets.Any(p => p.Id == removedId && p.IsDefault))
+            {
+                XElement data = XElement.Parse(replacement.Data);
+                data.SetElementValue("IsDefault", "true");
+                replacement.Data = data.ToString();
+                replacement.IsDefault = true;
+            }
             s.Presets.RemoveAll(p => p.Id == removedId);
             s.Links.RemoveAll(l => l.Context == removedId);
             foreach (Link link in s.Links.Where(l => l.ChildId == removedId).ToList())
