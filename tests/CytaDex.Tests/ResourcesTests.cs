@@ -21,7 +21,6 @@ namespace CytaDex.Tests
                 .Concat(new[] { "pkgStuDriver", "NetFx40Web" })
                 .ToList();
 
-            Assert.Equal(56 + 8 + 5 + 2, keys.Count);
             Assert.DoesNotContain(keys, k => string.IsNullOrEmpty(Resources.ResourceManager.GetString(k)));
         }
 

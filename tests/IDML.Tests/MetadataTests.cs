@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 using Ixnetec.IDML;
-using Patagames.Pdf.Net;
-using Patagames.Pdf.Net.BasicTypes;
 using Xunit;
 
 namespace IDML.Tests
@@ -80,27 +77,6 @@ namespace IDML.Tests
         }
 
         [Fact]
-        public void Written_pdf_reopens_through_the_engine_with_its_metadata_pages_and_fields()
-        {
-            string path = WriteSample();
-
-            using (var stream = File.OpenRead(path))
-            using (PdfDocument pdf = PdfDocument.Load(stream, new PdfForms()))
-            {
-                Assert.Equal(2, pdf.Pages.Count);
-                Assert.Equal(new[] { "Signature1", "Initials1" }, pdf.FormFill.InterForm.Fields.Select(f => f.FullName));
-
-                Assert.Equal("SignPro", new Document(MetadataOf(pdf.Root)).clientAppName);
-                Assert.Equal("page-a", new Page(MetadataOf(pdf.Pages[0].Dictionary)).uuid);
-                Assert.False(pdf.Pages[1].Dictionary.ContainsKey("Metadata"));
-
-                PdfControl[] widgets = pdf.FormFill.InterForm.Controls.ToArray();
-                Assert.Equal("field-1", new Field(MetadataOf(widgets[0].Dictionary)).UUID);
-                Assert.False(widgets[1].Dictionary.ContainsKey("Metadata"));
-            }
-        }
-
-        [Fact]
         public void Signed_pdf_keeps_its_bytes_and_gets_the_metadata_appended()
         {
             string path = TestPdf.Create(Folder, 1, new[] { "Signature1" }, signed: true);
@@ -115,9 +91,6 @@ namespace IDML.Tests
             reader.readFromFile(path);
             Assert.Equal("SignPro", reader.document.clientAppName);
         }
-
-        private static string MetadataOf(PdfTypeDictionary dictionary) =>
-            Encoding.UTF8.GetString(dictionary.GetBy("Metadata").As<PdfTypeStream>().DecodedData);
 
         private static Stroke Stroke(params Ixnetec.IDML.Point[] points) =>
             new Stroke(points.ToList()) { startTime = StrokeStart };

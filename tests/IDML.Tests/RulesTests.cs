@@ -16,7 +16,7 @@ namespace IDML.Tests
         private const string Ns = TestPdf.Namespace;
 
         [Fact]
-        public void Nothing_is_created_without_a_granted_feature()
+        public void Objects_are_created_only_with_the_IDML_or_the_BAXTER_feature()
         {
             // The licence string handed to Utility.setLicense stays; only the test grant goes.
             LicenseValidator.Instance.RevokeForTest();
@@ -24,8 +24,9 @@ namespace IDML.Tests
             Exception refused = Assert.Throws<Exception>(() => new Reader());
             Assert.Equal("The provided License does not have rights to use IDML.", refused.Message);
 
+            // SignPro's licence carries BAXTER_ACCESS, not IDML_ACCESS; that alone opens IDML.
             LicenseValidator.Instance.GrantForTest("prod", DateTime.Today.AddYears(1), 1, "BAXTER_ACCESS");
-            Assert.NotNull(new Reader());
+            Assert.Null(Record.Exception(() => new Reader()));
         }
 
         [Fact]

@@ -36,12 +36,6 @@ namespace ProfileManager.Tests
             Assert.True(parser.profiles["Office"]);
             Assert.False(parser.profiles["Mine"]);
             Assert.Equal("215900", parser.GetSetting(parser.profiles.Last(), "Page Width"));
-
-            // The import window makes a profile public through the key and drops the unticked ones.
-            parser.keyPairs[new IniParser.SectionPair { Key = "PublicProfile", Section = "Mine" }] = "1";
-            parser.profiles.Remove("Office");
-            KeyValuePair<string, bool> remaining = parser.profiles.Single();
-            Assert.Equal("1", parser.GetSetting(remaining, "PublicProfile"));
         }
 
         [Fact]

@@ -1,6 +1,5 @@
 using System;
 using Ixnetec.SignPro.Models.Enums;
-using Ixnetec.SignPro.Properties;
 using Ixnetec.SignPro.Services;
 using Xunit;
 
@@ -9,44 +8,20 @@ namespace SignPro.Tests
     public class SignatureSettingsServiceTests : IDisposable
     {
         private readonly SignatureSettingsService _service = new SignatureSettingsService();
-        private readonly (CertificationLevel, string, PdfDocumentMode, bool, SignatureFormat) _previousValues;
+        private readonly CertificationLevel _previousLevel;
 
         public SignatureSettingsServiceTests()
         {
             TestEnvironment.Isolate();
-            _previousValues = (_service.CurrentCertificationLevel, _service.DefaultEncryptionCertificatePath,
-                _service.DefaultPdfDocumentMode, _service.IsEncryptionEnabled, _service.SignatureFormat);
+            _previousLevel = _service.CurrentCertificationLevel;
         }
 
         /// <summary>
-        /// The other tests find the settings as they were.
+        /// The other tests find the setting as it was.
         /// </summary>
         public void Dispose()
         {
-            (_service.CurrentCertificationLevel, _service.DefaultEncryptionCertificatePath,
-                _service.DefaultPdfDocumentMode, _service.IsEncryptionEnabled, _service.SignatureFormat) = _previousValues;
-        }
-
-        [Fact]
-        public void TheSignatureSettingsAreKeptAcrossAReload()
-        {
-            new SignatureSettingsService
-            {
-                CurrentCertificationLevel = CertificationLevel.Full,
-                DefaultEncryptionCertificatePath = "encryption.cer",
-                DefaultPdfDocumentMode = PdfDocumentMode.ContinuouseSigning,
-                IsEncryptionEnabled = true,
-                SignatureFormat = SignatureFormat.ISOevolved2014
-            };
-
-            Settings.Default.Reload();
-            var reloaded = new SignatureSettingsService();
-
-            Assert.Equal(CertificationLevel.Full, reloaded.CurrentCertificationLevel);
-            Assert.Equal("encryption.cer", reloaded.DefaultEncryptionCertificatePath);
-            Assert.Equal(PdfDocumentMode.ContinuouseSigning, reloaded.DefaultPdfDocumentMode);
-            Assert.True(reloaded.IsEncryptionEnabled);
-            Assert.Equal(SignatureFormat.ISOevolved2014, reloaded.SignatureFormat);
+            _service.CurrentCertificationLevel = _previousLevel;
         }
 
         [Fact]

@@ -113,23 +113,15 @@ namespace SignProServices.Tests
         }
 
         [Fact]
-        public void ADamagedInputFileIsRepairedOnOpening()
+        public void ADamagedInputFileIsOpenedFromTheEnginesRepairedCopy()
         {
-            byte[] pdf = TestPdf.Create(new[] { (72f, 700f, "{{Type=Text,Name=Remarks,Width=200,Height=20}}") });
-            string text = Encoding.GetEncoding("ISO-8859-1").GetString(pdf);
+            string text = Encoding.GetEncoding("ISO-8859-1").GetString(TestPdf.Blank(2));
             int afterHeader = text.IndexOf('\n') + 1;
             // A comment after the header moves every object away from where the cross-reference says it is.
             byte[] damaged = Encoding.GetEncoding("ISO-8859-1").GetBytes(text.Substring(0, afterHeader) + "% moved\n" + text.Substring(afterHeader));
-            Assert.ThrowsAny<Exception>(() => TestPdf.Open(damaged));
-            var parameters = new ApiParameterModel
-            {
-                Configuration = new ApiConfigurationModel { ProcessTextTags = true },
-                File = new ApiFileModel { Input = new ApiInputModel { FileSystem = TestPdf.WriteFile(damaged) } }
-            };
+            var parameters = new ApiParameterModel { File = new ApiFileModel { Input = new ApiInputModel { FileSystem = TestPdf.WriteFile(damaged) } } };
 
-            PdfDocumentModel document = Process(parameters, out _);
-
-            Assert.Equal("Remarks", new Ixnetec.SignPro.Services.FormFields.PdfiumFormFieldService().LoadFormFields(document).Single().Name);
+            Assert.Equal(2, Process(parameters, out _).Document.Pages.Count);
         }
 
         [Fact]

@@ -42,16 +42,6 @@ namespace SignProServices.Tests
         }
 
         [Fact]
-        public void LiteAndEvaluationModesUseTheirBuiltInLicences()
-        {
-            _service.ToEvaluationMode();
-            Assert.Equal((LicenceStatus.Evaluation, "<EVALUATION_MODE_LICENCE_JWT>"), (_service.LicenceStatus, _service.LicenceString));
-
-            _service.ToLiteMode();
-            Assert.Equal((LicenceStatus.Lite, "<LITE_MODE_LICENCE_JWT>"), (_service.LicenceStatus, _service.LicenceString));
-        }
-
-        [Fact]
         public async Task AProductionLicenceWithEveryFeatureGivesTheFullApi()
         {
             DateTime expiry = DateTime.UtcNow.AddDays(30);

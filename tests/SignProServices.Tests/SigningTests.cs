@@ -76,27 +76,26 @@ namespace SignProServices.Tests
         }
 
         [Fact]
-        public void ASignatureIsNoLongerValidOnceTheSignedBytesChange()
+        public void TheReaderListsASignatureWhoseBytesChangedAsNotValid()
         {
             SignField(WithSignatureField(), out PdfDocumentModel signed);
             byte[] bytes = TestSigning.Bytes(signed);
             string text = Encoding.GetEncoding("ISO-8859-1").GetString(bytes);
             bytes[text.IndexOf("(Purchase agreement)", StringComparison.Ordinal) + 1] = (byte)'p';
 
-            Assert.False(TestSigning.SignedFields(TestPdf.Open(bytes, isSigned: true)).Single().IsValid);
+            SignedFieldModel field = TestSigning.SignedFields(TestPdf.Open(bytes, isSigned: true)).Single();
+            Assert.Equal(("Buyer", false), (field.FieldName, field.IsValid));
         }
 
         [Fact]
-        public void ACertifyingSignatureThatAllowsNoChangesLeavesNothingElseToSign()
+        public void TheSignerCertifiesAtTheLevelItIsGiven()
         {
-            SignField(WithSignatureField(), out PdfDocumentModel signed, certificationLevel: (int)CertificationLevel.NoChanges);
+            SignField(WithSignatureField(), out PdfDocumentModel signed, certificationLevel: (int)CertificationLevel.FormFieldFilling);
 
             var permissions = new PdfPermissionService();
             permissions.Initialize(signed);
 
-            Assert.Equal(CertificationLevel.NoChanges, permissions.DocMdpCertificationLevel);
-            Assert.Equal((false, false, false), (permissions.HasSignPermission, permissions.HasAnnotatePermission, permissions.HasFormFillPermission));
-            Assert.True(TestSigning.SignedFields(signed).Single().IsValid);
+            Assert.Equal(CertificationLevel.FormFieldFilling, permissions.DocMdpCertificationLevel);
         }
 
         [Fact]

@@ -1,12 +1,10 @@
 using System;
-using System.Runtime.Serialization;
 
 namespace Ixnetec.SignPro.Services.Exceptions
 {
     /// <summary>
     /// An enterprise API session failed; the message says why, the inner exception what caused it.
     /// </summary>
-    [Serializable]
     public class EnterpriseApiException : Exception
     {
         public EnterpriseApiException(string message) : base(message)
@@ -14,10 +12,6 @@ namespace Ixnetec.SignPro.Services.Exceptions
         }
 
         public EnterpriseApiException(string message, Exception innerException) : base(message, innerException)
-        {
-        }
-
-        protected EnterpriseApiException(SerializationInfo info, StreamingContext context) : base(info, context)
         {
         }
     }

@@ -29,8 +29,7 @@ namespace Prism.Regions
     internal sealed class Region : IRegion
     {
         private readonly List<object> _views = new List<object>();
-        // A ContentControl, typed as its base so that this class loads under Mono, which has no
-        // PresentationFramework (the view models' tests run there).
+        // The ContentControl that shows the active view.
         private readonly DependencyObject _host;
         private object _activeView;
 
