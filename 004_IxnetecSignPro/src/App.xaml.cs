@@ -91,6 +91,7 @@ namespace Ixnetec.SignPro
             containerRegistry.RegisterForNavigation<SignatureCaptureInfoView>();
             containerRegistry.RegisterForNavigation<PasswordPromptView>();
             containerRegistry.RegisterForNavigation<ApiAboutView>();
+            containerRegistry.RegisterForNavigation<GoogleAnalyticsView>();
         }
 
         /// <summary>

@@ -37,7 +37,7 @@ namespace SignPro.Tests
     /// The document screen's view model as the main page joins it; the region navigation that WPF
     /// would do is done by hand.
     /// </summary>
-    public class DocumentSignAndFillTests : IDisposable
+    public partial class DocumentSignAndFillTests : IDisposable
     {
         private readonly string _folder;
         private readonly EventAggregator _eventAggregator = new EventAggregator();

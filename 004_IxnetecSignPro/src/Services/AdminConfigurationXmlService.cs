@@ -164,6 +164,8 @@ namespace Ixnetec.SignPro.Services
                 Settings.Default.DisableDocumentsSaveLocationSettingUI = false;
                 Settings.Default.DisableLicenseExpiryWarning = false;
                 Settings.Default.DisableIsSignatureInformationDisplayedUI = false;
+                Settings.Default.DisableSignatureMinimumSizeUI = false;
+                Settings.Default.DisableSignatureDeviceSelectionSettingsUI = false;
                 Settings.Default.Save();
                 Settings.Default.Reload();
             }
@@ -187,6 +189,8 @@ namespace Ixnetec.SignPro.Services
                 Settings.Default.DisableDocumentsSaveLocationSettingUI = false;
                 Settings.Default.DisableLicenseExpiryWarning = false;
                 Settings.Default.DisableIsSignatureInformationDisplayedUI = false;
+                Settings.Default.DisableSignatureMinimumSizeUI = false;
+                Settings.Default.DisableSignatureDeviceSelectionSettingsUI = false;
                 Settings.Default.Save();
                 Settings.Default.Reload();
             }

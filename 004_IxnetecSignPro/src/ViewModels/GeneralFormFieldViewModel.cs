@@ -129,7 +129,7 @@ namespace Ixnetec.SignPro.ViewModels
 			else
 			{
 				Rect = Model.Rect;
-				Name = Model.MetaData?.tag;
+				Name = Model.MetaData?.tag ?? Model.Name;
 			}
 			if (Model is DateTimeFormFieldModel dateTimeModel)
 			{

@@ -173,7 +173,7 @@ namespace Ixnetec.SignPro.Services.API
 
             }
 
-            if (formFields.Any(x => x.RadioButtons.Count() < 1))
+            if (formFields.Any(x => x.RadioButtons.Count() < 2))
             {
                 throw new Exception("Radio button Groups must contain more than one Button");
             }

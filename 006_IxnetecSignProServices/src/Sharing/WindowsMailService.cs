@@ -74,6 +74,9 @@ namespace Ixnetec.SignPro.Services.Sharing
 			// Opens the .eml with its associated program, so the user's default mail client shows
 			// the draft with the attachment.
 			mailMessage.Save(tempEmlPath, true);
+			// Releases the attached file, the user's own document.
+			attachment.Dispose();
+			mailMessage.Dispose();
 
 			var text = File.ReadAllText(tempEmlPath);
 			text = text.Replace(FakeEmailSender, "");

@@ -349,6 +349,9 @@ namespace Ixnetec.SignPro.ViewModels.PageComponents.MainPage
                 }
                 else 
                 {
+                    // Evaluation mode is standard functionality with watermarks.
+                    if (_licenceService.LicenceStatus == LicenceStatus.Evaluation)
+                        _waterMarkMaker.AddWatermark(doc.Document, Resources.EvaluationModeWatermarkText, System.Globalization.CultureInfo.CurrentUICulture.LCID);
                     _numOpenDocuments++;
                     _eventAggregator.GetEvent<DocumentOpenedEvent>().Publish(document);                    
                 }

@@ -322,12 +322,12 @@ namespace Ixnetec.SignPro.ViewModels.PageComponents.MainPage
         #region Event Handling
 
         /// <summary>
-        /// The service addresses a markup by its position among the same page's markups in this
-        /// collection. The index is therefore taken before the item is removed.
+        /// The service addresses a markup by its position among the same page's markups of its type
+        /// in this collection. The index is therefore taken before the item is removed.
         /// </summary>
         protected void RemoveTextMarkupAnnotation(TextMarkupAnnotationInfo info)
         {
-            int elementIndex = _markupAnnotations.Where(a => a.PageIndex == info.PageIndex).ToList().IndexOf(info);
+            int elementIndex = _markupAnnotations.Where(a => a.PageIndex == info.PageIndex && a.Type == info.Type).ToList().IndexOf(info);
             _textMarkupAnnotationService.RemoveMarkup(info, _openedDocument.Document, elementIndex);
             MarkupAnnotations.Remove(info);
             OnDocumentEdited();
@@ -593,8 +593,6 @@ namespace Ixnetec.SignPro.ViewModels.PageComponents.MainPage
             signatureAppearanceSettings = null;
             captureParams = null;
             encryptionSettings = null;
-            // The signing service knows no container formats: whatever format the field or the
-            // settings name (P7M, CAdES, the legacy one or another), the FSS signature data is captured.
             signatureServiceFormat = SignatureFormat.FssB64;
 
             certificate = PrepareSigningCertificate();
@@ -629,6 +627,21 @@ namespace Ixnetec.SignPro.ViewModels.PageComponents.MainPage
                 EncryptSignature = encryptSignature,
                 SignatureEncryptionCertificate = encryptionCertificate
             };
+
+            // A field's own format overrides the global setting. The capture service knows no
+            // container formats: FreeStyle and any other value leave FssB64.
+            switch (unsignedFieldInfo?.SignatureFormat ?? _signatureSettingsService.SignatureFormat)
+            {
+                case Ixnetec.SignPro.Models.Enums.SignatureFormat.ISOdefault:
+                    signatureServiceFormat = SignatureFormat.IsoXml;
+                    break;
+                case Ixnetec.SignPro.Models.Enums.SignatureFormat.ISOevolved2014:
+                    signatureServiceFormat = SignatureFormat.Iso2014;
+                    break;
+                case Ixnetec.SignPro.Models.Enums.SignatureFormat.ISOevolved2021:
+                    signatureServiceFormat = SignatureFormat.Iso2021;
+                    break;
+            }
 
             return true;
         }
@@ -816,6 +829,8 @@ namespace Ixnetec.SignPro.ViewModels.PageComponents.MainPage
                     .Select((note) => new TextCommentAnnotationViewModel(note));
 
                 TextAnnotations = new ObservableCollection<TextCommentAnnotationViewModel>(textAnnotations);
+                MarkupAnnotations = new ObservableCollection<TextMarkupAnnotationInfo>(_textMarkupAnnotationService.LoadMarkups(OpenedDocument.Document));
+                InkAnnotations = new ObservableCollection<IInkAnnotationInfo>(_inkAnnotationService.LoadAnnotations(OpenedDocument.Document));
 
                 LoadSignatureFieldsFromDocument();
                 var generalFormFields = _formFieldService.LoadFormFields(OpenedDocument.DocumentModel);

@@ -237,6 +237,7 @@ namespace Ixnetec.SignPro.ViewModels.PageComponents.Settings
 		/// </summary>
 		private void NavigateToGoogleAnalyticsView()
 		{
+			DisplayPopupHelper.Display("GoogleAnalyticsView");
 		}
 
 		/// <summary>

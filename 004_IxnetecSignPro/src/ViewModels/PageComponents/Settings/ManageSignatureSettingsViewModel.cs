@@ -386,7 +386,9 @@ namespace Ixnetec.SignPro.ViewModels.PageComponents.Settings
             MinSignatureHeight = Settings.Default.MinSignatureHeight.ToString();
             MinSignatureWidth = Settings.Default.MinSignatureWidth.ToString();
 
-            SignatureFormats = ((SignatureFormat[]) Enum.GetValues(typeof(SignatureFormat)))
+            // The capture formats only: the enum also holds container formats and aliases.
+            SignatureFormats = new[] { Ixnetec.SignPro.Models.Enums.SignatureFormat.FreeStyle, Ixnetec.SignPro.Models.Enums.SignatureFormat.ISOdefault,
+                Ixnetec.SignPro.Models.Enums.SignatureFormat.ISOevolved2014, Ixnetec.SignPro.Models.Enums.SignatureFormat.ISOevolved2021 }
                 .Select(e => new SignatureFormatViewModel(e)).ToList();
 
             List<CertificationLevelViewModel> certificationLevels = new List<CertificationLevelViewModel>();

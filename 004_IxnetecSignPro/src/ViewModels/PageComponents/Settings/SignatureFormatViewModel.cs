@@ -36,8 +36,8 @@ namespace Ixnetec.SignPro.ViewModels.PageComponents.Settings
                     Title = Resources.SignatureFormatIso2021;
                     break;
 
-                // Any enum value without a title mapping throws here. Since the settings tab
-                // builds one entry per enum value, a new value with no case added breaks that tab.
+                // Any enum value without a title mapping throws here; the settings tab builds
+                // entries for these four only.
                 default:
                     throw new InvalidOperationException();
             }

@@ -5,12 +5,8 @@ using Ixnetec.SignPro.Models.Enums;
 namespace Ixnetec.SignPro.Models
 {
     /// <summary>What the signatory dialog starts from: the known details and the devices to choose from.</summary>
-    public class SignatureCaptureParams
+    public class SignatureCaptureParams : SignatureInfoSettings
     {
-        public string SignatoryName { get; set; }
-
-        public string SignatoryReason { get; set; }
-
         public SignatureDeviceSelectionMode SelectionMode { get; set; }
 
         public SignatureDevice PreferredDevice { get; set; }
