@@ -49,20 +49,20 @@ namespace Ixnetec.SignPro.Controls.FlipView
 		{
 			if(Properties.Settings.Default.DisableLicenceSettingsUI)
 			{
-				// First() throws if the page type is not among the items, so each page removed
-				// here must be present in the markup.
-				Items.Remove(Items.OfType<SelectModeFtePage>().First());
-				Items.Remove(Items.OfType<ModeSelectionReviewFtePage>().First());
+				// A page that is not among the items (for example, already removed on an earlier
+				// load) is skipped.
+				Items.Remove(Items.OfType<SelectModeFtePage>().FirstOrDefault());
+				Items.Remove(Items.OfType<ModeSelectionReviewFtePage>().FirstOrDefault());
 			}
 
 			if(Properties.Settings.Default.DisableDocumentsSaveLocationSettingUI)
 			{
-				Items.Remove(Items.OfType<SelectLibraryFtePage>().First());
+				Items.Remove(Items.OfType<SelectLibraryFtePage>().FirstOrDefault());
 			}
 
 			if(Properties.Settings.Default.DisableSigningCertificateSettingsUI)
 			{
-				Items.Remove(Items.OfType<CreateCertificateFtePage>().First());
+				Items.Remove(Items.OfType<CreateCertificateFtePage>().FirstOrDefault());
 			}
 
 			// Items were removed above, so the slots are refilled to match the shrunken list.
