@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -11,11 +12,16 @@ namespace Ixnetec.SignPro.Controls.FlipView
 	{
 		protected override Size MeasureOverride(Size availableSize)
 		{
+			var desired = new Size();
 			foreach(UIElement element in InternalChildren)
 			{
 				element?.Measure(availableSize);
+				if(element == null) continue;
+				desired.Width = Math.Max(desired.Width, element.DesiredSize.Width);
+				desired.Height = Math.Max(desired.Height, element.DesiredSize.Height);
 			}
-			return availableSize;
+			return new Size(double.IsInfinity(availableSize.Width) ? desired.Width : availableSize.Width,
+				double.IsInfinity(availableSize.Height) ? desired.Height : availableSize.Height);
 		}
 
 		protected override Size ArrangeOverride(Size finalSize)
