@@ -63,7 +63,7 @@ namespace Ixnetec.SignPro.Controls.PdfNavigation
             var control = (PdfNavigationControl)d;
 
             control.PageNavigationInfo = new PageNavigationInfo(
-                control.PageNavigationInfo.CurrentPage, ((PdfDocument)e.NewValue).Pages.Count);
+                control.PageNavigationInfo.CurrentPage, (e.NewValue as PdfDocument)?.Pages.Count ?? 0);
         }
         public PdfDocument Document
         {
