@@ -88,7 +88,9 @@ namespace Ixnetec.SignPro.Controls.PdfNavigation
         /// </summary>
         private static void AreFormsVisiblePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((PdfNavigationListView)d).OnDocumentChanged();
+            var control = (PdfNavigationListView)d;
+            if (control.Document != null)
+                control.OnDocumentChanged();
         }
         
         public bool AreFormsVisible
