@@ -132,7 +132,12 @@ namespace Ixnetec.SignPro.Controls.SignProPdfViewer
 		    }
 		    else
 		    {
-			    owner.ActivateMoveResize();
+			    owner.DeactivateMoveResize();
+
+			    if (owner.IsActivated)
+			    {
+				    owner.ActivateMoveResize();
+			    }
 		    }
 	    }
 
