@@ -136,11 +136,11 @@ namespace Ixnetec.SignPro.Controls.SignProPdfViewer
 
         /// <summary>
         /// Completes an in-place signing drag, or finishes an erase gesture. With no drag
-        /// rectangle, nothing happens, including the erase cleanup.
+        /// rectangle, nothing happens except the erase cleanup.
         /// </summary>
         private void HandleMouseUpForSignAndFillMode(MouseEventArgs e)
         {
-            if (_dragRect.IsEmpty)
+            if (_dragRect.IsEmpty && ManipulationMode != SignAndFillManipulationMode.EraseInk)
             {
                 return;
             }
@@ -873,7 +873,7 @@ namespace Ixnetec.SignPro.Controls.SignProPdfViewer
 
             if (key == Key.Up || key == Key.Left)
             {
-                Point newTopLeftPosition = new Point(currentRectPosition.X + _defaultPixelDistanceOnMove, currentRectPosition.Y + _defaultPixelDistanceOnMove);
+                Point newTopLeftPosition = new Point(currentRectPosition.X - _defaultPixelDistanceOnMove, currentRectPosition.Y - _defaultPixelDistanceOnMove);
                 return _pdfViewer.PointInPage(newTopLeftPosition) != -1;
             }
 
