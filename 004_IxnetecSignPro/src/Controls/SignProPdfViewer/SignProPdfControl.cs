@@ -753,6 +753,10 @@ namespace Ixnetec.SignPro.Controls.SignProPdfViewer
         private static void OnSelectedPageIndexPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var viewer = (SignProPdfControl)d;
+            if (viewer._pdfViewer == null)
+            {
+                return;
+            }
 
             if (!viewer._pdfViewer.CalcActualRect((int)e.NewValue).IntersectsWith(viewer.PdfViewerClientRect))
             {
@@ -1098,8 +1102,7 @@ namespace Ixnetec.SignPro.Controls.SignProPdfViewer
         }
 
         /// <summary>
-        /// Mirrors OnLoaded for the mouse and page handlers. The FormFill and IME subscriptions
-        /// stay attached.
+        /// Mirrors OnLoaded for the mouse, page, FormFill and IME handlers.
         /// </summary>
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
@@ -1109,6 +1112,13 @@ namespace Ixnetec.SignPro.Controls.SignProPdfViewer
             RemoveHandler(MouseDownEvent, _onMouseDownHandler);
             RemoveHandler(MouseMoveEvent, _onMouseMoveHandler);
             RemoveHandler(MouseUpEvent, _onMouseUpHandler);
+            if (PdfDocument != null)
+            {
+                PdfDocument.FormFill.FocusChanged -= FormFill_FocusChanged;
+                PdfDocument.FormFill.Invalidate -= FormFill_Invalidate;
+            }
+
+            InputMethod.Current.StateChanged -= ImeStateChanged;
         }
 
         public void ScrollToCurrentPage()
@@ -1399,7 +1409,7 @@ namespace Ixnetec.SignPro.Controls.SignProPdfViewer
             var intersectingInkAnnotations =
                 InkAnnotations
                     .Where(a => a.PageIndex == erasePage &&
-                                (a.Rect.Contains(previousErasePoint) || a.Rect.Contains(currentErasePoint)) || a.Rect.IntersectsWith(intersectionRect));
+                                (a.Rect.Contains(previousErasePoint) || a.Rect.Contains(currentErasePoint) || a.Rect.IntersectsWith(intersectionRect)));
             foreach (IInkAnnotationInfo ias in intersectingInkAnnotations)
             {
                 if (ias.PenData?.Any() == true)
