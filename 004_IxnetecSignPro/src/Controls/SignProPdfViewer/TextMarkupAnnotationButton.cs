@@ -186,7 +186,7 @@ namespace Ixnetec.SignPro.Controls.SignProPdfViewer
         /// </summary>
         private void OnContextMenuClosed(object sender, EventArgs eventArgs)
         {
-            VisualStateManager.GoToElementState(this, "Normal", false);
+            VisualStateManager.GoToState(this, "Normal", false);
         }
 
         private void OnDeleteButtonClick(object sender, RoutedEventArgs e)
