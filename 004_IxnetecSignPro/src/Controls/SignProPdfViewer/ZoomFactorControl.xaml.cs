@@ -82,7 +82,7 @@ namespace Ixnetec.SignPro.Controls.SignProPdfViewer
 
             if (newValue > control.MaxZoom)
             {
-                control.Zoom = control.MaxZoom;
+                control.Zoom = Math.Max(control.MaxZoom, control.MinZoom);
                 return;
             }
 
