@@ -117,6 +117,7 @@ namespace Ixnetec.SignPro.Controls.TabNavigation
 
         protected override void OnSelectionChanged(SelectionChangedEventArgs e)
         {
+            base.OnSelectionChanged(e);
             CheckForMultipleTabsOpenedEvent(e);
             
             // The panel is only set once the control has loaded, so selections made before then do
@@ -358,20 +359,20 @@ namespace Ixnetec.SignPro.Controls.TabNavigation
         }
 
         /// <summary>
-        /// These helpers assume all three buttons exist in the template.
+        /// These helpers skip any of the three buttons that is absent from the template.
         /// </summary>
         private void ShowNavigationChrome()
         {
-            _openedTabsListButton.Visibility = Visibility.Visible;
-            _scrollLeftButton.Visibility = Visibility.Visible;
-            _scrollRightButton.Visibility = Visibility.Visible;
+            if (_openedTabsListButton != null) _openedTabsListButton.Visibility = Visibility.Visible;
+            if (_scrollLeftButton != null) _scrollLeftButton.Visibility = Visibility.Visible;
+            if (_scrollRightButton != null) _scrollRightButton.Visibility = Visibility.Visible;
         }
 
         private void HideNavigationChrome()
         {
-            _openedTabsListButton.Visibility = Visibility.Collapsed;
-            _scrollLeftButton.Visibility = Visibility.Collapsed;
-            _scrollRightButton.Visibility = Visibility.Collapsed;
+            if (_openedTabsListButton != null) _openedTabsListButton.Visibility = Visibility.Collapsed;
+            if (_scrollLeftButton != null) _scrollLeftButton.Visibility = Visibility.Collapsed;
+            if (_scrollRightButton != null) _scrollRightButton.Visibility = Visibility.Collapsed;
         }
     }
 }
