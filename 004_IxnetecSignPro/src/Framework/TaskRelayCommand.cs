@@ -40,8 +40,14 @@ namespace Ixnetec.SignPro.Framework
 			if (!_isExecuting)
 			{
 				_isExecuting = true;
-				await _task((T)parameter);
-				_isExecuting = false;
+				try
+				{
+					await _task((T)parameter);
+				}
+				finally
+				{
+					_isExecuting = false;
+				}
 			}
 		}
 
@@ -89,8 +95,14 @@ namespace Ixnetec.SignPro.Framework
 			if (!IsExecuting)
 			{
 				IsExecuting = true;
-				await _task();
-				IsExecuting = false;
+				try
+				{
+					await _task();
+				}
+				finally
+				{
+					IsExecuting = false;
+				}
 			}
 		}
 
