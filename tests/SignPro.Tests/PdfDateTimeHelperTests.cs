@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Threading;
 using Ixnetec.SignPro.Helpers;
 using Xunit;
 
@@ -9,6 +11,7 @@ namespace SignPro.Tests
         [Theory]
         [InlineData("D:20230115103000+01'00'", 9, 30)]
         [InlineData("D:20230115103000-05'30'", 16, 0)]
+        [InlineData("D:20230115103000+01'00", 9, 30)]
         [InlineData("D:20230115103000Z", 10, 30)]
         public void APdfDateIsReadAsUtc(string pdfDate, int hour, int minute)
         {
@@ -33,6 +36,24 @@ namespace SignPro.Tests
 
             Assert.Equal("15-01-2023 10:30", text);
             Assert.Equal(date, PdfDateTimeHelper.PdfDateToDateTime(text, "dd-mm-yyyy HH:MM"));
+        }
+
+        [Fact]
+        public void AFieldDateKeepsTheSeparatorsOfItsFormatInAnyCulture()
+        {
+            CultureInfo previous = CultureInfo.CurrentCulture;
+            var culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            culture.DateTimeFormat.DateSeparator = ".";
+            culture.DateTimeFormat.TimeSeparator = ".";
+            Thread.CurrentThread.CurrentCulture = culture;
+            try
+            {
+                Assert.Equal("01/15/2023 10:30", PdfDateTimeHelper.DateTimeToPdfDate(new DateTime(2023, 1, 15, 10, 30, 0), "mm/dd/yyyy HH:MM"));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = previous;
+            }
         }
 
         [Fact]

@@ -59,7 +59,7 @@ namespace Ixnetec.SignPro.Helpers
                             hour = int.Parse(date.Substring(startIndex: 10, length: 2));
                             minute = int.Parse(date.Substring(startIndex: 12, length: 2));
                             second = int.Parse(date.Substring(startIndex: 14, length: 2));
-                            if (length >= 23)
+                            if (length >= 22)
                             {
                                 timezoneChar = date[16];
 
@@ -382,7 +382,10 @@ namespace Ixnetec.SignPro.Helpers
                 rFormat = rFormat.Replace(oldValue: "MMMM", newValue: "MM");
                 rFormat = rFormat.Replace(oldValue: "MMM", newValue: "MM");
                 // Uses the current culture for any text parts that are left.
-                return date.ToString(rFormat);
+                DateTimeFormatInfo formatInfo = (DateTimeFormatInfo)CultureInfo.CurrentCulture.DateTimeFormat.Clone();
+                formatInfo.DateSeparator = "/";
+                formatInfo.TimeSeparator = ":";
+                return date.ToString(rFormat, formatInfo);
             }
 
             private string ReplaceDateSeparators(string date)

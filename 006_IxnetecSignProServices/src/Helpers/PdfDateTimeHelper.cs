@@ -29,7 +29,7 @@ namespace Ixnetec.SignPro.Services.Helpers
                             minute = Int32.Parse(date.Substring(12, 2));
                             second = Int32.Parse(date.Substring(14, 2));
 
-                            if (length >= 23) // Thh'mm'
+                            if (length >= 22) // Thh'mm
                             {
                                 timeZonePositiveOrNegativeOrZulu = date[16];
                                 if (timeZonePositiveOrNegativeOrZulu != 'Z')
