@@ -24,6 +24,21 @@ namespace SignPro.Tests
         }
 
         [Fact]
+        public void ANewStepAfterAnUndoDropsTheStepsThatCouldBeRedone()
+        {
+            var log = new List<string>();
+            var service = new UndoRedoService();
+            service.AddAction(new UndoRedoAction(() => log.Add("undo 1"), () => log.Add("redo 1")));
+            service.Undo();
+            service.AddAction(new UndoRedoAction(() => log.Add("undo 2"), () => log.Add("redo 2")));
+
+            service.Redo();
+
+            Assert.Equal(new[] { "undo 1" }, log);
+            Assert.True(service.IsRedoEmpty());
+        }
+
+        [Fact]
         public void AStepWithoutRedoIsDroppedOnceUndone()
         {
             var service = new UndoRedoService();

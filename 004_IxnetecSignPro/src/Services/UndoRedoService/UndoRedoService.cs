@@ -14,9 +14,10 @@ namespace Ixnetec.SignPro.Services.UndoRedoService
 
         public void AddAction(IUndoRedoAction action)
         {
-            // Adding a new action leaves the redo stack as it is, so older redos stay available
+            // Adding a new action clears the redo stack, so older redos are not replayed
             // after new edits.
             _undoStack.Push(action);
+            ClearRedoStack();
         }
 
         public void ClearAll()
