@@ -37,6 +37,22 @@ namespace SignPro.Tests
             Assert.True(dialog.OkCommand.CanExecute(null));
         }
 
+        [Theory]
+        [InlineData(SignatureDeviceSelectionMode.None, true)]
+        [InlineData(SignatureDeviceSelectionMode.User, false)]
+        public void TheSignatoryDialogWaitsForADeviceOnlyWhereItOffersTheChoice(SignatureDeviceSelectionMode mode, bool okEnabled)
+        {
+            var dialog = new SignatureCaptureInfoViewModel(new EventAggregator());
+            // The OK button asks again only when told to, as the bound button does.
+            bool? buttonEnabled = null;
+            dialog.OkCommand.CanExecuteChanged += (sender, e) => buttonEnabled = dialog.OkCommand.CanExecute(null);
+            var captureParams = new SignatureCaptureParams { SignatoryName = "Ann Lee", SignatoryReason = "Approval", SelectionMode = mode, DeviceList = new[] { new SignatureDevice((object)null) } };
+
+            dialog.OnNavigatedTo(new NavigationContext(new NavigationParameters { { captureParams.GetType().AssemblyQualifiedName, captureParams } }));
+
+            Assert.Equal(okEnabled, buttonEnabled);
+        }
+
         [Fact]
         public void AFieldSavedAndReopenedKeepsItsNameAndANewFieldGetsAnother()
         {

@@ -19,7 +19,7 @@ namespace Ixnetec.SignPro.ViewModels.Dialogs
         public bool ShowDeviceSelection
         {
             get { return _showDeviceSelection; }
-            set { _showDeviceSelection = value; RaisePropertyChanged(nameof(ShowDeviceSelection)); }
+            set { _showDeviceSelection = value; RaisePropertyChanged(nameof(ShowDeviceSelection)); OkCommand.RaiseCanExecuteChanged(); }
         }
 
         public bool ShowNameAndReason
@@ -55,6 +55,9 @@ namespace Ixnetec.SignPro.ViewModels.Dialogs
             // keeps its defaults.
             if (navigationContext.Parameters[typeof(SignatureCaptureParams).AssemblyQualifiedName] is SignatureCaptureParams info)
             {
+                ShowNameAndReason = true;
+                IsNameEnabled = true;
+                IsReasonEnabled = true;
                 if (info.SelectionMode == SignatureDeviceSelectionMode.None)
                 {
                     // This sets the field directly, so no change notification is raised. Returning
@@ -113,8 +116,8 @@ namespace Ixnetec.SignPro.ViewModels.Dialogs
 
         private bool ValuesValid()
         {
-            // OK needs a non-blank name, a non-blank reason and a chosen device.
-            return !string.IsNullOrWhiteSpace(Name) && !string.IsNullOrWhiteSpace(Reason) && (PreferredDevice != null);
+            // OK needs a non-blank name, a non-blank reason and, when device selection is shown, a chosen device.
+            return !string.IsNullOrWhiteSpace(Name) && !string.IsNullOrWhiteSpace(Reason) && (PreferredDevice != null || !ShowDeviceSelection);
         }
     }
 }
