@@ -47,11 +47,14 @@ namespace Ixnetec.SignPro.ViewModels.PageComponents.Fte
             set
             {
                 SetProperty(ref _isDefaultLocationSelected, value);
-                // This writes the default folder whatever value is set. It runs after
+                // This writes the default folder when the default is selected. It runs after
                 // DocumentsSaveLocation in the constructor, so the saved value ends up as
                 // DefaultFolderLocation.
-                Settings.Default.DocumentsSaveLocation = DefaultFolderLocation;
-                Settings.Default.Save();
+                if (value)
+                {
+                    Settings.Default.DocumentsSaveLocation = DefaultFolderLocation;
+                    Settings.Default.Save();
+                }
             }
         }
     }
