@@ -50,9 +50,9 @@ namespace Ixnetec.SignPro.ViewModels.PageComponents.MainPage
         {
             _model = model;
             var fileName = System.IO.Path.GetFileName(model.Path);
-            var separatorIndex = fileName.LastIndexOf('.') + 1;
-            Title = fileName.Substring(0, separatorIndex);
-            FileExtension = fileName.Substring(separatorIndex);
+            var separatorIndex = fileName.LastIndexOf('.');
+            Title = separatorIndex < 0 ? fileName : fileName.Substring(0, separatorIndex);
+            FileExtension = separatorIndex < 0 ? string.Empty : fileName.Substring(separatorIndex + 1);
             // Lowercased copy that the category search and MatchedLibraryItemViewModel compare
             // against.
             SearchValue = Title?.ToLowerInvariant();
