@@ -67,7 +67,7 @@ namespace Ixnetec.SignPro.ViewModels.PageComponents.Settings
             get { return _preferredDevice; }
             set
             {
-                if (SetProperty(ref _preferredDevice, value))
+                if (SetProperty(ref _preferredDevice, value) && _preferredDevice != null)
                 {
                     // The NONE entry clears the stored default device; any other device is stored
                     // as "Name" or, when it has a serial number, "Name;Serial".
