@@ -188,17 +188,35 @@ namespace Ixnetec.SignPro.ViewModels.Pages
 
             _eventAggregator.GetEvent<DocumentSavingStartedEvent>().Publish();
 
-            // A null parameter is treated as a normal save; only an explicit true requests a quick
-            // save.
-            await CurrentPdfDocument.Save(isQuickSave.HasValue && isQuickSave.Value);
+            try
+            {
+                // A null parameter is treated as a normal save; only an explicit true requests a quick
+                // save.
+                await CurrentPdfDocument.Save(isQuickSave.HasValue && isQuickSave.Value);
 
-            _eventAggregator.GetEvent<DocumentSavingEndedEvent>().Publish();
-            // Undo and redo history is cleared after saving, so earlier edits cannot be undone
-            // past the saved state.
-            _eventAggregator.GetEvent<ClearUndoRedoServiceEvent>().Publish();
-
-            IsDocumentSaving = false;
-            SaveCommand.RaiseCanExecuteChanged();
+                _eventAggregator.GetEvent<DocumentSavingEndedEvent>().Publish();
+                // Undo and redo history is cleared after saving, so earlier edits cannot be undone
+                // past the saved state.
+                _eventAggregator.GetEvent<ClearUndoRedoServiceEvent>().Publish();
+            }
+            catch
+            {
+                _eventAggregator.GetEvent<DocumentSavingEndedEvent>().Publish();
+                DisplayPopupHelper.Display(
+                    ViewNames.MessageDialogView,
+                    new MessageDialogInfo
+                    {
+                        Title = Resources.SaveFileFailedGenericTitle,
+                        Message = string.Format(Resources.SaveFileFailedGenericMessage, CurrentPdfDocument?.Title),
+                        PrimaryButtonText = Resources.OK
+                    },
+                    true);
+            }
+            finally
+            {
+                IsDocumentSaving = false;
+                SaveCommand.RaiseCanExecuteChanged();
+            }
         }
 
         /// <summary>
@@ -447,10 +465,9 @@ namespace Ixnetec.SignPro.ViewModels.Pages
                 OpenedPdfDocuments.RemoveAt(indexOfClosed);
             }
 
-            // The current document is only replaced when it was the one just closed. This relies
-            // on CurrentPdfDocument having been cleared beforehand; otherwise the user stays on
-            // the document they were viewing.
-            if (CurrentPdfDocument == null && indexOfCurrent == indexOfClosed)
+            // The current document is only replaced when it was the one just closed; otherwise
+            // the user stays on the document they were viewing.
+            if (indexOfClosed > -1 && indexOfCurrent == indexOfClosed)
             {
                 NavigateUponClosing(indexOfClosed);
             }
@@ -464,7 +481,7 @@ namespace Ixnetec.SignPro.ViewModels.Pages
                 DocumentSignAndFillViewModel pdfDocView = null;
                 // The lambda sets pdfDocView as a side effect of the search. After a miss it may
                 // still hold the view model of the last view checked, so the removal below checks
-                // that variable, not the search result.
+                // the search result, not that variable.
                 var pdfView = mainRegion.Views.FirstOrDefault(x =>
                         {
                             if (x is DocumentSignAndFillView dsfa)
@@ -480,7 +497,7 @@ namespace Ixnetec.SignPro.ViewModels.Pages
                         }
                     ) as DocumentSignAndFillView;
 
-                if (pdfDocView != null)
+                if (pdfView != null && pdfDocView != null)
                 {
                     mainRegion.Remove(pdfView);
 
