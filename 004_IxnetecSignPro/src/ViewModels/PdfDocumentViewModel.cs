@@ -403,7 +403,7 @@ namespace Ixnetec.SignPro.ViewModels
 
         private void UnlockFile()
         {
-            _fileStream.Dispose();
+            _fileStream?.Dispose();
         }
 
         private void OnFormFieldChanged(object sender, EventArgs e) => HasChanges = true;
