@@ -13,6 +13,8 @@ namespace Ixnetec.SignPro.ViewModels
     {
         private readonly NoteAnnotationModel _model;
         private string _content;
+        private int _pageIndex;
+        private Rect _rect;
 
         public TextCommentAnnotationViewModel(NoteAnnotationModel model)
         {
@@ -23,9 +25,25 @@ namespace Ixnetec.SignPro.ViewModels
 
         public NoteAnnotationModel Model => _model;
 
-        public int PageIndex { get; set; }
+        public int PageIndex
+        {
+            get => _pageIndex;
+            set
+            {
+                _pageIndex = value;
+                RaisePropertyChanged(nameof(PageIndex));
+            }
+        }
 
-        public Rect Rect { get; set; }
+        public Rect Rect
+        {
+            get => _rect;
+            set
+            {
+                _rect = value;
+                RaisePropertyChanged(nameof(Rect));
+            }
+        }
 
         public string Content
         {
