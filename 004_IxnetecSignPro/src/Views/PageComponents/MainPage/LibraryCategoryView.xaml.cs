@@ -54,7 +54,10 @@ namespace Ixnetec.SignPro.Views.PageComponents.MainPage
 			// Re-register listeners and reset the values to make sure control is fully refreshed.
 			if (view.ListView != null)
 			{
-				view.ListView.SelectionChanged += view.OnSelectionChanged;
+				if (view.IsLoaded)
+				{
+					view.ListView.SelectionChanged += view.OnSelectionChanged;
+				}
 				view.ListView.SelectedIndex = -1;
 			}
 		}
