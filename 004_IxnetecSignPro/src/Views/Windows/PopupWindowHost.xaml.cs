@@ -14,6 +14,7 @@ namespace Ixnetec.SignPro.Views.Windows
         readonly IEventAggregator _eventAggregator;
         private readonly IRegionManager _regionManager;
         private object _result;
+        private static PopupWindowHost _activeHost;
 
         /// <summary>
         /// A child region manager keeps the popup's PopupContentRegion apart from the main window's
@@ -27,13 +28,15 @@ namespace Ixnetec.SignPro.Views.Windows
             RegionManager.SetRegionManager(this, _regionManager);
 
             _eventAggregator = eventAggregator;
-            // The first DialogResultAvailableEvent published while this host is subscribed closes
-            // it and stores the payload.
+            // The first DialogResultAvailableEvent published while this host is subscribed and is the
+            // innermost open popup closes it and stores the payload.
             _eventAggregator.GetEvent<DialogResultAvailableEvent>().Subscribe(HandleComplete);
         }
 
         void HandleComplete(object e)
         {
+            if (_activeHost != this)
+                return;
             _result = e;
             // Setting DialogResult closes the modal window and makes ShowDialog return true.
             DialogResult = true;
@@ -82,10 +85,20 @@ namespace Ixnetec.SignPro.Views.Windows
             var prismParametr = new NavigationParameters();
             if (parameter != null)
                 prismParametr.Add(parameter.GetType().AssemblyQualifiedName, parameter);
-            _regionManager?.RequestNavigate(Regions.PopupContentRegion, viewName, prismParametr);
-            FocusContentControl();//Moves keyboard focus on Navigated page
+            var previousHost = _activeHost;
+            _activeHost = this;
+            bool? res;
+            try
+            {
+                _regionManager?.RequestNavigate(Regions.PopupContentRegion, viewName, prismParametr);
+                FocusContentControl();//Moves keyboard focus on Navigated page
 
-            var res = ShowDialog();
+                res = ShowDialog();
+            }
+            finally
+            {
+                _activeHost = previousHost;
+            }
             // Unsubscribing only after ShowDialog returns keeps this closed host from reacting to
             // later dialog results.
             _eventAggregator.GetEvent<DialogResultAvailableEvent>().Unsubscribe(HandleComplete);
