@@ -83,6 +83,9 @@ namespace Ixnetec.IDML
         {
             // The stream is disposed here even when the caller passed it in.
             using(fileStream){
+                m_xmp_doc_block = null;
+                m_xmp_page_blocks.Clear();
+                m_xmp_field_blocks.Clear();
                 getXMPIslandsFromStream(fileStream);
 
                 if (m_xmp_doc_block != null)

@@ -77,6 +77,20 @@ namespace IDML.Tests
         }
 
         [Fact]
+        public void A_reader_used_again_holds_only_the_second_document()
+        {
+            string other = TestPdf.Create(Folder, 1);
+            new Document { clientAppName = "Other" }.finalise(other);
+
+            var reader = new Reader();
+            reader.readFromFile(WriteSample());
+            reader.readFromFile(other);
+
+            Assert.Equal("Other", reader.document.clientAppName);
+            Assert.Empty(reader.document.pages);
+        }
+
+        [Fact]
         public void Signed_pdf_keeps_its_bytes_and_gets_the_metadata_appended()
         {
             string path = TestPdf.Create(Folder, 1, new[] { "Signature1" }, signed: true);
