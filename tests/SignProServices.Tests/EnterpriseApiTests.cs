@@ -123,6 +123,15 @@ namespace SignProServices.Tests
         }
 
         [Fact]
+        public void ARadioButtonOnPagesPastTheDocumentIsRefused()
+        {
+            ApiParameterModel parameters = Parameters(TestPdf.Blank(1));
+            parameters.RadioButtons = new List<ApiRadioButtonModel> { new ApiRadioButtonModel { Name = "Yes", Group = "Answer", Location = At("2-3", 72, 600, 20, 20) } };
+
+            Assert.Equal("RadioButton missing Page", Assert.Throws<EnterpriseApiException>(() => Process(parameters)).Message);
+        }
+
+        [Fact]
         public void PageTagsNameSinglePagesRangesClampedToTheDocumentAndEveryPage()
         {
             var document = TestPdf.Open(TestPdf.Blank(5)).Document;

@@ -346,6 +346,8 @@ namespace Ixnetec.SignPro.Services.API
                     }
                     else
                     {
+                        if (parsedPages.Count == 0)
+                            throw new EnterpriseApiException("RadioButton missing Page");
                         RadioButtonFormFieldModel.RadioButton api_radioButton = new RadioButtonFormFieldModel.RadioButton(-1)
                         {
                             ButtonRect = radioButton.Location.GetRectFromLocation().ToRect(),

@@ -127,6 +127,11 @@ namespace Ixnetec.SignPro.Services.API
 
             foreach (Tag tag in radioButtonTags)
             {
+                if (tag.Pages.Count == 0)
+                {
+                    throw new EnterpriseApiException($"RadioButton missing Page");
+                }
+
                 var newRadioButton = new RadioButtonFormFieldModel.RadioButton(-1)
                 {
                     ButtonRect = ExtractRectFromTag(tag),
