@@ -81,7 +81,7 @@ namespace Ixnetec.SignPro.Services.Annotations
                 ushort horizontalPaddingAbs = (ushort)Math.Ceiling((minX < 0 ? -minX : 0f));
                 ushort verticalPaddingAbs = (ushort)Math.Ceiling((minY < 0 ? -minY : 0f));
                 for (int i = 0; i < penData.Count; i++)
-                    penData[i] = new PenData((ushort)(penData[i].x + horizontalPaddingAbs), (ushort)(penData[i].y + verticalPaddingAbs), penData[i].p, penData[i].stroke);
+                    penData[i] = new PenData((ushort)(Math.Round(penPoints[i].X) + horizontalPaddingAbs), (ushort)(Math.Round(penPoints[i].Y) + verticalPaddingAbs), penData[i].p, penData[i].stroke);
             }
 
             #endregion Ink List
