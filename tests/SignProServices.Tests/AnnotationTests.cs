@@ -116,6 +116,25 @@ namespace SignProServices.Tests
         }
 
         [Fact]
+        public void InkAfterAnAnnotationWithoutSubtypeIsDeleted()
+        {
+            PdfDocumentModel model = TestPdf.Open(TestPdf.Blank(1));
+            var annots = Patagames.Pdf.Net.BasicTypes.PdfTypeArray.Create();
+            var withoutSubtype = Patagames.Pdf.Net.BasicTypes.PdfTypeDictionary.Create();
+            withoutSubtype.SetNameAt("Type", "Annot");
+            annots.Add(withoutSubtype);
+            model.Document.Pages[0].Dictionary.SetAt("Annots", annots);
+            var service = new PdfiumInkAnnotationService();
+            InkAnnotationModel ink = service.Create(model.Document, 0, "Signer", 2f, Color.Blue,
+                new List<PenPointModel> { new PenPointModel { X = 100, Y = 200 }, new PenPointModel { X = 150, Y = 260 } });
+
+            service.DeleteInkAnnotationByIndex(model.Document, ink, 0);
+
+            Assert.Empty(service.LoadAnnotations(model.Document));
+            Assert.Equal(1, AnnotationCount(model, 0));
+        }
+
+        [Fact]
         public void InkWithoutPointsIsRefused()
         {
             PdfDocumentModel model = TestPdf.Open(TestPdf.Blank(1));

@@ -184,14 +184,15 @@ namespace Ixnetec.SignPro.Services.Extensions
                 if (asDict == null)
                     continue;
 
-                // A dictionary without /Subtype is passed to TryAs as null and triggers a
-                // NullReferenceException.
-                var itemSubtype = TryAs<PdfTypeName>(asDict["Subtype"]);
+                // A dictionary without a /Subtype name is skipped as a non-match.
+                var itemSubtype = asDict.ContainsKey("Subtype") && asDict["Subtype"] != null
+                    ? TryAs<PdfTypeName>(asDict["Subtype"])
+                    : null;
 
                 // Counts only on a match, so after the nth match any following dictionary also
                 // satisfies the check below; returning right away keeps the hit on the match
                 // itself.
-                if (itemSubtype.Value == subtype)
+                if (itemSubtype != null && itemSubtype.Value == subtype)
                 {
                     subtypeCount++;
                 }
@@ -279,7 +280,7 @@ namespace Ixnetec.SignPro.Services.Extensions
                 signProType == FormFieldType.TextField && pdfiumType == FormFieldTypesEx.FPDF_FORMFIELD_TEXTFIELD ||                        // Text field mapping
                 signProType == FormFieldType.CheckBoxField && pdfiumType == FormFieldTypesEx.FPDF_FORMFIELD_CHECKBOX ||                     // Check box field mapping
                 signProType == FormFieldType.ComboBoxField && pdfiumType == FormFieldTypesEx.FPDF_FORMFIELD_COMBOBOX ||                     // Combo box field mapping
-                signProType == FormFieldType.ListBoxField && pdfiumType == FormFieldTypesEx.FPDF_FORMFIELD_COMBOBOX;                        // List box field mapping
+                signProType == FormFieldType.ListBoxField && pdfiumType == FormFieldTypesEx.FPDF_FORMFIELD_LISTBOX;                         // List box field mapping
         }
     }
 }
