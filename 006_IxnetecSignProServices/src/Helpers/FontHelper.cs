@@ -20,9 +20,21 @@ namespace Ixnetec.SignPro.Services.Helpers
             {
                 if (!char.IsControl(sourceText[i]))
                 {
-                    var id = Convert.ToInt32(chars[i]);
-                    var glyphId = fontTypeface.CharacterToGlyphMap[id];
-                    glyphs.Add(glyphId);
+                    int id;
+                    if (char.IsHighSurrogate(chars[i]) && i + 1 < chars.Length && char.IsLowSurrogate(chars[i + 1]))
+                    {
+                        id = char.ConvertToUtf32(chars[i], chars[i + 1]);
+                        i++;
+                    }
+                    else
+                    {
+                        id = Convert.ToInt32(chars[i]);
+                    }
+                    ushort glyphId;
+                    if (fontTypeface.CharacterToGlyphMap.TryGetValue(id, out glyphId))
+                    {
+                        glyphs.Add(glyphId);
+                    }
                 }
             }
 
