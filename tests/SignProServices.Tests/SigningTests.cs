@@ -60,6 +60,21 @@ namespace SignProServices.Tests
         }
 
         [Fact]
+        public void ASignatureAreaOnAnUpsideDownPageIsPlacedWhereItIsShown()
+        {
+            PdfDocumentModel model = TestPdf.Open(TestPdf.Blank(1));
+            PdfPage page = model.Document.Pages[0];
+            page.Rotation = Patagames.Pdf.Enums.PageRotate.Rotate180;
+
+            PdfSignatureHelper.CreateSignatureArea(model.Document, 0, new FS_RECTF(72, 200, 252, 140), true, "Ann Lee", "Approval", out UnsignedFieldModel field);
+
+            // Turned about the centre of the page.
+            Rect r = field.Rect;
+            Assert.Equal(new Rect(Math.Round(page.Width) - 252, Math.Round(page.Height) - 200, 180, 60),
+                new Rect(Math.Round(r.X), Math.Round(r.Y), Math.Round(r.Width), Math.Round(r.Height)));
+        }
+
+        [Fact]
         public void AManualSignatureIsAddedAndTheFirstSignatureStaysValid()
         {
             SignField(WithSignatureField(), out PdfDocumentModel signed);

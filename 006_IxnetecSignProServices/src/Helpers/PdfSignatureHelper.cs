@@ -50,9 +50,9 @@ namespace Ixnetec.SignPro.Services.Helpers
                             matrix.Translate(pdfPage.Height, 0f, false);
                             break;
                         case PageRotate.Rotate180:
-                            matrix.Translate(-pdfPage.Height / 2, -pdfPage.Width / 2, false);
+                            matrix.Translate(-pdfPage.Width / 2, -pdfPage.Height / 2, false);
                             matrix.Rotate(3.14159274f, false);
-                            matrix.Translate(pdfPage.Height / 2, pdfPage.Width / 2, false);
+                            matrix.Translate(pdfPage.Width / 2, pdfPage.Height / 2, false);
                             break;
                         case PageRotate.Rotate270:
                             matrix.Rotate(4.712389f, false);
