@@ -45,6 +45,7 @@ namespace Ixnetec.SignPro.Extensions
                 var sendMethod = typeof(MailMessage).GetMethod(
                     "Send",
                     BindingFlags.Instance | BindingFlags.NonPublic);
+                if (mailWriter != null)
                 sendMethod?.Invoke(
                     message,
                     BindingFlags.Instance | BindingFlags.NonPublic,
