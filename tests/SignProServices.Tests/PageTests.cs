@@ -53,6 +53,20 @@ namespace SignProServices.Tests
         }
 
         [Fact]
+        public void SearchingUpStartsOnTheLastPageAndMovesBackToTheFirst()
+        {
+            byte[] pdf = TestPdf.Create(
+                new[] { (72f, 700f, "Contract for services") },
+                new[] { (72f, 700f, "Nothing here"), (300f, 500f, "The contract ends") });
+            var (service, events) = Searcher(TestPdf.Open(pdf).Document);
+
+            for (int i = 0; i < 3; i++)
+                service.FindNext("contract", true);
+
+            Assert.Equal(new[] { "found 1 right", "found 0 left", "end" }, events);
+        }
+
+        [Fact]
         public void SearchRespectsCaseWhenAskedAndReportsNothingFound()
         {
             var (service, events) = Searcher(TestPdf.Open(TestPdf.Create(new[] { (72f, 700f, "Contract") })).Document);

@@ -98,11 +98,12 @@ namespace Ixnetec.SignPro.Services.Search
 			bool matchWholeWord = false)
 		{
 			// Changing the phrase or any search option drops the current find so the next search
-			// starts over; only a new phrase resets the page to 0.
+			// starts over; only a new phrase resets the page: to 0, or searching up to -1, which
+			// stands for the last page.
 			if (_searchPhrase != searchPhrase)
 			{
 				_currentFind = null;
-				_currentPage = 0;
+				_currentPage = shouldSearchUp ? -1 : 0;
 				_searchPhrase = searchPhrase;
 			}
 
@@ -150,14 +151,35 @@ namespace Ixnetec.SignPro.Services.Search
 				{
 					// Searching up starts at the last position where the phrase still fits on the
 					// page and steps back one phrase length at a time until a match is found or
-					// the index drops below 0. A match found here raises no TextFound event.
-					var searchStringLength = _searchPhrase.Length;
-					var startIndex = _pdf.Pages[_currentPage].Text.CountChars - searchStringLength;
-					do
+					// the start of the page has been searched, then moves back page by page. A match
+					// raises TextFound.
+					if (_currentPage < 0)
 					{
-						_currentFind = _pdf.Pages[_currentPage].Text.Find(_searchPhrase, findFlags, startIndex);
-						startIndex -= searchStringLength;
-					} while (_currentFind == null && startIndex >= 0);
+						_currentPage = _totalPages;
+					}
+
+					var searchStringLength = _searchPhrase.Length;
+					while (true)
+					{
+						var startIndex = _pdf.Pages[_currentPage].Text.CountChars - searchStringLength;
+						do
+						{
+							_currentFind = _pdf.Pages[_currentPage].Text.Find(_searchPhrase, findFlags, Math.Max(startIndex, 0));
+							startIndex -= searchStringLength;
+						} while (_currentFind == null && startIndex > -searchStringLength);
+
+						if (_currentFind != null || _currentPage == 0)
+						{
+							break;
+						}
+
+						_currentPage--;
+					}
+
+					if (_currentFind != null)
+					{
+						OnTextFound(_currentPage, _currentFind.FoundText.Rects[0].ToRect());
+					}
 				}
 				else
 				{
@@ -172,9 +194,9 @@ namespace Ixnetec.SignPro.Services.Search
 				if (_currentFind == null)
 				{
 					OnNothingFound();
-					// When nothing is found, the page goes back to 0 so the next search starts
-					// from the beginning.
-					_currentPage = 0;
+					// When nothing is found, the page goes back to the first (or, searching up, the
+					// last) so the next search starts from the beginning.
+					_currentPage = _shouldSearchUp ? _totalPages : 0;
 					return;
 				}
 			}
