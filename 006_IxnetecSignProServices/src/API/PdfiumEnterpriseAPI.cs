@@ -85,7 +85,7 @@ namespace Ixnetec.SignPro.Services.API
             var font = FindFontByMarker(document, fontMarker);
             if (font == null) {
 
-                var myBuf = File.ReadAllBytes($@"Resources\Fonts\CODE2000.TTF");
+                var myBuf = File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, $@"Resources\Fonts\CODE2000.TTF"));
 
                 font = PdfFont.CreateEmbeddedFont(document, myBuf, Patagames.Pdf.Enums.FontCharSet.OEM_CHARSET, false);
                 font.Dictionary[fontMarker] = PdfTypeNumber.Create(1);

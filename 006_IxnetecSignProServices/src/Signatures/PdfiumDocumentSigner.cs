@@ -142,9 +142,8 @@ namespace Ixnetec.SignPro.Services.Signatures
           }
           signatureData.customInfoText = sb.ToString();
           signatureData.fontName = IxnetecPDFSDK.FontName.CODE_2000;
-          // The font file is read from a path relative to the current working directory, so
-          // starting the process from another directory makes this throw.
-          signatureData.fontData = File.ReadAllBytes(@"Resources\Fonts\Code2000.TTF");
+          // The font file is read from a path relative to the application base directory.
+          signatureData.fontData = File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Resources\Fonts\Code2000.TTF"));
         }
         // Pages in this method are zero-based while the engine's openPage is one-based, so page 0
         // opens the first page.
