@@ -233,14 +233,20 @@ namespace CytaDex.Models
                 if (Engine.NumericVariables.Contains(SignProStuDriver64))
                     bInstall64 = Engine.NumericVariables[SignProStuDriver64] != 0;
 
-                // Returns true if any one of the three variables is non-zero. The setter writes
-                // only the generic variable, so setting false cannot clear a non-zero 32-bit or
-                // 64-bit variable, and the getter would still return true.
+                // Returns true if any one of the three variables is non-zero. Setting false
+                // clears the 32-bit and 64-bit variables as well as the generic one.
                 return (bRetVal || bInstall32 || bInstall64);
             }
             set
             {
                 Engine.NumericVariables[SignProStuDriver] = value == true ? 1L : 0L;
+                if (!value)
+                {
+                    if (Engine.NumericVariables.Contains(SignProStuDriver32))
+                        Engine.NumericVariables[SignProStuDriver32] = 0L;
+                    if (Engine.NumericVariables.Contains(SignProStuDriver64))
+                        Engine.NumericVariables[SignProStuDriver64] = 0L;
+                }
             }
         }
 
