@@ -215,6 +215,8 @@ namespace ProfileManager
             {
                 // The extension is appended only when missing; names with any other extension were
                 // already rejected above, so a bare name like "backup" becomes "backup.nvd".
+                try
+                {
                 if (!ExportToFileName.EndsWith(".nvd")) ExportToFileName += ".nvd";
 
                 // Creating and closing the file first makes sure the target path can be written
@@ -246,6 +248,7 @@ namespace ProfileManager
                     }
                     else
                     {
+                        if (publicProfiles != null)
                         foreach (var profile in publicProfiles)
                         {
                             var data = client.LoadPresetTreeCustomPath(profile.Id, FileName);
@@ -257,6 +260,7 @@ namespace ProfileManager
                             client.SavePresetTreeCustomPath(data, ExportToFileName);
                         }
 
+                        if (publicPresets != null)
                         foreach (var preset in publicPresets)
                         {
                             var data = client.LoadPresetTreeCustomPath(preset.Id, FileName);
@@ -276,6 +280,7 @@ namespace ProfileManager
                         if (user.ToBeExported)
                         {
                             var privateProfiles = client.GetAllPrivatePresetsCustomPath(FileName, user.UserId);
+                            if (privateProfiles != null)
                             foreach (var profile in privateProfiles)
                             {
                                 var data = client.LoadPresetTreeCustomPath(profile.Id, FileName);
@@ -313,6 +318,11 @@ namespace ProfileManager
                 }
 
               
+                }
+                catch (Exception exception)
+                {
+                    MessageBox.Show("Error in export : " + exception.Message);
+                }
             }
             // The window closes after success, after the nothing-to-export message, and after any
             // failure message from this branch; only the invalid-file check returns early and
