@@ -597,7 +597,7 @@ namespace ProfileManager
 					if (index == 0)
 					{
 						compressPreset.CompressTypeM = CompressType.LZW;
-						index = Convert.ToInt32(parser.GetSetting(SectionName, "MonochromeMonochrome Compression Level"));
+						index = Convert.ToInt32(parser.GetSetting(SectionName, "Monochrome Compression Level"));
 						if (index == 5)
 						{
 							compressPreset.CompressLevelM = CompressLevel.MEDIUM;
@@ -807,7 +807,7 @@ namespace ProfileManager
 						if (index == 0)
 						{
 							compressPreset.CompressTypeM = CompressType.LZW;
-							index = Convert.ToInt32(parser.GetSetting(SectionName, "MonochromeMonochrome Compression Level"));
+							index = Convert.ToInt32(parser.GetSetting(SectionName, "Monochrome Compression Level"));
 							if (index == 5)
 							{
 								compressPreset.CompressLevelM = CompressLevel.MEDIUM;
@@ -1531,8 +1531,8 @@ namespace ProfileManager
 						layoutPreset.LeftAnchor.Offset = 0;
 						layoutPreset.RightAnchor.Offset = 0;
 						layoutPreset.TopAnchor.Offset = 0;
-                        layoutPreset.BoundingWidth = (Math.Abs(Math.Cos(layoutPreset.Rotation * Math.PI / 180)) * layoutPreset.Width * LayoutEditorControl.PageWidth + Math.Abs(Math.Sin(layoutPreset.Rotation * Math.PI / 180)) * layoutPreset.Height * LayoutEditorControl.PageHeight) / LayoutEditorControl.PageWidth;
-                        layoutPreset.BoundingHeight = (Math.Abs(Math.Sin(layoutPreset.Rotation * Math.PI / 180)) * layoutPreset.Width * LayoutEditorControl.PageWidth + Math.Abs(Math.Cos(layoutPreset.Rotation * Math.PI / 180)) * layoutPreset.Height * LayoutEditorControl.PageHeight) / LayoutEditorControl.PageHeight;
+                        layoutPreset.BoundingWidth = (Math.Abs(Math.Cos(layoutPreset.Rotation)) * layoutPreset.Width * LayoutEditorControl.PageWidth + Math.Abs(Math.Sin(layoutPreset.Rotation)) * layoutPreset.Height * LayoutEditorControl.PageHeight) / LayoutEditorControl.PageWidth;
+                        layoutPreset.BoundingHeight = (Math.Abs(Math.Sin(layoutPreset.Rotation)) * layoutPreset.Width * LayoutEditorControl.PageWidth + Math.Abs(Math.Cos(layoutPreset.Rotation)) * layoutPreset.Height * LayoutEditorControl.PageHeight) / LayoutEditorControl.PageHeight;
                         // The initial bounding size is the image's original size rescaled from the
                         // form to the editor page. Example: OriginalHeight * PageHeight /
                         // FormHeight.
