@@ -242,6 +242,7 @@ namespace ProfileManager
 
 			// Regex metacharacters in the name are escaped so the name is matched literally inside
 			// the pattern built below.
+			regexFutureName = regexFutureName.Replace("\\", "\\\\");
 			regexFutureName = regexFutureName.Replace("(", "\\(");
 			regexFutureName = regexFutureName.Replace(")", "\\)");
 			regexFutureName = regexFutureName.Replace("+", "\\+");
@@ -254,6 +255,7 @@ namespace ProfileManager
 			regexFutureName = regexFutureName.Replace("|", "\\|");
 			regexFutureName = regexFutureName.Replace("^", "\\^");
 			regexFutureName = regexFutureName.Replace("$", "\\$");
+			regexFutureName = regexFutureName.Replace(".", "\\.");
 
 			// get a list of presets whose name match the preset name
 			IEnumerable<string> presetNumberingList = (from p in presetList
