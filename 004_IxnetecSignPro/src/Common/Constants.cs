@@ -12,10 +12,7 @@ namespace Ixnetec.SignPro.Common
 		/// </summary>
 		public static readonly string DataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Ixnetec.SignPro/data");
 		public static readonly string ThumbnailsFolder = Path.Combine(DataFolder, "_thumbnails");
-		/// <summary>
-		/// This is a database file path, despite the field's name.
-		/// </summary>
-		public static readonly string ConnectionString = Path.Combine(DataFolder, "lite.db");
+		public static readonly string DatabasePath = Path.Combine(DataFolder, "lite.db");
 		/// <summary>
 		/// Older data location under local application data, kept apart from the roaming folder
 		/// above.

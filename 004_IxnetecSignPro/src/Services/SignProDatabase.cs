@@ -7,7 +7,7 @@ using LiteDB;
 namespace Ixnetec.SignPro.Services
 {
     /// <summary>
-    /// The program's database (Constants.ConnectionString). It is opened for each use and closed
+    /// The program's database (Constants.DatabasePath). It is opened for each use and closed
     /// right after, one use at a time, so that the services and another running copy of the
     /// program can share the file.
     /// </summary>
@@ -20,8 +20,8 @@ namespace Ixnetec.SignPro.Services
         {
             lock (Lock)
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(Constants.ConnectionString));
-                using (var database = new LiteDatabase(Constants.ConnectionString, Mapper))
+                Directory.CreateDirectory(Path.GetDirectoryName(Constants.DatabasePath));
+                using (var database = new LiteDatabase(Constants.DatabasePath, Mapper))
                 {
                     return action(database);
                 }

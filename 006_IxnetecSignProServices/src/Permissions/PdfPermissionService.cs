@@ -191,17 +191,17 @@ namespace Ixnetec.SignPro.Services.Permissions
                     return CertificationLevel.NoCertification;
 
                 // https://pdfium-net.com/articles/getting-digital-signature-info/#signature-digest
-                PdfTypeArray refencePdfTypeArray = rootDict["Perms"].TryAs<PdfTypeDictionary>()?["DocMDP"]?.As<PdfTypeDictionary>(true)?.GetBy("Reference")?.As<PdfTypeArray>(true);
-                if(refencePdfTypeArray is PdfTypeArray arr)
+                PdfTypeArray referenceArray = rootDict["Perms"].TryAs<PdfTypeDictionary>()?["DocMDP"]?.As<PdfTypeDictionary>(true)?.GetBy("Reference")?.As<PdfTypeArray>(true);
+                if(referenceArray is PdfTypeArray arr)
                 {
-                    foreach(var refencePdfType in arr)
+                    foreach(var reference in arr)
                     {
                         // References whose TransformMethod is missing or different are skipped. If
                         // several references match, the last one sets the level.
-                        string transformMethodStr = refencePdfType?.As<PdfTypeDictionary>(true).GetStringBy("TransformMethod")??"";
+                        string transformMethodStr = reference?.As<PdfTypeDictionary>(true).GetStringBy("TransformMethod")??"";
                         if(transformMethodStr == "DocMDP")
                         {
-                            PdfTypeDictionary transformParams = refencePdfType.TryAs<PdfTypeDictionary>()?["TransformParams"]?.As<PdfTypeDictionary>(true);
+                            PdfTypeDictionary transformParams = reference.TryAs<PdfTypeDictionary>()?["TransformParams"]?.As<PdfTypeDictionary>(true);
                             // P is the DocMDP permission number. When TransformParams or P is
                             // missing, the value defaults to 0.
                             certificationLevel = transformParams?.As<PdfTypeDictionary>(true).GetIntegerBy("P") ?? 0;

@@ -224,7 +224,7 @@ namespace Ixnetec.SignPro.Services.Signatures
       Marshal.Copy(dataPtr, dataBytes, 0, size);
       // A detached CMS signature is produced, so the document bytes are not embedded inside the
       // signature blob.
-      byte[] signedData = SignMsg(dataBytes, GetCertificateFromLocalMachineStore(), true);
+      byte[] signedData = SignMsg(dataBytes, GetCertificateFromCurrentUserStore(), true);
       StringBuilder stringBuilder = new StringBuilder(signedData.Length * 2);
       // Bytes has to be converted into a string in order to not loose information while marshaling
       foreach (byte b in signedData)
@@ -249,9 +249,9 @@ namespace Ixnetec.SignPro.Services.Signatures
       return signedCms.Encode();
     }
 
-    public X509Certificate2 GetCertificateFromLocalMachineStore()
+    public X509Certificate2 GetCertificateFromCurrentUserStore()
     {
-      X509Certificate2Collection certificates = GetLocalMachineCertificates();
+      X509Certificate2Collection certificates = GetCurrentUserCertificates();
       X509Certificate2 ret = null;
 
       // The comparison is ordinal and case-sensitive against the stored thumbprint. When several
@@ -265,17 +265,16 @@ namespace Ixnetec.SignPro.Services.Signatures
       return ret;
     }
 
-    private static X509Certificate2Collection GetLocalMachineCertificates()
+    private static X509Certificate2Collection GetCurrentUserCertificates()
     {
-      // Despite the method name, this opens the current user's personal store.
       X509Store store = new X509Store(StoreLocation.CurrentUser);
       store.Open(OpenFlags.ReadOnly);
-      X509Certificate2Collection lmCerts = store.Certificates;
+      X509Certificate2Collection userCertificates = store.Certificates;
       // The collection stays usable after Close, because the certificates it holds are already
       // loaded.
       store.Close();
 
-      return lmCerts;
+      return userCertificates;
     }
 
     /// <summary>
@@ -359,7 +358,7 @@ namespace Ixnetec.SignPro.Services.Signatures
           {
             sigObj4.ImportIso(sigText, 2, null);
             // ISO XML is re-exported with mode 4 and kept as text.
-            signatureFssString = ((object)sigObj4.ExportIso(4)).ToString().Replace("\r", "").Replace("\n", "");
+            signatureFssString = sigObj4.ExportIso(4).ToString().Replace("\r", "").Replace("\n", "");
           }
           else
           {

@@ -899,7 +899,7 @@ namespace Ixnetec.SignPro.Controls.SignProPdfViewer
 
         private void Scroll(KeyEventArgs e)
         {
-            bool key = true;
+            bool handled = true;
             // Context menus are positioned on the current view, so they are closed before it
             // scrolls.
             CloseAllContextMenus();
@@ -924,12 +924,12 @@ namespace Ixnetec.SignPro.Controls.SignProPdfViewer
                     _scrollViewer.ScrollToEnd();
                     break;
                 default:
-                    key = false;
+                    handled = false;
                     break;
             }
 
             // Marking the key handled keeps the scroll viewer from scrolling a second time.
-            e.Handled = key;
+            e.Handled = handled;
         }
 
         /// <summary>

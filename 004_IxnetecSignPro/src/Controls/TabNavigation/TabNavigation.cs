@@ -250,13 +250,12 @@ namespace Ixnetec.SignPro.Controls.TabNavigation
                 var viewModels = listView.Items.OfType<PdfDocumentViewModel>()
                                          .ToList();
 
-                // Despite the variable name, this is the index of the last item. The Items count
-                // is used as the list size, so the indexing assumes every item is a
+                // The Items count is used as the list size, so the indexing assumes every item is a
                 // PdfDocumentViewModel.
-                var indexOfSecondNewestViewModel = tabsItemsCount - 1;
-                var secondNewestViewModel = viewModels[indexOfSecondNewestViewModel];
+                var indexOfLastViewModel = tabsItemsCount - 1;
+                var lastViewModel = viewModels[indexOfLastViewModel];
 
-                if (secondNewestViewModel.OriginalFilePath == selectedPdfDocumentViewModel.OriginalFilePath)
+                if (lastViewModel.OriginalFilePath == selectedPdfDocumentViewModel.OriginalFilePath)
                 {
                     Client.TrackEvent("SeveralTabsOpened", "LibraryView", $"{listView.Items.Count} tabs");
                 }

@@ -8,8 +8,8 @@ namespace Ixnetec.SignPro.Services.UndoRedoService
         {
             // Each history keeps at most ten steps, and the oldest is dropped when a new one
             // arrives.
-            _undoStack = new UndoRedoStack<IUndoRedoAction>(10);
-            _redoStack = new UndoRedoStack<IUndoRedoAction>(10);
+            _undoStack = new UndoRedoStack<IUndoRedoAction>(Common.Constants.UndoRedoCapacity);
+            _redoStack = new UndoRedoStack<IUndoRedoAction>(Common.Constants.UndoRedoCapacity);
         }
 
         public void AddAction(IUndoRedoAction action)

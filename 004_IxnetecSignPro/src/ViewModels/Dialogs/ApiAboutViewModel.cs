@@ -35,9 +35,9 @@ namespace Ixnetec.SignPro.ViewModels.Dialogs
             {
                 // The suffix reflects the running process, not the OS, so a 32-bit build on 64-bit
                 // Windows shows (x86).
-                string is64BitSuccix = Environment.Is64BitProcess ? @"(x64)" : @"(x86)";
+                string platformSuffix = Environment.Is64BitProcess ? @"(x64)" : @"(x86)";
                 return
-                    $"{Resources.SingProVersionName} {Assembly.GetExecutingAssembly().GetName().Version} {is64BitSuccix}";
+                    $"{Resources.SingProVersionName} {Assembly.GetExecutingAssembly().GetName().Version} {platformSuffix}";
             }
         }
 

@@ -321,9 +321,9 @@ namespace Ixnetec.SignPro.ViewModels.PageComponents.Settings
 
             var localCertificates = _certificateService.GetCertificates();
             // A null list from the service counts as no duplicate.
-            var localCertificateWithTumbprint = localCertificates?.Any(x => x.Thumbprint == certificate.Thumbprint) ?? false;
+            var isAlreadyAdded = localCertificates?.Any(x => x.Thumbprint == certificate.Thumbprint) ?? false;
 
-            if (localCertificateWithTumbprint)
+            if (isAlreadyAdded)
             {
                 var info = new MessageDialogInfo
                 {
