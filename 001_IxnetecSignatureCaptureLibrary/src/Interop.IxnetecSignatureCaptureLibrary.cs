@@ -21,37 +21,37 @@ namespace IxnetecSignatureCaptureLibrary {
         /// when the matching handler is removed.
         /// </summary>
         public int m_dwCookie;
-        public void OnSignatureStarted(CaptureWindow a)
+        public void OnSignatureStarted(CaptureWindow sender)
         {
             // A null delegate means this sink was advised for a different event, so the call is
             // ignored rather than throwing.
             if (this.m_OnSignatureStartedDelegate != null)
             {
-                this.m_OnSignatureStartedDelegate(a);
+                this.m_OnSignatureStartedDelegate(sender);
                 return;
             }
         } /* OnSignatureStarted */
-        public void OnButtonClick(CaptureWindow a, ButtonId b)
+        public void OnButtonClick(CaptureWindow sender, ButtonId ButtonId)
         {
             if (this.m_OnButtonClickDelegate != null)
             {
-                this.m_OnButtonClickDelegate(a, b);
+                this.m_OnButtonClickDelegate(sender, ButtonId);
                 return;
             }
         } /* OnButtonClick */
-        public void OnError(CaptureWindow a, CaptureResult b, string c)
+        public void OnError(CaptureWindow sender, CaptureResult errorType, string description)
         {
             if (this.m_OnErrorDelegate != null)
             {
-                this.m_OnErrorDelegate(a, b, c);
+                this.m_OnErrorDelegate(sender, errorType, description);
                 return;
             }
         } /* OnError */
-        public void OnClose(CaptureWindow a, CaptureResult b, string c)
+        public void OnClose(CaptureWindow sender, CaptureResult Result, string errorDescription)
         {
             if (this.m_OnCloseDelegate != null)
             {
-                this.m_OnCloseDelegate(a, b, c);
+                this.m_OnCloseDelegate(sender, Result, errorDescription);
                 return;
             }
         } /* OnClose */
@@ -80,10 +80,10 @@ namespace IxnetecSignatureCaptureLibrary {
         /// </summary>
         private void Init()
         {
-            System.Runtime.InteropServices.ComTypes.IConnectionPoint tmp0_i = null;
+            System.Runtime.InteropServices.ComTypes.IConnectionPoint connectionPoint;
             // The IID must match the events interface in the type library byte for byte, or
             // FindConnectionPoint fails and no events arrive.
-            Guid tmp0_rid = new Guid(new byte[]{ 
+            Guid eventsIid = new Guid(new byte[]{ 
                     0xF9,
                     0x7D,
                     0x00,
@@ -100,16 +100,16 @@ namespace IxnetecSignatureCaptureLibrary {
                     0x83,
                     0x1D,
                     0xD0});
-            this.m_ConnectionPointContainer.FindConnectionPoint(ref tmp0_rid, out tmp0_i);
-            this.m_ConnectionPoint = tmp0_i;
+            this.m_ConnectionPointContainer.FindConnectionPoint(ref eventsIid, out connectionPoint);
+            this.m_ConnectionPoint = connectionPoint;
             this.m_aEventSinkHelpers = new ArrayList();
         }
         public event _ICaptureWindowEvents_OnSignatureStartedEventHandler OnSignatureStarted
         {
             add
             {
-                _ICaptureWindowEvents_SinkHelper tmp0_eventSink;
-                int tmp0_dwCookie;
+                _ICaptureWindowEvents_SinkHelper sink;
+                int cookie;
                 // Locking on the provider serialises add and remove across all four events, which
                 // share one connection point and one sink list.
                 lock (this)
@@ -118,25 +118,24 @@ namespace IxnetecSignatureCaptureLibrary {
                     {
                         this.Init();
                     } /* if */
-                    tmp0_eventSink = new _ICaptureWindowEvents_SinkHelper();
-                    tmp0_dwCookie = 0;
+                    sink = new _ICaptureWindowEvents_SinkHelper();
                     // Advise must come before the sink is stored in the list, so a failed Advise
                     // leaves the list unchanged.
-                    this.m_ConnectionPoint.Advise(tmp0_eventSink, out tmp0_dwCookie);
-                    tmp0_eventSink.m_dwCookie = tmp0_dwCookie;
+                    this.m_ConnectionPoint.Advise(sink, out cookie);
+                    sink.m_dwCookie = cookie;
                     // Adding the same delegate twice creates two sinks, so the handler runs twice
                     // per event. Each copy needs its own remove.
-                    tmp0_eventSink.m_OnSignatureStartedDelegate = value;
-                    this.m_aEventSinkHelpers.Add(tmp0_eventSink);
+                    sink.m_OnSignatureStartedDelegate = value;
+                    this.m_aEventSinkHelpers.Add(sink);
                 }
             }
             remove
             {
                 // The count is taken before RemoveAt, so a value of 1 means the sink just removed
                 // was the last one for any event.
-                int tmp0;
-                int cnt0_ = default(int);
-                _ICaptureWindowEvents_SinkHelper tmp4_eventSink;
+                int count;
+                int index;
+                _ICaptureWindowEvents_SinkHelper sink;
                 lock (this)
                 {
                     {
@@ -144,24 +143,24 @@ namespace IxnetecSignatureCaptureLibrary {
                         // removing a handler in that state does nothing.
                         if ((null != this.m_aEventSinkHelpers))
                         {
-                            tmp0 = this.m_aEventSinkHelpers.Count;
-                            for (cnt0_ = 0; (cnt0_ < tmp0); cnt0_ = (cnt0_ + 1))
+                            count = this.m_aEventSinkHelpers.Count;
+                            for (index = 0; (index < count); index = (index + 1))
                             {
-                                tmp4_eventSink = ((_ICaptureWindowEvents_SinkHelper)(this.m_aEventSinkHelpers[cnt0_]));
+                                sink = ((_ICaptureWindowEvents_SinkHelper)(this.m_aEventSinkHelpers[index]));
                                 // Delegate equality compares target and method, so only the first
                                 // matching sink is removed even when the same handler was added
                                 // several times.
-                                if (((tmp4_eventSink.m_OnSignatureStartedDelegate != null) 
-                                            && tmp4_eventSink.m_OnSignatureStartedDelegate.Equals(value)))
+                                if (((sink.m_OnSignatureStartedDelegate != null) 
+                                            && sink.m_OnSignatureStartedDelegate.Equals(value)))
                                 {
                                     // The sink comes out of the list before Unadvise, and the loop
                                     // breaks right after, so the shifted indices are never read.
-                                    this.m_aEventSinkHelpers.RemoveAt(cnt0_);
-                                    this.m_ConnectionPoint.Unadvise(tmp4_eventSink.m_dwCookie);
+                                    this.m_aEventSinkHelpers.RemoveAt(index);
+                                    this.m_ConnectionPoint.Unadvise(sink.m_dwCookie);
                                     // When the last sink goes, the connection point is released
                                     // and both fields are nulled, so the next add starts over
                                     // through Init.
-                                    if ((tmp0 <= 1))
+                                    if ((count <= 1))
                                     {
                                         System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
                                         this.m_ConnectionPoint = null;
@@ -181,42 +180,41 @@ namespace IxnetecSignatureCaptureLibrary {
         {
             add
             {
-                _ICaptureWindowEvents_SinkHelper tmp0_eventSink;
-                int tmp0_dwCookie;
+                _ICaptureWindowEvents_SinkHelper sink;
+                int cookie;
                 lock (this)
                 {
                     if ((this.m_ConnectionPoint == null))
                     {
                         this.Init();
                     } /* if */
-                    tmp0_eventSink = new _ICaptureWindowEvents_SinkHelper();
-                    tmp0_dwCookie = 0;
-                    this.m_ConnectionPoint.Advise(tmp0_eventSink, out tmp0_dwCookie);
-                    tmp0_eventSink.m_dwCookie = tmp0_dwCookie;
-                    tmp0_eventSink.m_OnButtonClickDelegate = value;
-                    this.m_aEventSinkHelpers.Add(tmp0_eventSink);
+                    sink = new _ICaptureWindowEvents_SinkHelper();
+                    this.m_ConnectionPoint.Advise(sink, out cookie);
+                    sink.m_dwCookie = cookie;
+                    sink.m_OnButtonClickDelegate = value;
+                    this.m_aEventSinkHelpers.Add(sink);
                 }
             }
             remove
             {
-                int tmp0;
-                int cnt0_ = default(int);
-                _ICaptureWindowEvents_SinkHelper tmp4_eventSink;
+                int count;
+                int index;
+                _ICaptureWindowEvents_SinkHelper sink;
                 lock (this)
                 {
                     {
                         if ((null != this.m_aEventSinkHelpers))
                         {
-                            tmp0 = this.m_aEventSinkHelpers.Count;
-                            for (cnt0_ = 0; (cnt0_ < tmp0); cnt0_ = (cnt0_ + 1))
+                            count = this.m_aEventSinkHelpers.Count;
+                            for (index = 0; (index < count); index = (index + 1))
                             {
-                                tmp4_eventSink = ((_ICaptureWindowEvents_SinkHelper)(this.m_aEventSinkHelpers[cnt0_]));
-                                if (((tmp4_eventSink.m_OnButtonClickDelegate != null) 
-                                            && tmp4_eventSink.m_OnButtonClickDelegate.Equals(value)))
+                                sink = ((_ICaptureWindowEvents_SinkHelper)(this.m_aEventSinkHelpers[index]));
+                                if (((sink.m_OnButtonClickDelegate != null) 
+                                            && sink.m_OnButtonClickDelegate.Equals(value)))
                                 {
-                                    this.m_aEventSinkHelpers.RemoveAt(cnt0_);
-                                    this.m_ConnectionPoint.Unadvise(tmp4_eventSink.m_dwCookie);
-                                    if ((tmp0 <= 1))
+                                    this.m_aEventSinkHelpers.RemoveAt(index);
+                                    this.m_ConnectionPoint.Unadvise(sink.m_dwCookie);
+                                    if ((count <= 1))
                                     {
                                         System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
                                         this.m_ConnectionPoint = null;
@@ -234,42 +232,41 @@ namespace IxnetecSignatureCaptureLibrary {
         {
             add
             {
-                _ICaptureWindowEvents_SinkHelper tmp0_eventSink;
-                int tmp0_dwCookie;
+                _ICaptureWindowEvents_SinkHelper sink;
+                int cookie;
                 lock (this)
                 {
                     if ((this.m_ConnectionPoint == null))
                     {
                         this.Init();
                     } /* if */
-                    tmp0_eventSink = new _ICaptureWindowEvents_SinkHelper();
-                    tmp0_dwCookie = 0;
-                    this.m_ConnectionPoint.Advise(tmp0_eventSink, out tmp0_dwCookie);
-                    tmp0_eventSink.m_dwCookie = tmp0_dwCookie;
-                    tmp0_eventSink.m_OnErrorDelegate = value;
-                    this.m_aEventSinkHelpers.Add(tmp0_eventSink);
+                    sink = new _ICaptureWindowEvents_SinkHelper();
+                    this.m_ConnectionPoint.Advise(sink, out cookie);
+                    sink.m_dwCookie = cookie;
+                    sink.m_OnErrorDelegate = value;
+                    this.m_aEventSinkHelpers.Add(sink);
                 }
             }
             remove
             {
-                int tmp0;
-                int cnt0_ = default(int);
-                _ICaptureWindowEvents_SinkHelper tmp4_eventSink;
+                int count;
+                int index;
+                _ICaptureWindowEvents_SinkHelper sink;
                 lock (this)
                 {
                     {
                         if ((null != this.m_aEventSinkHelpers))
                         {
-                            tmp0 = this.m_aEventSinkHelpers.Count;
-                            for (cnt0_ = 0; (cnt0_ < tmp0); cnt0_ = (cnt0_ + 1))
+                            count = this.m_aEventSinkHelpers.Count;
+                            for (index = 0; (index < count); index = (index + 1))
                             {
-                                tmp4_eventSink = ((_ICaptureWindowEvents_SinkHelper)(this.m_aEventSinkHelpers[cnt0_]));
-                                if (((tmp4_eventSink.m_OnErrorDelegate != null) 
-                                            && tmp4_eventSink.m_OnErrorDelegate.Equals(value)))
+                                sink = ((_ICaptureWindowEvents_SinkHelper)(this.m_aEventSinkHelpers[index]));
+                                if (((sink.m_OnErrorDelegate != null) 
+                                            && sink.m_OnErrorDelegate.Equals(value)))
                                 {
-                                    this.m_aEventSinkHelpers.RemoveAt(cnt0_);
-                                    this.m_ConnectionPoint.Unadvise(tmp4_eventSink.m_dwCookie);
-                                    if ((tmp0 <= 1))
+                                    this.m_aEventSinkHelpers.RemoveAt(index);
+                                    this.m_ConnectionPoint.Unadvise(sink.m_dwCookie);
+                                    if ((count <= 1))
                                     {
                                         System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
                                         this.m_ConnectionPoint = null;
@@ -287,42 +284,41 @@ namespace IxnetecSignatureCaptureLibrary {
         {
             add
             {
-                _ICaptureWindowEvents_SinkHelper tmp0_eventSink;
-                int tmp0_dwCookie;
+                _ICaptureWindowEvents_SinkHelper sink;
+                int cookie;
                 lock (this)
                 {
                     if ((this.m_ConnectionPoint == null))
                     {
                         this.Init();
                     } /* if */
-                    tmp0_eventSink = new _ICaptureWindowEvents_SinkHelper();
-                    tmp0_dwCookie = 0;
-                    this.m_ConnectionPoint.Advise(tmp0_eventSink, out tmp0_dwCookie);
-                    tmp0_eventSink.m_dwCookie = tmp0_dwCookie;
-                    tmp0_eventSink.m_OnCloseDelegate = value;
-                    this.m_aEventSinkHelpers.Add(tmp0_eventSink);
+                    sink = new _ICaptureWindowEvents_SinkHelper();
+                    this.m_ConnectionPoint.Advise(sink, out cookie);
+                    sink.m_dwCookie = cookie;
+                    sink.m_OnCloseDelegate = value;
+                    this.m_aEventSinkHelpers.Add(sink);
                 }
             }
             remove
             {
-                int tmp0;
-                int cnt0_ = default(int);
-                _ICaptureWindowEvents_SinkHelper tmp4_eventSink;
+                int count;
+                int index;
+                _ICaptureWindowEvents_SinkHelper sink;
                 lock (this)
                 {
                     {
                         if ((null != this.m_aEventSinkHelpers))
                         {
-                            tmp0 = this.m_aEventSinkHelpers.Count;
-                            for (cnt0_ = 0; (cnt0_ < tmp0); cnt0_ = (cnt0_ + 1))
+                            count = this.m_aEventSinkHelpers.Count;
+                            for (index = 0; (index < count); index = (index + 1))
                             {
-                                tmp4_eventSink = ((_ICaptureWindowEvents_SinkHelper)(this.m_aEventSinkHelpers[cnt0_]));
-                                if (((tmp4_eventSink.m_OnCloseDelegate != null) 
-                                            && tmp4_eventSink.m_OnCloseDelegate.Equals(value)))
+                                sink = ((_ICaptureWindowEvents_SinkHelper)(this.m_aEventSinkHelpers[index]));
+                                if (((sink.m_OnCloseDelegate != null) 
+                                            && sink.m_OnCloseDelegate.Equals(value)))
                                 {
-                                    this.m_aEventSinkHelpers.RemoveAt(cnt0_);
-                                    this.m_ConnectionPoint.Unadvise(tmp4_eventSink.m_dwCookie);
-                                    if ((tmp0 <= 1))
+                                    this.m_aEventSinkHelpers.RemoveAt(index);
+                                    this.m_ConnectionPoint.Unadvise(sink.m_dwCookie);
+                                    if ((count <= 1))
                                     {
                                         System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
                                         this.m_ConnectionPoint = null;
@@ -340,8 +336,8 @@ namespace IxnetecSignatureCaptureLibrary {
         /// The argument must be the COM object that raises the events. A runtime object that does
         /// not implement IConnectionPointContainer makes this cast throw InvalidCastException.
         /// </summary>
-        public _ICaptureWindowEvents_EventProvider(object a) {
-            this.m_ConnectionPointContainer = ((System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)(a));
+        public _ICaptureWindowEvents_EventProvider(object eventSource) {
+            this.m_ConnectionPointContainer = ((System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)(eventSource));
         } /* _ICaptureWindowEvents_EventProvider */
         /// <summary>
         /// Runs the finalize path through reflection, then suppresses finalization so the runtime
@@ -359,7 +355,7 @@ namespace IxnetecSignatureCaptureLibrary {
     /// </summary>
     [ComImport()]
     [Guid("20006801-87B8-4885-A9B6-01530591C410")]
-    [TypeLibType(((System.Int16)(4288)))]
+    [TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FNonExtensible | TypeLibTypeFlags.FDual)]
     public interface ICaptureWindow {
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(((int)(DispId.DispId_CaptureWindow_FireClick)))]
@@ -370,27 +366,27 @@ namespace IxnetecSignatureCaptureLibrary {
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(((int)(DispId.DispId_CaptureWindow_GetSignature)))]
-        [return: MarshalAs(((UnmanagedType)(UnmanagedType.Struct)))]
+        [return: MarshalAs(UnmanagedType.Struct)]
         object GetSignature(
                     [In()] SignatureStorageType storageType, 
-                    [Optional()] [In()] [DefaultParameterValue(((EncryptionType)(EncryptionType.EncryptionType_None)))] EncryptionType EncryptionType, 
-                    [Optional()] [In()] [MarshalAs(((UnmanagedType)(UnmanagedType.Struct)))] object encryptionKey);
+                    [Optional()] [In()] [DefaultParameterValue(EncryptionType.EncryptionType_None)] EncryptionType EncryptionType, 
+                    [Optional()] [In()] [MarshalAs(UnmanagedType.Struct)] object encryptionKey);
         /// <summary>
         /// Both values are out parameters. The description is a BSTR that the caller receives as a
         /// managed string.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(((int)(DispId.DispId_CaptureWindow_GetStatus)))]
-        void GetStatus(out CaptureResult CaptureResult, [MarshalAs(((UnmanagedType)(UnmanagedType.BStr)))] out string errorDescription);
+        void GetStatus(out CaptureResult CaptureResult, [MarshalAs(UnmanagedType.BStr)] out string errorDescription);
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [TypeLibFunc(((System.Int16)(64)))]
+        [TypeLibFunc(TypeLibFuncFlags.FHidden)]
         [DispId(((int)(DispId.DispId_CaptureWindow_GetProperty)))]
-        [return: MarshalAs(((UnmanagedType)(UnmanagedType.Struct)))]
-        object GetProperty([In()] [MarshalAs(((UnmanagedType)(UnmanagedType.BStr)))] string Key);
+        [return: MarshalAs(UnmanagedType.Struct)]
+        object GetProperty([In()] [MarshalAs(UnmanagedType.BStr)] string Key);
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [TypeLibFunc(((System.Int16)(64)))]
+        [TypeLibFunc(TypeLibFuncFlags.FHidden)]
         [DispId(((int)(DispId.DispId_CaptureWindow_SetProperty)))]
-        void SetProperty([In()] [MarshalAs(((UnmanagedType)(UnmanagedType.BStr)))] string Key, [In()] [MarshalAs(((UnmanagedType)(UnmanagedType.Struct)))] object Value);
+        void SetProperty([In()] [MarshalAs(UnmanagedType.BStr)] string Key, [In()] [MarshalAs(UnmanagedType.Struct)] object Value);
     }
     /// <summary>
     /// Dispatch interface of the hash object. Data given to Add is fed into the running hash, and
@@ -398,11 +394,11 @@ namespace IxnetecSignatureCaptureLibrary {
     /// </summary>
     [ComImport()]
     [Guid("2000F264-65C0-45B0-84AA-D8BC4CFED464")]
-    [TypeLibType(((System.Int16)(4288)))]
+    [TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FNonExtensible | TypeLibTypeFlags.FDual)]
     public interface IHash {
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(((int)(DispId.DispId_Hash_Add)))]
-        void Add([In()] [MarshalAs(((UnmanagedType)(UnmanagedType.Struct)))] object Data);
+        void Add([In()] [MarshalAs(UnmanagedType.Struct)] object Data);
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(((int)(DispId.DispId_Hash_Clear)))]
         void Clear();
@@ -412,16 +408,16 @@ namespace IxnetecSignatureCaptureLibrary {
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(((int)(DispId.DispId_Hash_SetHash)))]
-        void SetHash([In()] HashType HashType, [In()] [MarshalAs(((UnmanagedType)(UnmanagedType.Struct)))] object Data);
+        void SetHash([In()] HashType HashType, [In()] [MarshalAs(UnmanagedType.Struct)] object Data);
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [TypeLibFunc(((System.Int16)(64)))]
+        [TypeLibFunc(TypeLibFuncFlags.FHidden)]
         [DispId(((int)(DispId.DispId_Hash_GetProperty)))]
-        [return: MarshalAs(((UnmanagedType)(UnmanagedType.Struct)))]
-        object GetProperty([In()] [MarshalAs(((UnmanagedType)(UnmanagedType.BStr)))] string Key);
+        [return: MarshalAs(UnmanagedType.Struct)]
+        object GetProperty([In()] [MarshalAs(UnmanagedType.BStr)] string Key);
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [TypeLibFunc(((System.Int16)(64)))]
+        [TypeLibFunc(TypeLibFuncFlags.FHidden)]
         [DispId(((int)(DispId.DispId_Hash_SetProperty)))]
-        void SetProperty([In()] [MarshalAs(((UnmanagedType)(UnmanagedType.BStr)))] string Key, [In()] [MarshalAs(((UnmanagedType)(UnmanagedType.Struct)))] object Value);
+        void SetProperty([In()] [MarshalAs(UnmanagedType.BStr)] string Key, [In()] [MarshalAs(UnmanagedType.Struct)] object Value);
     }
     /// <summary>
     /// Coclass wrapper for the capture window. The ComSourceInterfaces string is a list terminated
@@ -430,8 +426,8 @@ namespace IxnetecSignatureCaptureLibrary {
     /// </summary>
     [ComImport()]
     [Guid("20006EEA-AC03-486F-9C75-600F1BF157C7")]
-    [ClassInterface(((short)(0)))]
-    [TypeLibType(((System.Int16)(2)))]
+    [ClassInterface(ClassInterfaceType.None)]
+    [TypeLibType(TypeLibTypeFlags.FCanCreate)]
     [ComSourceInterfaces("IxnetecSignatureCaptureLibrary._ICaptureWindowEvents\0\0")]
     public partial class CaptureWindowClass : ICaptureWindow, CaptureWindow, _ICaptureWindowEvents_Event {
         [MethodImpl(MethodImplOptions.InternalCall)]
@@ -439,50 +435,50 @@ namespace IxnetecSignatureCaptureLibrary {
         public virtual extern void FireClick([In()] ButtonId ButtonId);
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(((int)(DispId.DispId_CaptureWindow_GetSignature)))]
-        [return: MarshalAs(((UnmanagedType)(UnmanagedType.Struct)))]
+        [return: MarshalAs(UnmanagedType.Struct)]
         public virtual extern object GetSignature(
                     [In()] SignatureStorageType storageType, 
-                    [Optional()] [In()] [DefaultParameterValue(((EncryptionType)(EncryptionType.EncryptionType_None)))] EncryptionType EncryptionType, 
-                    [Optional()] [In()] [MarshalAs(((UnmanagedType)(UnmanagedType.Struct)))] object encryptionKey);
+                    [Optional()] [In()] [DefaultParameterValue(EncryptionType.EncryptionType_None)] EncryptionType EncryptionType, 
+                    [Optional()] [In()] [MarshalAs(UnmanagedType.Struct)] object encryptionKey);
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(((int)(DispId.DispId_CaptureWindow_GetStatus)))]
-        public virtual extern void GetStatus(out CaptureResult CaptureResult, [MarshalAs(((UnmanagedType)(UnmanagedType.BStr)))] out string errorDescription);
+        public virtual extern void GetStatus(out CaptureResult CaptureResult, [MarshalAs(UnmanagedType.BStr)] out string errorDescription);
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [TypeLibFunc(((System.Int16)(64)))]
+        [TypeLibFunc(TypeLibFuncFlags.FHidden)]
         [DispId(((int)(DispId.DispId_CaptureWindow_GetProperty)))]
-        [return: MarshalAs(((UnmanagedType)(UnmanagedType.Struct)))]
-        public virtual extern object GetProperty([In()] [MarshalAs(((UnmanagedType)(UnmanagedType.BStr)))] string Key);
+        [return: MarshalAs(UnmanagedType.Struct)]
+        public virtual extern object GetProperty([In()] [MarshalAs(UnmanagedType.BStr)] string Key);
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [TypeLibFunc(((System.Int16)(64)))]
+        [TypeLibFunc(TypeLibFuncFlags.FHidden)]
         [DispId(((int)(DispId.DispId_CaptureWindow_SetProperty)))]
-        public virtual extern void SetProperty([In()] [MarshalAs(((UnmanagedType)(UnmanagedType.BStr)))] string Key, [In()] [MarshalAs(((UnmanagedType)(UnmanagedType.Struct)))] object Value);
+        public virtual extern void SetProperty([In()] [MarshalAs(UnmanagedType.BStr)] string Key, [In()] [MarshalAs(UnmanagedType.Struct)] object Value);
     }
     /// <summary>
     /// Coclass wrapper for the hash object. It raises no events, so it has no source interface.
     /// </summary>
     [ComImport()]
     [Guid("2000BD46-6470-46BF-8825-523FD8A8FD37")]
-    [ClassInterface(((short)(0)))]
-    [TypeLibType(((System.Int16)(2)))]
+    [ClassInterface(ClassInterfaceType.None)]
+    [TypeLibType(TypeLibTypeFlags.FCanCreate)]
     public class HashClass : IHash, Hash {
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(((int)(DispId.DispId_Hash_Add)))]
-        public virtual extern void Add([In()] [MarshalAs(((UnmanagedType)(UnmanagedType.Struct)))] object Data);
+        public virtual extern void Add([In()] [MarshalAs(UnmanagedType.Struct)] object Data);
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(((int)(DispId.DispId_Hash_Clear)))]
         public virtual extern void Clear();
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(((int)(DispId.DispId_Hash_SetHash)))]
-        public virtual extern void SetHash([In()] HashType HashType, [In()] [MarshalAs(((UnmanagedType)(UnmanagedType.Struct)))] object Data);
+        public virtual extern void SetHash([In()] HashType HashType, [In()] [MarshalAs(UnmanagedType.Struct)] object Data);
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [TypeLibFunc(((System.Int16)(64)))]
+        [TypeLibFunc(TypeLibFuncFlags.FHidden)]
         [DispId(((int)(DispId.DispId_Hash_GetProperty)))]
-        [return: MarshalAs(((UnmanagedType)(UnmanagedType.Struct)))]
-        public virtual extern object GetProperty([In()] [MarshalAs(((UnmanagedType)(UnmanagedType.BStr)))] string Key);
+        [return: MarshalAs(UnmanagedType.Struct)]
+        public virtual extern object GetProperty([In()] [MarshalAs(UnmanagedType.BStr)] string Key);
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [TypeLibFunc(((System.Int16)(64)))]
+        [TypeLibFunc(TypeLibFuncFlags.FHidden)]
         [DispId(((int)(DispId.DispId_Hash_SetProperty)))]
-        public virtual extern void SetProperty([In()] [MarshalAs(((UnmanagedType)(UnmanagedType.BStr)))] string Key, [In()] [MarshalAs(((UnmanagedType)(UnmanagedType.Struct)))] object Value);
+        public virtual extern void SetProperty([In()] [MarshalAs(UnmanagedType.BStr)] string Key, [In()] [MarshalAs(UnmanagedType.Struct)] object Value);
     }
     /// <summary>
     /// The values are fixed by the type library and are passed as-is to FireClick and to
