@@ -654,42 +654,42 @@ namespace ProfileManager
         /// result is complemented. For example, the single word 01 00 00 00 starting from 0 sums to
         /// 1 and returns ~1 = 0xFFFFFFFE. BitConverter reads in the machine's byte order.
         /// </summary>
-        private UInt32 GetCheckSum(UInt32 startCRC, byte[] array, int startIndex, int count)
+        private UInt32 GetCheckSum(UInt32 startCRC, byte[] bytes, int startIndex, int count)
         {
-            UInt32 num = startCRC;
+            UInt32 sum = startCRC;
             UInt32 previousValue = 0;
-            UInt32 num3 = 0;
+            UInt32 wrapCount = 0;
             while (count > 3)
             {
-                num += BitConverter.ToUInt32(array, startIndex);
+                sum += BitConverter.ToUInt32(bytes, startIndex);
                 startIndex += 4;
                 count -= 4;
                 // A sum smaller than the previous one means the addition overflowed past 2^32.
                 // previousValue is not reset per call, so the first word of a block is compared
                 // with 0.
-                if (num < previousValue)
+                if (sum < previousValue)
                 {
-                    num3++;
+                    wrapCount++;
                 }
-                previousValue = num;
+                previousValue = sum;
             }
 
             while (count > 0)
             {
-                num += array[startIndex];
+                sum += bytes[startIndex];
                 startIndex++;
                 count--;
-                if (num < previousValue)
+                if (sum < previousValue)
                 {
-                    num3++;
+                    wrapCount++;
                 }
-                previousValue = num;
+                previousValue = sum;
             }
             // Folding the wrap count back in means it can itself overflow without being counted
             // again.
-            num += num3;
+            sum += wrapCount;
 
-            return ~num;
+            return ~sum;
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)

@@ -53,7 +53,7 @@ namespace ProfileManager
             NovaPDFComponent.ContentCompressionComponentNamespace.ContentCompressionPreset compressPreset = null;
             NovaPDFComponent.DocumentInfoComponentNamespace.DocumentInfoPreset infoPreset = null;
             NovaPDFComponent.FontsComponentNamespace.FontsPreset fontsPreset = null;
-            NovaPDFComponent.ImageConversionComponentNamespace.ImageConversionPreset convertionPreset = null;
+            NovaPDFComponent.ImageConversionComponentNamespace.ImageConversionPreset conversionPreset = null;
             NovaPDFComponent.ImageDownsamplingComponentNamespace.ImageDownsamplingPreset downsamplingPreset = null;
             NovaPDFComponent.ImageWatermarksComponentNamespace.ImageWatermarksPreset imageWatermarksPreset = null;
             NovaPDFComponent.OverlaysComponentNamespace.OverlaysPreset overlayPreset = null;
@@ -116,8 +116,8 @@ namespace ProfileManager
                 infoPreset.Default();
                 fontsPreset = new NovaPDFComponent.FontsComponentNamespace.FontsPreset() { IsDefault = false, IsTemporary = true, IsPrivate = profile.IsPrivate, Creator = profile.Creator, Id = Guid.NewGuid() };
                 fontsPreset.Default();
-                convertionPreset = new NovaPDFComponent.ImageConversionComponentNamespace.ImageConversionPreset() { IsDefault = false, IsTemporary = true, IsPrivate = profile.IsPrivate, Creator = profile.Creator, Id = Guid.NewGuid() };
-                convertionPreset.Default();
+                conversionPreset = new NovaPDFComponent.ImageConversionComponentNamespace.ImageConversionPreset() { IsDefault = false, IsTemporary = true, IsPrivate = profile.IsPrivate, Creator = profile.Creator, Id = Guid.NewGuid() };
+                conversionPreset.Default();
                 downsamplingPreset = new NovaPDFComponent.ImageDownsamplingComponentNamespace.ImageDownsamplingPreset() { IsDefault = false, IsTemporary = true, IsPrivate = profile.IsPrivate, Creator = profile.Creator, Id = Guid.NewGuid() };
                 downsamplingPreset.Default();
                 overlayPreset = new NovaPDFComponent.OverlaysComponentNamespace.OverlaysPreset() { IsDefault = false, IsPrivate = profile.IsPrivate, Creator = profile.Creator, Id = Guid.NewGuid() };
@@ -668,29 +668,29 @@ namespace ProfileManager
 					// Content image conversion
 					profile.EnableImageConversion = true;
 					//color
-					convertionPreset.ConvertHC = true;
-					convertionPreset.ConvertTypeHC = Convert.ToInt32(parser.GetSetting(SectionName, "Convert High Color Img Type"));
-					convertionPreset.DitherHC = (parser.GetSetting(SectionName, "Dither High Color Img") != "0");
-					convertionPreset.DitherTypeHC = (DitherType)Convert.ToInt32(parser.GetSetting(SectionName, "Dither High Color Img Method"));
-					convertionPreset.TresholdHC = Convert.ToInt32(parser.GetSetting(SectionName, "Convert High Color Img Trashold"));
+					conversionPreset.ConvertHC = true;
+					conversionPreset.ConvertTypeHC = Convert.ToInt32(parser.GetSetting(SectionName, "Convert High Color Img Type"));
+					conversionPreset.DitherHC = (parser.GetSetting(SectionName, "Dither High Color Img") != "0");
+					conversionPreset.DitherTypeHC = (DitherType)Convert.ToInt32(parser.GetSetting(SectionName, "Dither High Color Img Method"));
+					conversionPreset.TresholdHC = Convert.ToInt32(parser.GetSetting(SectionName, "Convert High Color Img Trashold"));
 					//Indexed
-					convertionPreset.ConvertI = true;
-					convertionPreset.ConvertTypeI = Convert.ToInt32(parser.GetSetting(SectionName, "Convert Indexed Img Type"));
-					convertionPreset.DitherI = (parser.GetSetting(SectionName, "Dither Indexed Img") != "0");
-					convertionPreset.DitherTypeI = (DitherType)Convert.ToInt32(parser.GetSetting(SectionName, "Dither Indexed Img Method"));
-					convertionPreset.TresholdI = Convert.ToInt32(parser.GetSetting(SectionName, "Convert Indexed Img Trashold"));
+					conversionPreset.ConvertI = true;
+					conversionPreset.ConvertTypeI = Convert.ToInt32(parser.GetSetting(SectionName, "Convert Indexed Img Type"));
+					conversionPreset.DitherI = (parser.GetSetting(SectionName, "Dither Indexed Img") != "0");
+					conversionPreset.DitherTypeI = (DitherType)Convert.ToInt32(parser.GetSetting(SectionName, "Dither Indexed Img Method"));
+					conversionPreset.TresholdI = Convert.ToInt32(parser.GetSetting(SectionName, "Convert Indexed Img Trashold"));
 					//Monochrome
-					convertionPreset.ConvertTG = true;
-					convertionPreset.ConvertTypeTG = Convert.ToInt32(parser.GetSetting(SectionName, "Convert Text and Graphics Type"));
-					convertionPreset.TresholdTG = Convert.ToInt32(parser.GetSetting(SectionName, "Convert Monochrome Text Trashold"));
+					conversionPreset.ConvertTG = true;
+					conversionPreset.ConvertTypeTG = Convert.ToInt32(parser.GetSetting(SectionName, "Convert Text and Graphics Type"));
+					conversionPreset.TresholdTG = Convert.ToInt32(parser.GetSetting(SectionName, "Convert Monochrome Text Trashold"));
 					
 				}
 				else
 				{
 					profile.EnableImageConversion = false;
-					convertionPreset.ConvertHC = false;
-					convertionPreset.ConvertI = false;
-					convertionPreset.ConvertTG = false;
+					conversionPreset.ConvertHC = false;
+					conversionPreset.ConvertI = false;
+					conversionPreset.ConvertTG = false;
 				}
 
 				// This block has to stay after the three before it. For 5, those blocks have just
@@ -881,33 +881,33 @@ namespace ProfileManager
 
 					// Content image conversion
 					//color
-					convertionPreset.ConvertHC = (parser.GetSetting(SectionName, "Convert High Color Img") != "0");
-					if(convertionPreset.ConvertHC)
+					conversionPreset.ConvertHC = (parser.GetSetting(SectionName, "Convert High Color Img") != "0");
+					if(conversionPreset.ConvertHC)
 					{
-						convertionPreset.ConvertTypeHC = Convert.ToInt32(parser.GetSetting(SectionName, "Convert High Color Img Type"));
-						convertionPreset.DitherHC = (parser.GetSetting(SectionName, "Dither High Color Img") != "0");
-						convertionPreset.DitherTypeHC = (DitherType)Convert.ToInt32(parser.GetSetting(SectionName, "Dither High Color Img Method"));
-						convertionPreset.TresholdHC = Convert.ToInt32(parser.GetSetting(SectionName, "Convert High Color Img Trashold"));
+						conversionPreset.ConvertTypeHC = Convert.ToInt32(parser.GetSetting(SectionName, "Convert High Color Img Type"));
+						conversionPreset.DitherHC = (parser.GetSetting(SectionName, "Dither High Color Img") != "0");
+						conversionPreset.DitherTypeHC = (DitherType)Convert.ToInt32(parser.GetSetting(SectionName, "Dither High Color Img Method"));
+						conversionPreset.TresholdHC = Convert.ToInt32(parser.GetSetting(SectionName, "Convert High Color Img Trashold"));
 					}
 
 					//indexed
-					convertionPreset.ConvertI = (parser.GetSetting(SectionName, "Convert Indexed Img") != "0");
-					if(convertionPreset.ConvertI)
+					conversionPreset.ConvertI = (parser.GetSetting(SectionName, "Convert Indexed Img") != "0");
+					if(conversionPreset.ConvertI)
 					{
-						convertionPreset.ConvertTypeI = Convert.ToInt32(parser.GetSetting(SectionName, "Convert Indexed Img Type"));
-						convertionPreset.DitherI = (parser.GetSetting(SectionName, "Dither Indexed Img") != "0");
-						convertionPreset.DitherTypeI = (DitherType)Convert.ToInt32(parser.GetSetting(SectionName, "Dither Indexed Img Method"));
-						convertionPreset.TresholdI = Convert.ToInt32(parser.GetSetting(SectionName, "Convert Indexed Img Trashold"));
+						conversionPreset.ConvertTypeI = Convert.ToInt32(parser.GetSetting(SectionName, "Convert Indexed Img Type"));
+						conversionPreset.DitherI = (parser.GetSetting(SectionName, "Dither Indexed Img") != "0");
+						conversionPreset.DitherTypeI = (DitherType)Convert.ToInt32(parser.GetSetting(SectionName, "Dither Indexed Img Method"));
+						conversionPreset.TresholdI = Convert.ToInt32(parser.GetSetting(SectionName, "Convert Indexed Img Trashold"));
 					}
 
-					convertionPreset.ConvertTG = (parser.GetSetting(SectionName, "Convert Text and graphics") != "0");
-					if(convertionPreset.ConvertTG)
+					conversionPreset.ConvertTG = (parser.GetSetting(SectionName, "Convert Text and graphics") != "0");
+					if(conversionPreset.ConvertTG)
 					{
-						convertionPreset.ConvertTypeTG = Convert.ToInt32(parser.GetSetting(SectionName, "Convert Text and Graphics Type"));
-						convertionPreset.TresholdTG = Convert.ToInt32(parser.GetSetting(SectionName, "Convert Monochrome Text Trashold"));
+						conversionPreset.ConvertTypeTG = Convert.ToInt32(parser.GetSetting(SectionName, "Convert Text and Graphics Type"));
+						conversionPreset.TresholdTG = Convert.ToInt32(parser.GetSetting(SectionName, "Convert Monochrome Text Trashold"));
 					}
 
-					if(convertionPreset.ConvertHC || convertionPreset.ConvertI || convertionPreset.ConvertTG)
+					if(conversionPreset.ConvertHC || conversionPreset.ConvertI || conversionPreset.ConvertTG)
 					{
 						profile.EnableImageConversion = true;
 					}
@@ -1130,16 +1130,16 @@ namespace ProfileManager
 					emailsPreset.DeletePDF= (parser.GetSetting(SectionName, "Email Delete PDF") != "0");
 					emailsPreset.AttachPDF = (parser.GetSetting(SectionName, "Email Attach PDF") != "0");
 					emailsPreset.AttachOtherFiles= (parser.GetSetting(SectionName, "Email Attach Other") != "0");
-					string sl = parser.GetSetting(SectionName, "Email Change Zip Extension");
+					string changeZipExtension = parser.GetSetting(SectionName, "Email Change Zip Extension");
 					// A missing key is treated differently from "0". With no key, the extension
 					// change is off and its text is emptied without reading the target extension.
-					if(sl == null)
+					if(changeZipExtension == null)
 					{
 						emailsPreset.ChangeExtension = false;
 						emailsPreset.ExtensionText = string.Empty;
 					}
 					else{
-						emailsPreset.ChangeExtension = (sl != "0");
+						emailsPreset.ChangeExtension = (changeZipExtension != "0");
 						emailsPreset.ExtensionText = parser.GetSetting(SectionName, "Email Change To Extension");
 					}
 
@@ -1395,10 +1395,10 @@ namespace ProfileManager
 				advancedOptionsPreset.SilentPrint = (parser.GetSetting(SectionName, "SilentPrint") != "0");
 				
 				//Text Watermarks
-				int nwm = Convert.ToInt32(parser.GetSetting(SectionName, "Number of Text Watermarks"));
+				int textWMNo = Convert.ToInt32(parser.GetSetting(SectionName, "Number of Text Watermarks"));
 				// Watermark keys are 0-based, so the first one reads "TextWM0_...". A count of
 				// zero or less skips the loop.
-				for(int twmIndex = 0; twmIndex < nwm; twmIndex ++)
+				for(int twmIndex = 0; twmIndex < textWMNo; twmIndex ++)
 				{
 					var preset = new NovaPDFComponent.TextWatermarksComponentNamespace.TextWatermarksPreset() { IsDefault = false, IsPrivate = profile.IsPrivate, Creator = profile.Creator, Id = Guid.NewGuid() };
 					preset.Default();
@@ -1572,7 +1572,7 @@ namespace ProfileManager
                 profile.AddReference("advanced option", advancedOptionsPreset);
                 profile.AddReference("content compression", compressPreset);
                 profile.AddReference("document info", infoPreset);
-                profile.AddReference("image conversion", convertionPreset);
+                profile.AddReference("image conversion", conversionPreset);
                 profile.AddReference("image downsampling", downsamplingPreset);
                 profile.AddReference("save option", savePreset);
                 profile.AddReference("security", securityPreset);
@@ -1595,7 +1595,7 @@ namespace ProfileManager
                 NovaUtil.Instance.SavePreset(advancedOptionsPreset);
                 NovaUtil.Instance.SavePreset(compressPreset);
                 NovaUtil.Instance.SavePreset(infoPreset);
-                NovaUtil.Instance.SavePreset(convertionPreset);
+                NovaUtil.Instance.SavePreset(conversionPreset);
                 NovaUtil.Instance.SavePreset(downsamplingPreset);
                 NovaUtil.Instance.SavePreset(savePreset);
                 NovaUtil.Instance.SavePreset(securityPreset);

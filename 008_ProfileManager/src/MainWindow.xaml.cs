@@ -633,9 +633,9 @@ namespace ProfileManager
 		{
             // Handles selection by mouse itself, so that pending edits can be checked before the
             // selection moves.
-            ListBox lbi = (sender as ListBox);
+            ListBox listBox = (sender as ListBox);
             MainWindowViewModel viewModel = (DataContext as MainWindowViewModel);
-            HitTestResult res = VisualTreeHelper.HitTest(sender as Visual, Mouse.GetPosition(lbi));
+            HitTestResult res = VisualTreeHelper.HitTest(sender as Visual, Mouse.GetPosition(listBox));
             ListBoxItem listBoxItem = Util.TryFindParentByType(res.VisualHit, typeof(ListBoxItem)) as ListBoxItem;
 
             if (listBoxItem != null)
@@ -646,7 +646,7 @@ namespace ProfileManager
 
                     // The selection moves only if CheckForSaving allows it. The event is marked
                     // handled either way, so the ListBox does not change the selection on its own.
-                    if (CheckForSaving((lbi.SelectedItem as Preset), lbi))
+                    if (CheckForSaving((listBox.SelectedItem as Preset), listBox))
                     {
                         PresetListBox.SelectedItem = Util.SelectPresetInList(viewModel.PresetList, preset);
                     }
@@ -659,7 +659,7 @@ namespace ProfileManager
         private void PreviewKeyDownHandler(object sender, RoutedEventArgs e)
         {
             KeyEventArgs ke = e as KeyEventArgs;
-            ListBox lbi = (sender as ListBox);
+            ListBox listBox = (sender as ListBox);
             MainWindowViewModel viewModel = (DataContext as MainWindowViewModel);
 
             // Keyboard navigation is done by hand, so each move can pass CheckForSaving first. Tab
@@ -668,20 +668,20 @@ namespace ProfileManager
             {
                 case Key.Up:
                     // Nothing happens at the first item, and CheckForSaving is not called there.
-                    if (lbi.SelectedIndex>0 && CheckForSaving((lbi.SelectedItem as Preset), lbi))
+                    if (listBox.SelectedIndex>0 && CheckForSaving((listBox.SelectedItem as Preset), listBox))
                         PresetListBox.SelectedIndex = PresetListBox.SelectedIndex-1;
                     e.Handled = true;
                     break;
                 case Key.Down:
-                    if (lbi.SelectedIndex < lbi.Items.Count - 1 && CheckForSaving((lbi.SelectedItem as Preset), lbi))
+                    if (listBox.SelectedIndex < listBox.Items.Count - 1 && CheckForSaving((listBox.SelectedItem as Preset), listBox))
                         PresetListBox.SelectedIndex = PresetListBox.SelectedIndex + 1;
                     e.Handled = true;
                     break;
                 case Key.Prior:
-                    if (lbi.SelectedIndex != 0 && CheckForSaving((lbi.SelectedItem as Preset), lbi))
+                    if (listBox.SelectedIndex != 0 && CheckForSaving((listBox.SelectedItem as Preset), listBox))
                     {
                         // PageUp moves 10 items and stops at 0. For example, index 7 goes to 0.
-                        if ((lbi.SelectedIndex - 10) >= 0)
+                        if ((listBox.SelectedIndex - 10) >= 0)
                             PresetListBox.SelectedIndex -= 10;
                         else
                             PresetListBox.SelectedIndex = 0;
@@ -689,25 +689,25 @@ namespace ProfileManager
                     e.Handled = true;
                     break;
                 case Key.Next:
-                    if (lbi.SelectedIndex <lbi.Items.Count - 1 && CheckForSaving((lbi.SelectedItem as Preset), lbi))
+                    if (listBox.SelectedIndex <listBox.Items.Count - 1 && CheckForSaving((listBox.SelectedItem as Preset), listBox))
                     {
                         // PageDown moves 10 items and stops at the last item. For example, index 5
                         // in a 12-item list goes to 11.
-                        if ((lbi.SelectedIndex + 10) <= lbi.Items.Count - 1)
+                        if ((listBox.SelectedIndex + 10) <= listBox.Items.Count - 1)
                             PresetListBox.SelectedIndex += 10;
                         else
-                            PresetListBox.SelectedIndex = lbi.Items.Count -1;
+                            PresetListBox.SelectedIndex = listBox.Items.Count -1;
                     }
                     e.Handled = true;
                     break;
                 case Key.Home:
-                    if (lbi.SelectedIndex != 0 && CheckForSaving((lbi.SelectedItem as Preset), lbi))
+                    if (listBox.SelectedIndex != 0 && CheckForSaving((listBox.SelectedItem as Preset), listBox))
                         PresetListBox.SelectedIndex = 0;
                     e.Handled = true;
                     break;
                 case Key.End:
-                    if (lbi.SelectedIndex < lbi.Items.Count - 1 && CheckForSaving((lbi.SelectedItem as Preset), lbi))
-                        PresetListBox.SelectedIndex = lbi.Items.Count - 1;
+                    if (listBox.SelectedIndex < listBox.Items.Count - 1 && CheckForSaving((listBox.SelectedItem as Preset), listBox))
+                        PresetListBox.SelectedIndex = listBox.Items.Count - 1;
                     e.Handled = true;
                     break;
                 case Key.Tab:

@@ -86,10 +86,10 @@ namespace ProfileManager
             if (_currentState != null)
             {
                 bool existsInHistory = false;
-                bool CurrentComesaferHistory = false;
+                bool forward = false;
                     foreach (NovaState iterState in _history)
                     {
-                        if (iterState == _currentState) CurrentComesaferHistory = true;
+                        if (iterState == _currentState) forward = true;
                         if (iterState.View == newView) 
                         {
                             existsInHistory = true;
@@ -98,7 +98,7 @@ namespace ProfileManager
                             if (result == CheckStateResult.NoAccess) break;
 
                             _currentState = iterState;
-                            DisplayPresetList(_currentState.Component, CurrentComesaferHistory, result == CheckStateResult.New, _currentState.SemanticPath);
+                            DisplayPresetList(_currentState.Component, forward, result == CheckStateResult.New, _currentState.SemanticPath);
                             SwitchView(newView, _currentState.SemanticPath);
                             CheckNavButtons();
                             break;

@@ -342,7 +342,6 @@ namespace ProfileManager
         public static bool CheckPassword(string password)
         {
             WAFServiceContract wafService;
-            bool b = false;
             if (App.Port != null && App.Port != string.Empty)
             {
                 wafService = new WAFServiceContractClient("BasicHttpBinding_WAFServiceContract", App.RemoteAddress);
@@ -351,8 +350,7 @@ namespace ProfileManager
             {
                 wafService = new WAFServiceContractClient("BasicHttpBinding_WAFServiceContract");
             }
-            b = wafService.CheckAdminPassword(GetHash(password), App.OEMID);
-            return b;
+            return wafService.CheckAdminPassword(GetHash(password), App.OEMID);
 
         }
         public static string GetPassword()
@@ -373,7 +371,7 @@ namespace ProfileManager
         public static bool SetAdminPassword(string oldPass, string newPass)
         {
             WAFServiceContract wafService;
-            string b = "";
+            string error = "";
 
             if (App.Port != null && App.Port != string.Empty)
             {
@@ -383,10 +381,10 @@ namespace ProfileManager
             {
                 wafService = new WAFServiceContractClient("BasicHttpBinding_WAFServiceContract");
             }
-            b = wafService.SetAdminPassword(new PasswordPair { OldPassword = GetHash(oldPass), NewPassword = GetHash(newPass) },
+            error = wafService.SetAdminPassword(new PasswordPair { OldPassword = GetHash(oldPass), NewPassword = GetHash(newPass) },
                                 App.OEMID);
 
-            return b.Length == 0;
+            return error.Length == 0;
         }
 
         public static void ResetDefaults()
@@ -1250,9 +1248,7 @@ namespace ProfileManager
                 wafService = new WAFServiceContractClient("BasicHttpBinding_WAFServiceContract");
             }
 
-            bool retVal = wafService.CheckForPublicParent(presetId, App.OEMID);
-
-            return retVal;
+            return wafService.CheckForPublicParent(presetId, App.OEMID);
         }
 
         public static void RemoveAndReplacePreset(Guid removedId, Guid replacementId)
