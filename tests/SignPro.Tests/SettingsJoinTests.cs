@@ -158,7 +158,9 @@ namespace SignPro.Tests
             foreach (LibraryCategory category in Enum.GetValues(typeof(LibraryCategory)))
                 foreach (LibraryItemModel item in libraryItems.GetLibraryItemsForCategory(category).ToList())
                     libraryItems.TryDelete(item.Path);
-            new LibraryViewModel(eventAggregator, new RegionManager(null), licenseService, new PdfiumWatermarker(), new PdfiumSignatureReader(),
+            // The event aggregator holds its subscribers weakly: the test keeps the library alive,
+            // as the program's region does.
+            var library = new LibraryViewModel(eventAggregator, new RegionManager(null), licenseService, new PdfiumWatermarker(), new PdfiumSignatureReader(),
                 libraryItems, new PdfDocumentService(), new SignatureSettingsService());
             bool OpenedWatermarked()
             {
@@ -175,6 +177,7 @@ namespace SignPro.Tests
 
             licenseService.ToLiteMode();
             Assert.False(OpenedWatermarked());
+            GC.KeepAlive(library);
         }
 
         /// <summary>
