@@ -201,6 +201,8 @@ namespace ProfileManager
             }
 
             OkButton.IsEnabled = false;
+            PublicProfileButton.IsEnabled = false;
+            PrivateProfileButton.IsEnabled = false;
             if (File.Exists(FileName))
             {
                 // The file extension alone decides the format. A name ending in neither ".nve" nor
@@ -512,11 +514,11 @@ namespace ProfileManager
                         presetList += existingPresets.ElementAt(existingPresets.Count-1).Value;
                     }
 
-                    MessageBoxResult result = MessageBoxResult.No;
+                    MessageBoxResult result = MessageBoxResult.None;
 
                     // Three prompts cover the combinations: presets only, profiles and presets, or
                     // profiles only. When nothing would be overwritten, no prompt is shown and
-                    // result stays No.
+                    // result stays None.
                     if (!isProfileInList && presetList != string.Empty)
                     {
                         result = MessageBox.Show(string.Format(App._resources["ConfirmOverwiteImportedPresets"].ToString()), App._resources["MainWindowTitle"].ToString(), MessageBoxButton.YesNo, MessageBoxImage.Question);
@@ -530,10 +532,9 @@ namespace ProfileManager
                         result = MessageBox.Show(App._resources["ConfirmOverwiteImportedProfiles"].ToString(), App._resources["MainWindowTitle"].ToString(), MessageBoxButton.YesNo, MessageBoxImage.Question);
                     }
 
-                    // A new profile in the selection is enough to import without any prompt. In
-                    // that case every selected entry is saved, including ones that overwrite
-                    // server copies. Without a new profile, only a Yes answer imports.
-                    if (isNewProfileInList || result == MessageBoxResult.Yes)
+                    // Without a prompt, a new profile in the selection is enough to import. After a
+                    // prompt, only a Yes answer imports.
+                    if ((isNewProfileInList && result == MessageBoxResult.None) || result == MessageBoxResult.Yes)
                     {
                         modifiedPresets = new Dictionary<Guid, Guid>();
 
@@ -585,7 +586,7 @@ namespace ProfileManager
                                             {
                                                 p.IsVendor = false;
                                                 Guid newId = p.Id;
-                                                p.Id = Guid.NewGuid();
+                                                p.Id = modifiedPresets.ContainsKey(newId) ? modifiedPresets[newId] : Guid.NewGuid();
                                                 foreach (ServiceClient.WAFService.Link link in presetTree.Links)
                                                 {
                                                     if (link.ParentId == newId)
@@ -593,10 +594,9 @@ namespace ProfileManager
                                                     if (link.ChildId == newId)
                                                         link.ChildId = p.Id;
                                                 }
-                                                // Adding the same old ID twice throws here, which
-                                                // ends the import in the catch below. Trees saved
-                                                // before that point stay saved.
-                                                modifiedPresets.Add(newId, p.Id);
+                                                // A vendor preset shared by several trees keeps the
+                                                // one new ID it got in the first of them.
+                                                modifiedPresets[newId] = p.Id;
                                             }
                                         }
                                     }
@@ -780,9 +780,16 @@ namespace ProfileManager
 
         private void LoadFileButton_Click(object sender, RoutedEventArgs e)
         {
-            if (ReadImportFile())
+            try
             {
-                OkButton.IsEnabled = true;
+                if (ReadImportFile())
+                {
+                    OkButton.IsEnabled = true;
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Error in load : " + ex.Message);
             }
         }
 
@@ -796,12 +803,20 @@ namespace ProfileManager
 
             if (sender is TextBox && e.Key == Key.Return)
             {
-                if (ReadImportFile())
+                try
                 {
-                    OkButton.IsEnabled = true;
+                    if (ReadImportFile())
+                    {
+                        OkButton.IsEnabled = true;
+                    }
+                    else
+                    {
+                        BrowseImportFileButton.Focus();
+                    }
                 }
-                else
+                catch (Exception ex)
                 {
+                    MessageBox.Show("Error in load : " + ex.Message);
                     BrowseImportFileButton.Focus();
                 }
             }

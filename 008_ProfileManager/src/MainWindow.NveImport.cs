@@ -306,11 +306,11 @@ namespace ProfileManager
 				// 1 alongside prompt 1, leaves PromptSaveType at its default.
 				if (prompt_save_dialog == 1 && save_use_advanced_dialog == 1)
 				{
-					savePreset.PromptSaveType = PromptSaveDialogTypes.STD;
+					savePreset.PromptSaveType = PromptSaveDialogTypes.ADV;
 				}
 				else if (prompt_save_dialog == 1 && save_use_advanced_dialog == 0)
 				{
-					savePreset.PromptSaveType = PromptSaveDialogTypes.ADV;
+					savePreset.PromptSaveType = PromptSaveDialogTypes.STD;
 				}
 				else if(prompt_save_dialog == 0)
 				{
